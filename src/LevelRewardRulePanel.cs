@@ -47,7 +47,7 @@ public class LevelRewardRulePanel : MonoBehaviour
     {
         gameObject.SetActive(true);
         // Every time the panel opens it starts again from the top of the list.
-        _yScroller.JumpToPos(0);
+        _yScroller.JumpToPos(0, 0);
     }
 
     private void OnCloseClick()

@@ -37,7 +37,7 @@ public class PermissionManager
     {
         // Without this listener no results arrive, PermissionDatas stays empty, and
         // RequestPermission keeps waiting frame after frame.
-        BroadcastManager.AddListener(PublicEvent.DeviceEvent, RequestPermissionCallback);
+        BroadcastManager.AddListener<string>(PublicEvent.DeviceEvent, RequestPermissionCallback);
 
     }
 
@@ -239,7 +239,7 @@ public class PermissionManager
     /// </summary>
     public void Dispose()
     {
-        BroadcastManager.RemoveListener(PublicEvent.DeviceEvent, RequestPermissionCallback);
+        BroadcastManager.RemoveListener<string>(PublicEvent.DeviceEvent, RequestPermissionCallback);
         m_instance = null;
     }
 }

@@ -440,7 +440,7 @@ public class ProxyPlayer : ProxyBase {
         if (IsLogin)
         {
             GetUserInfoFromServer();
-            ProxyCoupon.Instance.GetCouponFromServer();
+            ProxyCoupon.Instance.GetCouponFromServer(null);
         }
     }
 
@@ -522,7 +522,7 @@ public class ProxyPlayer : ProxyBase {
         SaveLocalUserInfo();
 
         InitTodayLearnPlayTimes();
-        ProxyCoupon.Instance.GetCouponFromServer();
+        ProxyCoupon.Instance.GetCouponFromServer(null);
     }
 
     public void SaveLastLoginInfo(string id, int loginType, string accountName)

@@ -286,7 +286,7 @@ public class ResourcesHotUpdateManager
             string toPath = Path.Combine(Define_Path.PersistentDataPath, Define_Path.Platform)
                 + item.FolderPath + "/" + item.FileName;
 
-            FileTools.FileCopy(filePath, toPath);
+            FileTool.FileCopy(filePath, toPath);
 
             Interlocked.Add(ref totalSize, 1);
         });

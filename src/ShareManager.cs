@@ -24,12 +24,12 @@ public class ShareManager : MonoBehaviour, ISingleton
     public void OnSingletonInit()
     {
         // Share results come back through DeviceEvent. OnDestroy removes this listener.
-        BroadcastManager.AddListener(PublicEvent.DeviceEvent, OnShareResultHandler);
+        BroadcastManager.AddListener<string>(PublicEvent.DeviceEvent, OnShareResultHandler);
     }
 
     void OnDestroy()
     {
-        BroadcastManager.RemoveListener(PublicEvent.DeviceEvent, OnShareResultHandler);
+        BroadcastManager.RemoveListener<string>(PublicEvent.DeviceEvent, OnShareResultHandler);
     }
 
     /// <summary>

@@ -74,7 +74,7 @@ public class UILessonVideo : UIBase
         {
             _videoController.AddOnPreparedCallback(OnVideoPrepared);
             _videoController.AddOnFinishedCallback(OnVideoFinished);
-            _videoController.Prepare(url);
+            _videoController.Prepare(url, false, true);
             // If the video is still not prepared after 45 seconds, the player is sent back with a
             // no-network toast.
             _prepareTimeOutCheck = StartCoroutine(IE_PrepareTimeOutCheck());

@@ -112,7 +112,7 @@ public class UILevelReward : UIBase
             // 2.
             index = ProxyPlayer.Instance.CurrentUserInfo.GameInfo.UserLevel - 1;
         }
-        _yScroller.JumpToPos(index);
+        _yScroller.JumpToPos(index, 0);
     }
 
     /// <summary>
@@ -312,7 +312,7 @@ public class UILevelReward : UIBase
         AudioManager.Instance.PlaySound(_resProvider.GetAudioClip("GetCoin"));
         ProxyPlayer.Instance.CurrentUserInfo.GameInfo.CoinTotal = coinTotal;
         ProxyPlayer.Instance.SaveLocalUserInfo();
-        _coinDisplayer.Init(ProxyPlayer.Instance.CurrentUserInfo.GameInfo.CoinTotal);
+        _coinDisplayer.Init(ProxyPlayer.Instance.CurrentUserInfo.GameInfo.CoinTotal, false);
         Delay.DelayInvoke(this, () =>
         {
             _handelAble = true;

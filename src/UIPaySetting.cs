@@ -326,7 +326,7 @@ public class UIPaySetting : UIBase
     {
         if (_curProduct.CanUseCoupn)
         {
-            CouponInfo info = ProxyCoupon.Instance.GetCoupon();
+            CouponInfo info = ProxyCoupon.Instance.GetCoupon(0);
             if (info != null && info.IsValid == 1)
             {
                 // The coupon is copied, so later changes to the proxy's coupon list do not alter

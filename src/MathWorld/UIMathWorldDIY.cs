@@ -136,8 +136,8 @@ namespace MathWorld
         }
         private void AddListener()
         {
-            BroadcastManager.AddListener((ushort)EBroadType.PlayerInfoUpdate, OnLoginEvent);
-            BroadcastManager.AddListener((ushort)EBroadType.MathWorldDataUpdate, OnUpdateDressInfoEvent);
+            BroadcastManager.AddListener<bool>((ushort)EBroadType.PlayerInfoUpdate, OnLoginEvent);
+            BroadcastManager.AddListener<LandDressType, string>((ushort)EBroadType.MathWorldDataUpdate, OnUpdateDressInfoEvent);
             _returnBtn.SetClickCallback(OnReturnBtnClick);
             foreach (var tag in _dressTagListArray)
             {
@@ -151,8 +151,8 @@ namespace MathWorld
         }
         private void RemoveListener()
         {
-            BroadcastManager.RemoveListener((ushort)EBroadType.PlayerInfoUpdate, OnLoginEvent);
-            BroadcastManager.RemoveListener((ushort)EBroadType.MathWorldDataUpdate, OnUpdateDressInfoEvent);
+            BroadcastManager.RemoveListener<bool>((ushort)EBroadType.PlayerInfoUpdate, OnLoginEvent);
+            BroadcastManager.RemoveListener<LandDressType, string>((ushort)EBroadType.MathWorldDataUpdate, OnUpdateDressInfoEvent);
 
             _returnBtn.RemoveClickCallback(OnReturnBtnClick);
             foreach (var tag in _dressTagListArray)
@@ -379,7 +379,7 @@ namespace MathWorld
                     }
                 }
             }, cloneSize,
-            pooDressItem.transform.position, _dressPanel.transform.position);
+            pooDressItem.transform.position, _dressPanel.transform.position, 1f);
             // The guide ends only when the player has dropped a piece on the panel that is waiting
             // to be kept. The panel then goes back under this screen, and the coin tip is moved
             // above it so the tip still covers the panel.
@@ -408,7 +408,7 @@ namespace MathWorld
                     AudioManager.Instance.PlaySound(_chooseHouseClip);
                     TagHint(LandDressType.House);
                 }
-                _dressDrag.Begin(dressData);
+                _dressDrag.Begin(dressData, false);
                 if (isNew && _currentDressTagList != null)
                 {
                     _currentDressTagList.DressList.RemoveNewTag(dressData);

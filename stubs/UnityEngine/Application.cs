@@ -5,8 +5,27 @@ using System.IO;
 
 namespace UnityEngine
 {
+    public enum LogType
+    {
+        Error,
+        Assert,
+        Warning,
+        Log,
+        Exception,
+    }
+
     public static class Application
     {
+        public delegate void LogCallback(string condition, string stackTrace, LogType type);
+
+        /// <summary>Raised for every line logged, as Unity does.</summary>
+        public static event LogCallback logMessageReceived;
+
+        internal static void OnLog(string condition, string stackTrace, LogType type)
+        {
+            logMessageReceived?.Invoke(condition, stackTrace, type);
+        }
+
         internal static string s_PersistentDataPath = Path.GetFullPath("data");
 
         public static string persistentDataPath

@@ -6,16 +6,16 @@ namespace UnityEngine
 {
     internal static class Asset
     {
-        /// <summary>A blank asset of the type (a placeholder prefab for a GameObject or an untyped load).</summary>
-        internal static Object Blank(Type type, string name, string bundleDir)
+        /// <summary>
+        /// A blank asset of the type; for a GameObject or an untyped load, the prefab of the file
+        /// "filePath.prefab" where there is one, else a placeholder prefab.
+        /// </summary>
+        internal static Object Blank(Type type, string name, string bundleDir, string filePath = null)
         {
-            if (type == typeof(GameObject) || type == typeof(Object))
+            if (type == typeof(GameObject) || type == typeof(Object) || typeof(Component).IsAssignableFrom(type))
             {
-                return Placeholder.Prefab(name, bundleDir);
-            }
-            if (typeof(Component).IsAssignableFrom(type))
-            {
-                return Placeholder.Prefab(name, bundleDir).GetComponent(type);
+                GameObject go = Prefab.Load(filePath, name, bundleDir) ?? Placeholder.Make(name, bundleDir);
+                return typeof(Component).IsAssignableFrom(type) ? (Object)go.GetComponent(type) : go;
             }
             if (type.IsAbstract || !typeof(Object).IsAssignableFrom(type))
             {
@@ -226,6 +226,13 @@ namespace UnityEngine
         public void SetVector(string name, Vector4 value)
         {
             m_Values[name] = value;
+        }
+    }
+
+    public static class Graphics
+    {
+        public static void Blit(Texture source, RenderTexture dest, Material mat)
+        {
         }
     }
 

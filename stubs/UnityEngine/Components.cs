@@ -81,6 +81,27 @@ namespace UnityEngine
     {
     }
 
+    public class ParticleSystem : Component
+    {
+        public struct MainModule
+        {
+            public float duration
+            {
+                get { return 1f; }
+            }
+
+            public float startDelayMultiplier
+            {
+                get { return 0f; }
+            }
+        }
+
+        public MainModule main
+        {
+            get { return new MainModule(); }
+        }
+    }
+
     public static class RectTransformUtility
     {
         public static bool RectangleContainsScreenPoint(RectTransform rect, Vector2 screenPoint)

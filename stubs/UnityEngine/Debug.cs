@@ -8,35 +8,35 @@ namespace UnityEngine
     {
         public static void Log(object message)
         {
-            Write("Log", message);
+            Write(LogType.Log, message, "");
         }
 
         public static void LogWarning(object message)
         {
-            Write("Warning", message);
+            Write(LogType.Warning, message, "");
         }
 
         public static void LogError(object message)
         {
-            Write("Error", message);
+            Write(LogType.Error, message, "");
         }
 
         public static void LogFormat(string format, params object[] args)
         {
-            Write("Log", string.Format(format, args));
+            Write(LogType.Log, string.Format(format, args), "");
         }
 
         public static void LogException(Exception exception)
         {
             string stack = (exception.StackTrace ?? "").Replace(Environment.NewLine, " |").Replace("\n", " |");
-            Write("Exception", exception.GetType().Name + ": " + exception.Message + " |" + stack);
+            Write(LogType.Exception, exception.GetType().Name + ": " + exception.Message, stack);
         }
 
-        private static void Write(string type, object message)
+        private static void Write(LogType type, object message, string stack)
         {
             string text = (message == null ? "Null" : message.ToString()).Replace("\r", "").Replace("\n", " ");
-            Console.Error.WriteLine("[" + type + "] " + text);
-            EngineHost.OnLog(type, text);
+            Console.Error.WriteLine("[" + type + "] " + text + (stack.Length > 0 ? " |" + stack : ""));
+            Application.OnLog(text, stack, type);
         }
     }
 }

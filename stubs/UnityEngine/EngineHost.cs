@@ -9,9 +9,6 @@ namespace UnityEngine
 {
     public static class EngineHost
     {
-        /// <summary>Every line logged (type, text).</summary>
-        public static event Action<string, string> LogReceived;
-
         public static bool QuitRequested { get; private set; }
 
         public static IReadOnlyList<GameObject> Roots
@@ -23,6 +20,7 @@ namespace UnityEngine
         public static void Reset(string persistentDataPath)
         {
             Engine.Reset();
+            AndroidDevice.Reset();
             PlayerPrefs.Unload();
             Application.s_PersistentDataPath = Path.GetFullPath(persistentDataPath);
             Input.s_Held.Clear();
@@ -33,6 +31,7 @@ namespace UnityEngine
 
         public static void Frame()
         {
+            AndroidDevice.Deliver();
             Engine.Frame();
             Input.EndFrame();
         }
@@ -177,11 +176,6 @@ namespace UnityEngine
                 current = next;
             }
             return current;
-        }
-
-        internal static void OnLog(string type, string text)
-        {
-            LogReceived?.Invoke(type, text);
         }
     }
 }

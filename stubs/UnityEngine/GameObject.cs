@@ -87,6 +87,13 @@ namespace UnityEngine
             Engine.RefreshState(this);
         }
 
+        /// <summary>The active object at a path of names from a root of the scene.</summary>
+        public static GameObject Find(string name)
+        {
+            GameObject go = EngineHost.Find(name);
+            return go != null && go.activeInHierarchy ? go : null;
+        }
+
         public bool CompareTag(string tag)
         {
             return this.tag == tag;

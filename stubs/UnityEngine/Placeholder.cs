@@ -14,26 +14,27 @@ namespace UnityEngine
     internal static class Placeholder
     {
         private const int MaxDepth = 3;
-        private static readonly Dictionary<string, Type> s_Behaviours = new Dictionary<string, Type>();
+        private static readonly Dictionary<string, Type> s_Types = new Dictionary<string, Type>();
 
-        internal static GameObject Prefab(string name, string bundleDir)
+        internal static GameObject Make(string name, string bundleDir)
         {
             var go = new GameObject(name, typeof(RectTransform), false);
             go.m_IsAsset = true;
             go.m_Placeholder = true;
             go.m_AssetPath = bundleDir == null ? null : Path.Combine(bundleDir, name);
-            Type type = BehaviourNamed(name);
-            if (type != null)
+            Type type = TypeNamed(name);
+            if (type != null && typeof(MonoBehaviour).IsAssignableFrom(type))
             {
                 go.AddComponent(type);
             }
             return go;
         }
 
-        private static Type BehaviourNamed(string name)
+        /// <summary>The component class of that name, or null.</summary>
+        internal static Type TypeNamed(string name)
         {
             Type found;
-            if (s_Behaviours.TryGetValue(name, out found))
+            if (s_Types.TryGetValue(name, out found))
             {
                 return found;
             }
@@ -50,13 +51,13 @@ namespace UnityEngine
                 }
                 foreach (Type t in types)
                 {
-                    if (t != null && t.Name == name && typeof(MonoBehaviour).IsAssignableFrom(t) && !t.IsAbstract)
+                    if (t != null && t.Name == name && typeof(Component).IsAssignableFrom(t) && !t.IsAbstract)
                     {
                         found = t;
                     }
                 }
             }
-            s_Behaviours[name] = found;
+            s_Types[name] = found;
             return found;
         }
 
@@ -112,7 +113,7 @@ namespace UnityEngine
                 {
                     return null;
                 }
-                GameObject child = Child(go, name);
+                GameObject child = ExistingChild(go, name) ?? Prefab.LoadNested(type, go, name) ?? MakeChild(go, name);
                 return child.GetExistingComponent(type) ?? child.AddComponent(type);
             }
             if (type == typeof(TextAsset))
@@ -141,6 +142,11 @@ namespace UnityEngine
 
         private static GameObject Child(GameObject go, string name)
         {
+            return ExistingChild(go, name) ?? MakeChild(go, name);
+        }
+
+        private static GameObject ExistingChild(GameObject go, string name)
+        {
             foreach (Transform child in go.transform.m_Children)
             {
                 if (child.name == name)
@@ -148,7 +154,7 @@ namespace UnityEngine
                     return child.gameObject;
                 }
             }
-            return MakeChild(go, name);
+            return null;
         }
     }
 }

@@ -74,7 +74,7 @@ namespace UnityEngine
             {
                 return TextAsset.FromFirstFile(Path.Combine(Root, path), s_TextExtensions);
             }
-            return Asset.Blank(type, Path.GetFileName(path), null);
+            return Asset.Blank(type, Path.GetFileName(path), null, Path.Combine(Root, path));
         }
 
         public static void UnloadAsset(Object assetToUnload)
@@ -112,7 +112,7 @@ namespace UnityEngine
             {
                 return TextAsset.FromFirstFile(dir == null ? null : Path.Combine(dir, name), s_TextExtensions);
             }
-            return Asset.Blank(type, name, dir);
+            return Asset.Blank(type, name, dir, dir == null ? null : Path.Combine(dir, name));
         }
 
         public T LoadAsset<T>(string name) where T : Object

@@ -17,17 +17,17 @@ public abstract class EngineTest : IDisposable
     protected EngineTest()
     {
         EngineHost.Reset(DataDir);
-        EngineHost.LogReceived += OnLog;
+        Application.logMessageReceived += OnLog;
     }
 
-    private void OnLog(string type, string text)
+    private void OnLog(string text, string stack, LogType type)
     {
         Log.Add(text);
     }
 
     public virtual void Dispose()
     {
-        EngineHost.LogReceived -= OnLog;
+        Application.logMessageReceived -= OnLog;
         EngineHost.Reset(DataDir);
         if (Directory.Exists(DataDir))
         {

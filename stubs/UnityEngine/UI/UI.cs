@@ -19,6 +19,7 @@ namespace UnityEngine.UI
         public virtual Color color { get; set; } = Color.white;
         public virtual Material material { get; set; }
         public virtual bool raycastTarget { get; set; } = true;
+        protected bool useLegacyMeshGeneration { get; set; } = true;
 
         public virtual Texture mainTexture
         {

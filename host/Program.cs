@@ -1,0 +1,171 @@
+// The example host: does the engine's part for the game. It makes the first scene's boot object (Client, or
+// another MonoBehaviour with --scene), runs frames, and takes commands from a script file or standard input:
+// frames N | wait SECONDS | click PATH | type PATH TEXT | drag PATH DX DY | key NAME | back | native METHOD ARG |
+// pause | resume | dump | quit.
+using System;
+using System.IO;
+using System.Linq;
+using System.Text;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+using UnityFramework;
+
+public static class Program
+{
+    public static int Main(string[] args)
+    {
+        string data = "data", script = null, scene = null;
+        Client.ClientMode mode = Client.ClientMode.Release;
+        for (int i = 0; i < args.Length; i++)
+        {
+            switch (args[i])
+            {
+                case "--data": data = args[++i]; break;
+                case "--mode": mode = Enum.Parse<Client.ClientMode>(args[++i]); break;
+                case "--scene": scene = args[++i]; break;
+                default: script = args[i]; break;
+            }
+        }
+        EngineHost.Reset(data);
+        var boot = new GameObject(scene ?? "Client");
+        boot.SetActive(false);
+        if (scene == null)
+        {
+            Client client = boot.AddComponent<Client>();
+            client.mode = mode;
+            client.serverEnv = Client.ServerEnv.External;
+        }
+        else
+        {
+            boot.AddComponent(typeof(Client).Assembly.GetTypes().First(t => t.Name == scene));
+        }
+        boot.SetActive(true);
+        TextReader input = script == null ? Console.In : new StreamReader(script);
+        string line;
+        while (!EngineHost.QuitRequested && (line = input.ReadLine()) != null)
+        {
+            line = line.Trim();
+            if (line.Length == 0 || line.StartsWith("#"))
+            {
+                continue;
+            }
+            Console.WriteLine("> " + line);
+            try
+            {
+                Run(line);
+            }
+            catch (Exception e)
+            {
+                Console.WriteLine("! " + e.Message);
+            }
+        }
+        EngineHost.Quit();
+        return 0;
+    }
+
+    /// <summary>Runs one command, as a player (or the device) would act.</summary>
+    public static void Run(string line)
+    {
+        string[] c = line.Split(' ', 3);
+        switch (c[0])
+        {
+            case "frames": EngineHost.Frames(int.Parse(c[1])); break;
+            case "wait": EngineHost.Wait(float.Parse(c[1])); break;
+            case "click": Click(Find(c[1])); break;
+            case "type": Type(Find(c[1]), c.Length > 2 ? c[2] : ""); break;
+            case "drag": Drag(Find(c[1]), c[2]); break;
+            case "key": EngineHost.PressKey(Enum.Parse<KeyCode>(c[1])); break;
+            case "back": EngineHost.PressKey(KeyCode.Escape); break;
+            case "native": EngineHost.UnitySendMessage(DeviceEventHandle.Instance.name, c[1], c.Length > 2 ? c[2] : ""); EngineHost.Frame(); break;
+            case "pause": EngineHost.Pause(true); EngineHost.Frame(); break;
+            case "resume": EngineHost.Pause(false); EngineHost.Frame(); break;
+            case "dump": Dump(EngineHost.Find("UIRoot").transform, 0); break;
+            case "quit": EngineHost.Quit(); break;
+            default: throw new ArgumentException("unknown command " + c[0]);
+        }
+    }
+
+    private static GameObject Find(string path)
+    {
+        GameObject go = EngineHost.Find(path);
+        if (go == null || !go.activeInHierarchy)
+        {
+            throw new ArgumentException("no active object at " + path);
+        }
+        return go;
+    }
+
+    private static PointerEventData Pointer(GameObject go)
+    {
+        Vector2 position = go.transform.position;
+        return new PointerEventData { position = position, pressPosition = position };
+    }
+
+    private static void Click(GameObject go)
+    {
+        PointerEventData e = Pointer(go);
+        foreach (IPointerDownHandler h in go.GetComponents<IPointerDownHandler>()) h.OnPointerDown(e);
+        foreach (IPointerUpHandler h in go.GetComponents<IPointerUpHandler>()) h.OnPointerUp(e);
+        foreach (IPointerClickHandler h in go.GetComponents<IPointerClickHandler>()) h.OnPointerClick(e);
+        Button button = go.GetComponents<Button>().FirstOrDefault();
+        Toggle toggle = go.GetComponents<Toggle>().FirstOrDefault();
+        if (button != null && button.interactable)
+        {
+            button.onClick.Invoke();
+        }
+        else if (toggle != null && toggle.interactable)
+        {
+            toggle.isOn = toggle.group == null || !toggle.isOn ? !toggle.isOn : true;
+        }
+        EngineHost.Frame();
+    }
+
+    private static void Type(GameObject go, string text)
+    {
+        InputField field = go.GetComponents<InputField>().First();
+        field.OnSelect(new BaseEventData());
+        field.text = text;
+        field.onEndEdit.Invoke(text);
+        EngineHost.Frame();
+    }
+
+    /// <summary>Drags from the object's position by (DX, DY) in five steps, as events and as the pointer.</summary>
+    private static void Drag(GameObject go, string delta)
+    {
+        string[] d = delta.Split(' ');
+        Vector2 start = go.transform.position, step = new Vector2(float.Parse(d[0]), float.Parse(d[1])) / 5;
+        var e = new PointerEventData { position = start, pressPosition = start };
+        foreach (IPointerDownHandler h in go.GetComponents<IPointerDownHandler>()) h.OnPointerDown(e);
+        foreach (IBeginDragHandler h in go.GetComponents<IBeginDragHandler>()) h.OnBeginDrag(e);
+        EngineHost.Pointer(start, TouchPhase.Began);
+        for (int i = 1; i <= 5; i++)
+        {
+            e.delta = step;
+            e.position = start + step * i;
+            foreach (IDragHandler h in go.GetComponents<IDragHandler>()) h.OnDrag(e);
+            EngineHost.Pointer(e.position, TouchPhase.Moved);
+        }
+        foreach (IEndDragHandler h in go.GetComponents<IEndDragHandler>()) h.OnEndDrag(e);
+        foreach (IPointerUpHandler h in go.GetComponents<IPointerUpHandler>()) h.OnPointerUp(e);
+        EngineHost.Pointer(e.position, TouchPhase.Ended);
+    }
+
+    /// <summary>One line per active object under the UI root, indented by depth, with its text.</summary>
+    private static void Dump(Transform t, int depth)
+    {
+        if (!t.gameObject.activeInHierarchy)
+        {
+            return;
+        }
+        var line = new StringBuilder(new string(' ', depth * 2)).Append(t.name);
+        foreach (Text text in t.GetComponents<Text>()) line.Append(" \"").Append(text.text.Replace("\n", "\\n")).Append('"');
+        foreach (InputField field in t.GetComponents<InputField>()) line.Append(" [").Append(field.text).Append(']');
+        foreach (Toggle toggle in t.GetComponents<Toggle>()) line.Append(toggle.isOn ? " (on)" : " (off)");
+        Console.WriteLine(line);
+        foreach (Transform child in t)
+        {
+            Dump(child, depth + 1);
+        }
+    }
+}

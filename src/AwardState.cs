@@ -1,0 +1,9 @@
+/// <summary>
+/// Claim state of a level reward.
+/// </summary>
+public enum AwardState
+{
+    NoCanGet,
+    WaitGet,
+    HavedGet,
+}

@@ -1,0 +1,6 @@
+/// <summary>
+/// Kind of component a Lua injection binds.
+/// </summary>
+public enum ComponentType
+{
+}

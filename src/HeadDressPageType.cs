@@ -1,0 +1,9 @@
+/// <summary>
+/// Tab of the head dress screen.
+/// </summary>
+public enum HeadDressPageType
+{
+    DefaultHead,
+    MyHeadDress,
+    HeadDressStore,
+}

@@ -1,0 +1,8 @@
+/// <summary>
+/// Document shown by the privacy screen.
+/// </summary>
+public enum PrivacyType
+{
+    Privacy,
+    UseAgreement,
+}

@@ -1,0 +1,9 @@
+/// <summary>
+/// State of sending feedback.
+/// </summary>
+public enum SendState
+{
+    None,
+    Success,
+    Failed,
+}

@@ -1,0 +1,7 @@
+/// <summary>
+/// Layout of the tip window.
+/// </summary>
+public enum TipWindowType
+{
+    Normal,
+}

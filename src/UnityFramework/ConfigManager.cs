@@ -1,0 +1,70 @@
+using System;
+using System.Collections;
+using UnityEngine;
+
+namespace UnityFramework
+{
+    /// <summary>
+    /// The client's settings, from the settings file Resources/ClientConfig (JSON): the server URLs for each
+    /// server environment, the channel, the version and the height the screens were built for.
+    /// </summary>
+    public class ConfigManager
+    {
+        private static ConfigManager _instance;
+
+        public static ConfigManager Instance
+        {
+            get
+            {
+                if (_instance == null)
+                {
+                    _instance = new ConfigManager();
+                }
+                return _instance;
+            }
+        }
+
+        private readonly Hashtable _settings;
+
+        private ConfigManager()
+        {
+            TextAsset file = Resources.Load<TextAsset>("ClientConfig");
+            _settings = (file == null ? null : MiniJSON.jsonDecode(file.text) as Hashtable) ?? new Hashtable();
+        }
+
+        public string HttpURLHead
+        {
+            get { return _settings["HttpURLHead"] as string; }
+        }
+
+        public string HttpURLHead_Test_Internal
+        {
+            get { return _settings["HttpURLHead_Test_Internal"] as string; }
+        }
+
+        public string HttpURLHead_Test_External
+        {
+            get { return _settings["HttpURLHead_Test_External"] as string; }
+        }
+
+        public string Channel
+        {
+            get { return _settings["Channel"] as string; }
+        }
+
+        public string Version
+        {
+            get { return _settings["Version"] as string; }
+        }
+
+        public float BuildHeight
+        {
+            get { return Convert.ToSingle(_settings["BuildHeight"]); }
+        }
+
+        public IEnumerator Init()
+        {
+            yield break;
+        }
+    }
+}

@@ -1,0 +1,13 @@
+namespace UnityFramework
+{
+    /// <summary>
+    /// Kind of HTTP request an HttpHandle makes.
+    /// </summary>
+    public enum EHTTPACTIONHANDLETYPE
+    {
+        Get,
+        Post,
+        File,
+        FILEFILLER,
+    }
+}

@@ -1,0 +1,11 @@
+namespace UnityFramework
+{
+    /// <summary>
+    /// Kind of content to share.
+    /// </summary>
+    public enum EShareType
+    {
+        WebPage,
+        Image,
+    }
+}

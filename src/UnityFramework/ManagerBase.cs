@@ -1,0 +1,11 @@
+using UnityEngine;
+
+namespace UnityFramework
+{
+    /// <summary>
+    /// Base of the game's manager components.
+    /// </summary>
+    public abstract class ManagerBase : MonoBehaviour
+    {
+    }
+}

@@ -1,0 +1,77 @@
+using System.Collections;
+using UnityEngine;
+
+namespace UnityFramework
+{
+    /// <summary>
+    /// Base of the game's screens, made, opened and closed by UIManager: OnCreate when it is made (loaded);
+    /// GetIntentHandle, OnVisible and OnResume each time it is opened; OnPause and OnResume when another screen
+    /// covers and uncovers it; OnStop, then its disappear animation, then OnDestroy when closed. Input is let
+    /// through (_handelAble) once it has appeared.
+    /// </summary>
+    public class UIBase : MonoBehaviour
+    {
+        protected bool _handelAble;
+        protected Coroutine _apperaAnima;
+
+        public EUITYPE UIType { get; internal set; }
+
+        public virtual void OnCreate()
+        {
+        }
+
+        public virtual void OnVisible()
+        {
+        }
+
+        public virtual void OnResume()
+        {
+        }
+
+        public virtual void OnPause()
+        {
+        }
+
+        public virtual void OnStop()
+        {
+        }
+
+        public virtual void OnDestroy()
+        {
+        }
+
+        public virtual void OnBackPressed()
+        {
+        }
+
+        protected virtual void GetIntentHandle(UIIntent intent)
+        {
+        }
+
+        protected virtual IEnumerator AppearAnimation()
+        {
+            yield break;
+        }
+
+        public virtual void DisappearAnimation(Callback finish)
+        {
+            finish?.Invoke();
+        }
+
+        internal void Open(UIIntent intent)
+        {
+            _handelAble = false;
+            GetIntentHandle(intent);
+            OnVisible();
+            OnResume();
+            _apperaAnima = StartCoroutine(Appear());
+        }
+
+        private IEnumerator Appear()
+        {
+            yield return AppearAnimation();
+            _apperaAnima = null;
+            _handelAble = true;
+        }
+    }
+}

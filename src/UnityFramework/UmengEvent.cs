@@ -1,0 +1,51 @@
+namespace UnityFramework
+{
+    /// <summary>
+    /// Analytics events sent through UmengHandle.
+    /// </summary>
+    public enum UmengEvent
+    {
+        Login_enter,
+        Login_out,
+        buy_enter,
+        coupon_enter,
+        coupon_refresh,
+        exercise,
+        exercise_game_button,
+        exercise_game_enter,
+        exercise_return,
+        guest,
+        guest_enter,
+        guest_login,
+        head_button,
+        head_enter,
+        head_page,
+        head_return,
+        home,
+        home_enter,
+        mission_button,
+        mission_enter,
+        mission_out,
+        pay,
+        pay_way,
+        pay_yes,
+        prize_enter,
+        prize_lingqu,
+        prize_return,
+        prize_shuoming,
+        share_study,
+        share_we,
+        teach,
+        teach_return,
+        video_button,
+        window_buy,
+        window_daoqi,
+        world,
+        world_city_enter,
+        world_diy,
+        world_diy_button,
+        world_diy_page,
+        world_return,
+        world_unlock,
+    }
+}

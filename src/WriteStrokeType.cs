@@ -1,0 +1,9 @@
+/// <summary>
+/// Shape of a handwriting stroke.
+/// </summary>
+public enum WriteStrokeType
+{
+    Bezier,
+    Line,
+    Dot,
+}
