@@ -324,10 +324,6 @@ public class ActivityManager
         }
     }
 
-    /// <summary>
-    /// A non-empty cancelBtn writes to the same ok keys, so the ok button then shows the cancel
-    /// text and runs cancelCallback.
-    /// </summary>
     private void ShowTipWindow(string content, string okBtn, Callback okCallback, string cancelBtn, Callback cancelCallback, Callback closeCallback)
     {
         UIIntent intent = new UIIntent(EUITYPE.TipWindow);
@@ -337,8 +333,8 @@ public class ActivityManager
         intent.PutExtra("btnOkCallback", okCallback);
         if (!string.IsNullOrEmpty(cancelBtn))
         {
-            intent.PutExtra("btnOkName", cancelBtn);
-            intent.PutExtra("btnOkCallback", cancelCallback);
+            intent.PutExtra("btnCancelName", cancelBtn);
+            intent.PutExtra("btnCancelCallback", cancelCallback);
         }
         if (closeCallback != null)
         {

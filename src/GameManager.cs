@@ -606,6 +606,7 @@ public class GameManager : ManagerBase,ISingleton
     /// <param name="process"></param>
     private void SetLoadProcess(float process)
     {
+        (UIManager.Instance.GetLoadedUI(EUITYPE.UpdateRes) as UIUpdateRes).SetProgress(process);
     }
 
     private void TryCloseUI(EUITYPE type)

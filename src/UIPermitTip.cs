@@ -161,11 +161,9 @@ public class UIPermitTip : UIBase
         permissionDataList[i].isget = false;
         // A permission still missing restarts the whole request run.
         coroutine = StartCoroutine(IE_OpenPermit());
-        break;
+        return;
       }
     }
-    // Runs even when a restart began above; HandleResult then closes this window and stops that
-    // new run.
     HandleResult(true);
   }
 

@@ -136,7 +136,7 @@ public class UIUpdateRes : UIBase
     }
 
     //设定当前进度（若有切场景等情况，理应放在外边）
-    private void SetProgress(float val)//设定进度
+    public void SetProgress(float val)//设定进度
     {
         //进度显示
         if (!this.Progress.gameObject.activeSelf)

@@ -1,8 +1,8 @@
 namespace UnityFramework
 {
     /// <summary>
-    /// What the game knows of the device: its network state (asked from the device; a change is broadcast as
-    /// key 1024 with the last and the current state) and its model, brand and system version.
+    /// What the game knows of the device: its network state (asked from the device; a change is toasted and
+    /// broadcast as key 1024 with the last and the current state) and its model, brand and system version.
     /// </summary>
     public class DeviceManager : MonoSingleton<DeviceManager>
     {
@@ -45,6 +45,7 @@ namespace UnityFramework
             _networkState = current;
             if (current != last)
             {
+                CmdNetStageWarring.NetworkStageChangedToast(last, current);
                 BroadcastManager.Broadcast<ENETWORKTYPE, ENETWORKTYPE>(ConstDefine.OnMonitorNetworkChanged, last, current);
             }
             return current;

@@ -1,0 +1,218 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Text.RegularExpressions;
+using UnityEngine;
+using UnityFramework;
+using Xunit;
+
+/// <summary>
+/// The boot's branches and the background services: hot update, downloads, permissions, device check, apk
+/// update, start and home ads, activities, network, shared screens, analytics, TV remote.
+/// </summary>
+public class BootServiceTests : GameTest
+{
+    private const string Tip = "UIRoot/UITipWindow/Normal/";
+    private readonly List<string> _served = new List<string>();
+
+    public override void Dispose()
+    {
+        base.Dispose();
+        _served.ForEach(File.Delete);
+    }
+
+    private string Hot(string path)
+    {
+        return Path.Combine(DataDir, "Android", path);
+    }
+
+    private static int Count(string line)
+    {
+        return AndroidDevice.Lines.FindAll(l => l.StartsWith(line)).Count;
+    }
+
+    [Fact]
+    public void FirstStartCopiesThePackagedFilesWithItsProgress()
+    {
+        Boot(2);
+
+        Assert.Equal(" 37%", TextAt("UIRoot/UIUpdateRes/Percent"));
+        Assert.Equal("games/g1\n", File.ReadAllText(Hot("games/g1")));
+        Assert.False(File.Exists(Hot("games/g3")));
+        Assert.Contains("\"g102\"", File.ReadAllText(Hot("ResourceHotUpdateInfo.txt")));
+    }
+
+    [Fact]
+    public void ALaterStartReplacesChangedFilesDeletesGoneOnesAndKeepsTheRest()
+    {
+        string package = File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "StreamingAssets", "Android", "ResourceHotUpdateInfo.txt"));
+        string older = package.Replace("50093B3E882456D189815F2E4245D38A", "0000")
+            .Replace("\"ItemInfo\": [", "\"ItemInfo\": [{\"FolderPath\":\"/games\",\"FileName\":\"g9\",\"FileType\":0,\"MD5\":\"9\",\"HotRes\":false,\"VersionCode\":1},");
+        Directory.CreateDirectory(Hot("games"));
+        File.WriteAllText(Hot("ResourceHotUpdateInfo.txt"), older);
+        File.WriteAllText(Hot("games/g1"), "old");
+        File.WriteAllText(Hot("games/g2"), "kept");
+        File.WriteAllText(Hot("games/g9"), "gone");
+
+        Boot(2);
+
+        Assert.Equal("games/g1\n", File.ReadAllText(Hot("games/g1")));
+        Assert.Equal("kept", File.ReadAllText(Hot("games/g2")));
+        Assert.False(File.Exists(Hot("games/g9")));
+        Assert.DoesNotContain("g9", File.ReadAllText(Hot("ResourceHotUpdateInfo.txt")));
+    }
+
+    /// <summary>Serves the bundle (where the server has none) and starts its download as the game's loaders do;
+    /// a failure (key 1020) stops it, as it stops them.</summary>
+    private List<string> Download(string bundle, string served)
+    {
+        string file = Path.Combine(Server.ResDir, "android/1/Android/" + bundle + ".ab");
+        if (!File.Exists(file))
+        {
+            Directory.CreateDirectory(Path.GetDirectoryName(file));
+            File.WriteAllText(file, served);
+            _served.Add(file);
+        }
+        var failures = new List<string>();
+        Coroutine download = CoroutineManager.Instance.StartCoroutine(ResourcesHotUpdateManager.Instance.IE_CheckAndDownloadRes(new[] { bundle }));
+        Callback failed = null;
+        failed = () =>
+        {
+            failures.Add(bundle);
+            BroadcastManager.RemoveListener(1020, failed);
+            CoroutineManager.Instance.StopCoroutine(download);
+        };
+        BroadcastManager.AddListener(1020, failed);
+        return failures;
+    }
+
+    [Fact]
+    public void AMissingHotBundleIsDownloadedFromTheServerAndChecked()
+    {
+        BootToMainMenu();
+        List<string> failures = Download("games/g3", "games/g3\n");
+        Do("wait 2");
+
+        Assert.Equal("games/g3\n", File.ReadAllText(Hot("games/g3")));
+        Assert.Empty(failures);
+    }
+
+    [Fact]
+    public void OnMobileDataTheDownloadAsksFirst()
+    {
+        BootToMainMenu();
+        Do("device network 1", "click UIRoot/UITipAd/CloseAdBtn");
+        List<string> failures = Download("games/g3", "games/g3\n");
+        Do("wait 1");
+        Assert.Equal("您正在使用运营商网络\n是否继续使用？", TextAt(Tip + "TxtContent"));
+        Do("click " + Tip + "BtnOK", "wait 2");
+
+        Assert.True(File.Exists(Hot("games/g3")));
+        Assert.Empty(failures);
+        Assert.False(Shown("UIRoot/UITipWindow"));
+    }
+
+    [Fact]
+    public void WithMobileDownloadsAllowedTheDownloadDoesNotAsk()
+    {
+        BootToMainMenu();
+        ProxyPlayer.Instance.OperationNetSwitch = true;
+        Do("device network 1", "click UIRoot/UITipAd/CloseAdBtn");
+        Download("games/g3", "games/g3\n");
+        Do("wait 2");
+
+        Assert.False(Shown("UIRoot/UITipWindow"));
+        Assert.True(File.Exists(Hot("games/g3")));
+    }
+
+    [Fact]
+    public void ACancelledDownloadIsReportedToItsLoader()
+    {
+        BootToMainMenu();
+        Do("device network 1", "click UIRoot/UITipAd/CloseAdBtn");
+        List<string> failures = Download("games/g3", "games/g3\n");
+        Do("wait 1", "click " + Tip + "BtnCancel");
+
+        Assert.Single(failures);
+        Assert.False(Shown("UIRoot/UITipWindow"));
+    }
+
+    [Fact]
+    public void WithoutNetworkTheDownloadFailsWithItsTip()
+    {
+        BootToMainMenu();
+        Do("click UIRoot/UITipAd/CloseAdBtn", "device network 0");
+        List<string> failures = Download("games/g3", "games/g3\n");
+        Do("wait 1");
+
+        Assert.Single(failures);
+        Assert.Equal("网络连接不通畅\r\n请退出重试", TextAt(Tip + "TxtContent"));
+        Do("click " + Tip + "BtnOK");
+        Assert.False(Shown("UIRoot/UITipWindow"));
+        Assert.False(File.Exists(Hot("games/g3")));
+    }
+
+    [Fact]
+    public void ADownloadWithTheWrongMD5IsNotKept()
+    {
+        BootToMainMenu();
+        List<string> failures = Download("mathworld/city3", "not city3");
+        Do("wait 3");
+
+        Assert.False(File.Exists(Hot("mathworld/city3")));
+        Assert.Empty(failures);
+        Assert.Contains(Log, l => l.StartsWith("LoadMD5:") && l.EndsWith("<->PackageMD5:ECC84FA83FA11C13282D0BDDD2A0C8A8"));
+    }
+
+    [Fact]
+    public void RefusedPermissionsAreAskedAgainFromTheFailTipAndTheStartGoesOn()
+    {
+        AndroidDevice.RefusePermissionsOnce = true;
+        Boot(2);
+        Do("click UIRoot/UIPrivacy/AgreeBtn", "wait 1", "click UIRoot/UIPermitTip/open_btn", "wait 1");
+        Assert.Equal("猫小帅数学需要您授权电话权限，未授权将无法正常使用猫小帅数学", TextAt("UIRoot/UIPermitFailTip/tip_txt"));
+        Do("click UIRoot/UIPermitFailTip/ok_btn", "wait 1");
+
+        Assert.Equal(new[] { "[Android] RequestPermission android.permission.READ_PHONE_STATE: refused",
+            "[Android] RequestPermission android.permission.READ_PHONE_STATE: granted" }, AndroidDevice.Lines.FindAll(l => l.Contains("Permission")));
+        Assert.True(Shown("UIRoot/UIStartAd"));
+    }
+
+    [Fact]
+    public void ADeclinedPermissionIsAskedForAgainBeforeTheStartGoesOn()
+    {
+        AndroidDevice.RefusePermissionsOnce = true;
+        Boot(2);
+        Do("click UIRoot/UIPrivacy/AgreeBtn", "wait 1", "click UIRoot/UIPermitTip/open_btn", "wait 1", "click UIRoot/UIPermitFailTip/close_btn", "wait 1");
+
+        Assert.Equal(2, Count("[Android] RequestPermission"));
+        Assert.True(PermissionManager.Instance.IsAllPermissionAccess());
+        Assert.True(Shown("UIRoot/UIStartAd"));
+    }
+
+    [Theory]
+    [InlineData("debugger", Client.ClientMode.Release, "您的设备开启了调试模式，暂无法使用app，请关闭“调试模式”后重启app", true)]
+    [InlineData("rooted", Client.ClientMode.Release, "您的设备已开启root权限\n为了能正常使用，建议您\n关闭root权限", false)]
+    public void TheDeviceCheckStopsADebuggedReleaseAndWarnsARootedDevice(string device, Client.ClientMode mode, string tip, bool quits)
+    {
+        Do("device " + device);
+        Boot(2, mode);
+        Do("click UIRoot/UIPrivacy/AgreeBtn", "wait 1");
+        Assert.Equal(tip, TextAt(Tip + "TxtContent"));
+        Do("click " + Tip + "BtnOK", "wait 1");
+
+        Assert.Equal(quits, EngineHost.QuitRequested);
+        Assert.Equal(quits ? 1 : 0, Count("[Android] FinishApplication"));
+        Assert.Equal(!quits, Shown("UIRoot/UIStartAd"));
+    }
+
+    [Fact]
+    public void ADebuggerInDevelopModeIsLetThrough()
+    {
+        Do("device debugger");
+        Boot(2, Client.ClientMode.Develop);
+        Do("click UIRoot/UIPrivacy/AgreeBtn", "wait 1");
+
+        Assert.True(Shown("UIRoot/UIStartAd"));
+    }
+}
