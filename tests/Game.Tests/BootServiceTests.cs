@@ -215,4 +215,178 @@ public class BootServiceTests : GameTest
 
         Assert.True(Shown("UIRoot/UIStartAd"));
     }
+
+    private const string Apk = "UIRoot/UIDownloadApk/";
+
+    [Fact]
+    public void ANewerOptionalVersionOpensItsDownloadPageAndTheStartGoesOnAfterIt()
+    {
+        Server.SetApkVersion("1.1.0", false);
+        Boot(2);
+        Do("click UIRoot/UIPrivacy/AgreeBtn", "wait 1");
+        Assert.Equal("发现新版本", TextAt(Apk + "_titleText"));
+        Do("click " + Apk + "_okBtn", "native WebViewClosed", "wait 1");
+
+        Assert.Contains("[Android] ShowWebView http://127.0.0.1:" + Server.Port + "/res/apk/game.apk 新版本更新 0", AndroidDevice.Lines);
+        Assert.True(Shown("UIRoot/UIStartAd"));
+    }
+
+    [Fact]
+    public void AForcedUpdateHoldsTheStartAndOffersOnlyToQuit()
+    {
+        Server.SetApkVersion("1.1.0", true);
+        Boot(2);
+        Do("click UIRoot/UIPrivacy/AgreeBtn", "wait 1", "click " + Apk + "_okBtn");
+        Do("native PlatformCallback {\"msg_type\":\"download_app\"}", "native WebViewClosed", "wait 6");
+        Assert.True(Shown(Apk + "_waitObj"));
+        Assert.False(Shown("UIRoot/UIStartAd"));
+        Do("click " + Apk + "_cancelBtn");
+
+        Assert.Equal("退出应用", TextAt(Apk + "_cancelBtnText"));
+        Assert.True(EngineHost.QuitRequested);
+    }
+
+    [Theory]
+    [InlineData("1.0", 0, Client.ClientMode.Release)]
+    [InlineData("0.9.9", 0, Client.ClientMode.Release)]
+    [InlineData("1.0.0.1", 0, Client.ClientMode.Release)]
+    [InlineData("1.1.0", 3, Client.ClientMode.Release)]
+    [InlineData("1.1.0", 0, Client.ClientMode.Develop)]
+    public void TheUpdateIsAskedOnlyForANewerVersionAtMostThriceADayAndNotInDevelop(string version, int shownToday, Client.ClientMode mode)
+    {
+        PlayerPrefs.SetInt("showDownLoadTimesKey" + DateTime.Now.ToShortDateString(), shownToday);
+        Server.SetApkVersion(version, false);
+        Boot(2, mode);
+        Do("click UIRoot/UIPrivacy/AgreeBtn", "wait 1");
+
+        Assert.Equal(version == "1.0.0.1", Shown("UIRoot/UIDownloadApk"));
+    }
+
+    [Fact]
+    public void OnMobileDataTheUpdateWarnsBeforeOpeningTheDownloadPage()
+    {
+        Server.SetApkVersion("1.1.0", false);
+        Do("device network 1");
+        Boot(2);
+        Do("click UIRoot/UIPrivacy/AgreeBtn", "wait 1", "click " + Apk + "_okBtn");
+        Assert.Equal("流量提示!", TextAt(Tip + "TxtTitle"));
+        Do("click " + Tip + "BtnCancel");
+
+        Assert.Equal(1, Count("[Android] ShowWebView http://127.0.0.1:" + Server.Port + "/res/apk/game.apk"));
+    }
+
+    [Theory]
+    [InlineData("CloseAdBtn", 0)]
+    [InlineData("AdBtn", 1)]
+    public void TheStartAdShowsTheServersPictureAndCanBeSkippedOrOpened(string button, int pages)
+    {
+        Boot(2);
+        Do("click UIRoot/UIPrivacy/AgreeBtn", "wait 2");
+        Assert.Equal("跳过（4s）", TextAt("UIRoot/UIStartAd/CloseAdBtn"));
+        Assert.NotNull(EngineHost.Find("UIRoot/UIStartAd/AdImage").GetComponent<UnityEngine.UI.RawImage>().texture);
+        Do("click UIRoot/UIStartAd/" + button, "wait 1");
+
+        Assert.Equal(pages, Count("[Android] ShowWebView http://127.0.0.1:" + Server.Port + "/page/welcome Welcome"));
+        Assert.True(Shown("UIRoot/UILogin"));
+    }
+
+    [Theory]
+    [InlineData("click UIRoot/UITipAd/TipClickBtn", 1)]
+    [InlineData("wait 5", 0)]
+    public void TheHomeAdShowsOnceADayAndOpensItsPageOrCloses(string action, int pages)
+    {
+        BootToMainMenu();
+        Assert.True(Shown("UIRoot/UITipAd/FrameImage"));
+        Do(action);
+
+        Assert.False(Shown("UIRoot/UITipAd"));
+        Assert.Equal(pages, Count("[Android] ShowWebView http://127.0.0.1:" + Server.Port + "/page/home_pop Summer course 0"));
+        Assert.Equal(1, PlayerPrefs.GetInt("tipAdShowTimesKey" + DateTime.Now.ToShortDateString()));
+    }
+
+    [Fact]
+    public void TheHomeAdIsNotShownAgainTheSameDay()
+    {
+        PlayerPrefs.SetInt("tipAdShowTimesKey" + DateTime.Now.ToShortDateString(), 1);
+        BootToMainMenu();
+
+        Assert.True(Shown("UIRoot/UIMainMenu"));
+        Assert.Null(UIManager.Instance.GetLoadedUI(EUITYPE.TipAd));
+    }
+
+    private const string Activities = "UIRoot/UITipActivity/";
+
+    [Fact]
+    public void TheActivitiesPageThroughAndOpenTheActivityPageWhoseMessagesTheGameFollows()
+    {
+        BootToMainMenu();
+        Do("click UIRoot/UITipAd/CloseAdBtn", "click UIRoot/UIMainMenu/_btnActivity", "wait 1");
+        Assert.Equal("1/3", TextAt(Activities + "currentAgeTxt"));
+        Do("drag " + Activities + "scrollModule -300 0", "click " + Activities + "itemParentGroup/itemPrefab(Clone)/activityBtn");
+        Assert.Equal("2/3", TextAt(Activities + "currentAgeTxt"));
+        Do("native PlatformCallback {\"msg_type\":\"activityh5\",\"msg\":\"hd_login\"}", "wait 2");
+
+        string page = "[Android] ShowWebView http://127.0.0.1:" + Server.Port + "/page/party?pauth=";
+        Assert.Equal(page + "&app=xueshuxue&v=1.0.0  1", AndroidDevice.Lines.Find(l => l.StartsWith(page)));
+        Assert.Matches(Regex.Escape(page) + "[0-9a-f]{32,}&app=xueshuxue&v=1.0.0  1", AndroidDevice.Lines.FindLast(l => l.StartsWith(page)));
+        Assert.True(ProxyPlayer.Instance.IsLogin);
+    }
+
+    [Fact]
+    public void AnActivityPagesRestoreWithoutOrdersOffersToBuyOrCancel()
+    {
+        BootToMainMenu();
+        Do("click UIRoot/UITipAd/CloseAdBtn", "click UIRoot/UIMainMenu/_btnActivity", "wait 1");
+        Do("click " + Activities + "itemParentGroup/itemPrefab(Clone)/activityBtn");
+        Do("native PlatformCallback {\"msg_type\":\"activityh5\",\"msg\":\"restore_records\"}", "wait 1");
+        Assert.Equal("未购买该课程，是否购买？", TextAt(Tip + "TxtContent"));
+        Assert.Equal("购买", TextAt(Tip + "BtnOKText"));
+        Assert.Equal("取消", TextAt(Tip + "BtnCancelText"));
+        Do("click " + Tip + "BtnCancel");
+
+        Assert.False(Shown("UIRoot/UITipWindow"));
+        Assert.Null(UIManager.Instance.GetLoadedUI(EUITYPE.BuyPage));
+    }
+
+    [Fact]
+    public void AStartOfflineFetchesTheServerInfoWhenTheNetworkComesBackWithToastsOfTheChanges()
+    {
+        Do("device network 0");
+        Boot(2);
+        Do("click UIRoot/UIPrivacy/AgreeBtn", "wait 3");
+        Assert.True(Shown("UIRoot/UIMainMenu"));
+        Assert.False(ProxyNetData.Instance.HomeAdInited);
+        Do("device network 1", "wait 1");
+        Assert.True(ProxyNetData.Instance.HomeAdInited);
+        Do("device network 0");
+
+        Assert.Equal(new[] { "[Android] MakeToast 您正在使用运营商网络", "[Android] MakeToast 网络连接失败，请重试" },
+            AndroidDevice.Lines.FindAll(l => l.StartsWith("[Android] MakeToast")));
+    }
+
+    [Fact]
+    public void TheAnalyticsStartAtBootAndLogThePlayersSteps()
+    {
+        BootToMainMenu();
+        Do("click UIRoot/UITipAd/CloseAdBtn", "click UIRoot/UIMainMenu/_btnActivity");
+
+        Assert.Equal(new[] { "[Android] UmengInit", "[Android] UmengEvent guest", "[Android] UmengEvent guest_enter", "[Android] UmengEvent home",
+            "[Android] UmengEvent home_enter 活动" },
+            Log.FindAll(l => l.StartsWith("[Android] Umeng")));
+    }
+
+    [Fact]
+    public void TheTipWindowClosesOnBackAndRunsTheButtonsCallbacks()
+    {
+        PlayerPrefs.SetInt("TeachEntranceGuide", 1);
+        BootToMainMenu();
+        Do("click UIRoot/UITipAd/CloseAdBtn", "wait 1", "back");
+        Assert.Equal("确定退出猫小帅数学吗？", TextAt(Tip + "TxtContent"));
+        Assert.Equal("取消", TextAt(Tip + "BtnOKText"));
+        Do("back", "wait 1");
+        Assert.False(Shown("UIRoot/UITipWindow"));
+        Do("back", "click " + Tip + "BtnCancel");
+
+        Assert.Equal(1, Count("[Android] FinishApplication"));
+    }
 }
