@@ -88,6 +88,7 @@ public class GameManager : ManagerBase,ISingleton
 
         // 加载游戏对象
         yield return LoadGameRoot();
+        yield return LoadTVFitModule();
 
         SetLoadProcess(0.8f);
         //尝试加载游客登录开关

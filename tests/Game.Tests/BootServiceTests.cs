@@ -389,4 +389,18 @@ public class BootServiceTests : GameTest
 
         Assert.Equal(1, Count("[Android] FinishApplication"));
     }
+
+    [Theory]
+    [InlineData(new[] { "key RightArrow" }, true)]
+    [InlineData(new[] { "key RightArrow", "key LeftArrow" }, false)]
+    public void TheTVRemoteMovesTheFocusBetweenTheDialogsButtonsAndPressesTheFocusedOne(string[] keys, bool signedIn)
+    {
+        Boot(2);
+        Do("click UIRoot/UIPrivacy/AgreeBtn", "wait 8", "click UIRoot/UILogin/touristsBtn");
+        Do(keys);
+        Do("key Return", "wait 3");
+
+        Assert.True(Shown("UIRoot/UIMainMenu"));
+        Assert.Equal(signedIn, ProxyPlayer.Instance.IsLogin);
+    }
 }
