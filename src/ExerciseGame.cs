@@ -54,6 +54,7 @@ public class ExerciseGame : GameBase
         _currentGameResultData = null;
 
         base.Begin(intent, gameFinishCallback);
+        UIManager.Instance.OpenUI(EUITYPE.ExerciseGame);
         // Input stays off until the start window's button starts the game.
         HandleAble = false;
 
@@ -70,6 +71,7 @@ public class ExerciseGame : GameBase
     {
         base.Quit();
         _currentGameResultData = null;
+        UIManager.Instance.CloseUI(EUITYPE.ExerciseGame);
     }
 
     #region Helper method

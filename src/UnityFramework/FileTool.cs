@@ -13,9 +13,10 @@ namespace UnityFramework
             Directory.CreateDirectory(path);
         }
 
+        /// <summary>A file, or a folder bundle (a bundle may be a folder here), is there.</summary>
         public static bool ExistsFile(string path)
         {
-            return File.Exists(path);
+            return File.Exists(path) || Directory.Exists(path);
         }
 
         public static void DeleteFile(string directory, string fileName)
