@@ -12,11 +12,13 @@ public class ExerciseTests : GameTest
     private const string Hud = "UIRoot/UIExerciseGame/_infoPannel/";
     private const string Over = "UIRoot/UIExerciseGameOver/";
 
-    // The content a run supplies for an exercise game: a prefab with two answer buttons and its Lua script
-    // (five questions; right +10 points, wrong -1 of 3 lives).
+    // The content a run supplies for an exercise game: a prefab with two answer buttons and the in-game score, HP
+    // and topic displays, and its Lua script (five questions; right +10 points, wrong -1 of 3 lives).
     private const string GamePrefab = @"{ ""components"": { ""ExerciseGame"": {} }, ""children"": [
         { ""name"": ""Right"", ""components"": { ""GameClickResponser"": { ""_btn"": ""Right"" } } },
-        { ""name"": ""Wrong"", ""components"": { ""GameClickResponser"": { ""_btn"": ""Wrong"" } } } ] }";
+        { ""name"": ""Wrong"", ""components"": { ""GameClickResponser"": { ""_btn"": ""Wrong"" } } },
+        { ""name"": ""Score"", ""components"": { ""ScoreDisplayer"": {} } }, { ""name"": ""HP"", ""components"": { ""HPDisplayer"": {} } },
+        { ""name"": ""Topic"", ""components"": { ""TopicProgress"": {} } } ] }";
     private const string GameScript = @"
 local topic, score, hp, right, wrong
 function Start()
@@ -107,6 +109,7 @@ end";
         Assert.Equal("10", TextAt(Hud + "_txtScore"));
         Assert.Equal("题目：3/5", TextAt(Hud + "_txtTopic"));
         Assert.Equal("UI_ExerciseHPGone", EngineHost.Find(Hud + "HP2").GetComponent<Image>().sprite.name);
+        Assert.Equal("10", TextAt(Game + "Score/_txtScore"));
         Answer(true, true, true);
         Do("wait 3");
 
