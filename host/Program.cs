@@ -162,6 +162,7 @@ public static class Program
         foreach (Text text in t.GetComponents<Text>()) line.Append(" \"").Append(text.text.Replace("\n", "\\n")).Append('"');
         foreach (InputField field in t.GetComponents<InputField>()) line.Append(" [").Append(field.text).Append(']');
         foreach (Toggle toggle in t.GetComponents<Toggle>()) line.Append(toggle.isOn ? " (on)" : " (off)");
+        foreach (Image image in t.GetComponents<Image>()) if (image.sprite != null) line.Append(" <").Append(image.sprite.name).Append('>');
         Console.WriteLine(line);
         foreach (Transform child in t)
         {

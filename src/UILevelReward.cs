@@ -90,6 +90,7 @@ public class UILevelReward : UIBase
     {
         _coinAwardPanel.gameObject.SetActive(false);
         _levelRewardItemPanel.gameObject.SetActive(false);
+        _coinDisplayer.Init(ProxyPlayer.Instance.CurrentUserInfo.GameInfo.CoinTotal, false);
         // These lists are held by reference from ProxyTask, so a refresh there shows up in
         // GetAwardState without being copied again.
         _havedGetLevelId = ProxyTask.Instance.LevelRewardInfo.HavedGetRewardIdList;

@@ -7,7 +7,8 @@ namespace UnityFramework
     /// Base of the game's screens, made, opened and closed by UIManager: OnCreate when it is made (loaded);
     /// GetIntentHandle, OnVisible and OnResume each time it is opened; OnPause and OnResume when another screen
     /// covers and uncovers it; OnStop, then its disappear animation, then OnDestroy when closed. Input is let
-    /// through (_handelAble) once it has appeared.
+    /// through (_handelAble) while it is opened (screens act on their first page in GetIntentHandle) and again
+    /// once it has appeared.
     /// </summary>
     public class UIBase : MonoBehaviour
     {
@@ -60,7 +61,7 @@ namespace UnityFramework
 
         internal void Open(UIIntent intent)
         {
-            _handelAble = false;
+            _handelAble = true;
             GetIntentHandle(intent);
             OnVisible();
             OnResume();

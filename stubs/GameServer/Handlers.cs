@@ -814,7 +814,7 @@ namespace GameServerStandIn
             if (!u.HeadDresses.Contains(id)) return Fail("还没有这个头像框");
             u.HeadDress = id;
             Note("head dress worn by " + u.Uid + " = " + id);
-            return Ok(new JsonObject { ["head_dress"] = id });
+            return Ok(new JsonObject { ["head_dress"] = id }, "装扮成功");
         }
 
         // ---- math world ----

@@ -162,9 +162,17 @@ namespace UnityEngine
             foreach (string part in path.Split('/'))
             {
                 Transform next = null;
+                // "name#n": the n-th child of that name (1-based), for rows made from one template.
+                int hash = part.LastIndexOf('#'), nth = 0;
+                string name = hash > 0 && int.TryParse(part.Substring(hash + 1), out nth) ? part.Substring(0, hash) : part;
                 foreach (Transform child in current.m_Children)
                 {
-                    if (child.name == part && (next == null || child.gameObject.activeInHierarchy && !next.gameObject.activeInHierarchy))
+                    if (child.name == name && nth > 0 && --nth == 0)
+                    {
+                        next = child;
+                        break;
+                    }
+                    if (child.name == name && nth == 0 && (next == null || child.gameObject.activeInHierarchy && !next.gameObject.activeInHierarchy))
                     {
                         next = child;
                     }

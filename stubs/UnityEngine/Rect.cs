@@ -40,6 +40,8 @@ namespace UnityEngine
             point.x >= xMin && point.x < xMax && point.y >= yMin && point.y < yMax;
     }
 
+    // Serializable: a serialized RectOffset field is never null in Unity, so placeholders fill it too.
+    [System.Serializable]
     public class RectOffset
     {
         public RectOffset()
