@@ -28,7 +28,7 @@ public class FeedBackPage : MonoBehaviour
     /// <summary>
     /// One client is shared across sends; its completion handler is attached once in Awake.
     /// </summary>
-    SmtpClient mailClient = new SmtpClient("smtp.exmail.qq.com");
+    SmtpClient mailClient = new SmtpClient(ConfigManager.Instance.MailHost);
     
     private void Awake()
     {
@@ -199,8 +199,8 @@ public class FeedBackPage : MonoBehaviour
                       + "\n\r设备码：" + deviceId +
                       "\n\r渠道：" + ConfigManager.Instance.Channel + ProxyNetData.Instance.GetHeaderInfo();
 
-            mailClient.Port = 25;
-            mailClient.EnableSsl = true;
+            mailClient.Port = ConfigManager.Instance.MailPort;
+            mailClient.EnableSsl = ConfigManager.Instance.MailSsl;
             mailClient.UseDefaultCredentials = false;
             mailClient.Timeout = 1;
             mailClient.Credentials = new System.Net.NetworkCredential("feedback-sender@mail.example", "<SMTP_PASSWORD>");

@@ -6,7 +6,8 @@ namespace UnityFramework
 {
     /// <summary>
     /// The client's settings, from the settings file Resources/ClientConfig (JSON): the server URLs for each
-    /// server environment, the channel, the version and the height the screens were built for.
+    /// server environment, the channel, the version, the height the screens were built for and the SMTP server
+    /// that feedback mail goes to.
     /// </summary>
     public class ConfigManager
     {
@@ -60,6 +61,21 @@ namespace UnityFramework
         public float BuildHeight
         {
             get { return Convert.ToSingle(_settings["BuildHeight"]); }
+        }
+
+        public string MailHost
+        {
+            get { return _settings["MailHost"] as string; }
+        }
+
+        public int MailPort
+        {
+            get { return Convert.ToInt32(_settings["MailPort"]); }
+        }
+
+        public bool MailSsl
+        {
+            get { return Convert.ToBoolean(_settings["MailSsl"]); }
         }
 
         public IEnumerator Init()

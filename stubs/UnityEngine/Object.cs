@@ -192,6 +192,7 @@ namespace UnityEngine
                     object value = f.GetValue(source);
                     if (engine && !all && (value is Delegate || value is UnityEngine.Events.UnityEventBase))
                     {
+                        (value as UnityEngine.Events.UnityEventBase)?.CopyPersistentTo((UnityEngine.Events.UnityEventBase)f.GetValue(target), map);
                         continue;
                     }
                     f.SetValue(target, CopyValue(value, f.FieldType, map, engine));

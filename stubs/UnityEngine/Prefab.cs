@@ -6,6 +6,9 @@
 //     "children": [ { "name": "Normal", "components": { "TipNormalWindow": { "tipBgType": "Normal" } } } ] }
 // A field of a component or GameObject type takes the path of an object of the prefab ("" is the root); an art
 // field (Sprite, AudioClip...) takes the name of a blank asset; arrays are JSON arrays; enums take member names;
+// a property takes its value as a field does; a UnityEvent (Button.onClick) takes its persistent calls, as the editor
+// wires them: [{ "target": "path", "method": "Name", "arg": "path" }] (the first component at target with a method
+// of that name, called with the object at arg, or with no argument);
 // Color and vectors take number arrays; a [Serializable] class takes a JSON object. A placeholder object made for a
 // field of a component class T takes the prefab Resources/Prefabs/T.prefab where there is one, as a nested prefab.
 using System;
@@ -104,7 +107,8 @@ namespace UnityEngine
         {
             for (Type t = type; t != null; t = t.BaseType)
             {
-                FieldInfo f = t.GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
+                FieldInfo f = t.GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)
+                    ?? t.GetField("<" + name + ">k__BackingField", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
                 if (f != null)
                 {
                     return f;
@@ -135,6 +139,20 @@ namespace UnityEngine
                 IList list = (IList)Activator.CreateInstance(type);
                 items.ForEach(item => list.Add(item));
                 return list;
+            }
+            if (typeof(Events.UnityEventBase).IsAssignableFrom(type))
+            {
+                var ev = (Events.UnityEventBase)Activator.CreateInstance(type);
+                foreach (JsonElement call in e.EnumerateArray())
+                {
+                    JsonElement arg;
+                    var target = (GameObject)Convert(call.GetProperty("target"), typeof(GameObject), root, bundleDir);
+                    string method = call.GetProperty("method").GetString();
+                    Component c = Array.Find(target.GetComponents<Component>(), x => x.GetType().GetMethod(method) != null);
+                    ev.m_Persistent.Add(Tuple.Create((Object)c, c.GetType().GetMethod(method),
+                        call.TryGetProperty("arg", out arg) ? (Object)Convert(arg, typeof(GameObject), root, bundleDir) : null));
+                }
+                return ev;
             }
             if (type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type))
             {
