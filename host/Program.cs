@@ -1,7 +1,7 @@
 // The example host: does the engine's part for the game. It makes the first scene's boot object (Client, or
 // another MonoBehaviour with --scene), runs frames, and takes commands from a script file or standard input:
-// frames N | wait SECONDS | click PATH | type PATH TEXT | drag PATH DX DY | key NAME | back | native METHOD ARG |
-// pause | resume | dump | quit.
+// frames N | wait SECONDS | sleep MS | click PATH | type PATH TEXT | drag PATH DX DY | key NAME | back | native METHOD ARG |
+// device SETTING [VALUE] | pause | resume | dump | quit.
 using System;
 using System.IO;
 using System.Linq;
@@ -72,17 +72,34 @@ public static class Program
         {
             case "frames": EngineHost.Frames(int.Parse(c[1])); break;
             case "wait": EngineHost.Wait(float.Parse(c[1])); break;
+            case "sleep": System.Threading.Thread.Sleep(int.Parse(c[1])); break;
             case "click": Click(Find(c[1])); break;
             case "type": Type(Find(c[1]), c.Length > 2 ? c[2] : ""); break;
             case "drag": Drag(Find(c[1]), c[2]); break;
             case "key": EngineHost.PressKey(Enum.Parse<KeyCode>(c[1])); break;
             case "back": EngineHost.PressKey(KeyCode.Escape); break;
+            case "device": Device(c[1], c.Length > 2 ? c[2] : ""); break;
             case "native": EngineHost.UnitySendMessage(DeviceEventHandle.Instance.name, c[1], c.Length > 2 ? c[2] : ""); EngineHost.Frame(); break;
             case "pause": EngineHost.Pause(true); EngineHost.Frame(); break;
             case "resume": EngineHost.Pause(false); EngineHost.Frame(); break;
             case "dump": Dump(EngineHost.Find("UIRoot").transform, 0); break;
             case "quit": EngineHost.Quit(); break;
             default: throw new ArgumentException("unknown command " + c[0]);
+        }
+    }
+
+    /// <summary>Tells the device stand-in how to answer from now on: debugger, rooted, refuse-permissions,
+    /// network N (0 none, 1 mobile data, 2 WIFI; the change reaches the game at the next frame), install PACKAGE.</summary>
+    private static void Device(string setting, string value)
+    {
+        switch (setting)
+        {
+            case "debugger": AndroidDevice.DebuggerConnected = true; break;
+            case "rooted": AndroidDevice.Rooted = true; break;
+            case "refuse-permissions": AndroidDevice.RefusePermissionsOnce = true; break;
+            case "network": AndroidDevice.NetworkType = int.Parse(value); EngineHost.Frame(); break;
+            case "install": AndroidDevice.InstalledPackages.Add(value); break;
+            default: throw new ArgumentException("unknown device setting " + setting);
         }
     }
 

@@ -202,7 +202,8 @@ public class FeedBackPage : MonoBehaviour
             mailClient.Port = ConfigManager.Instance.MailPort;
             mailClient.EnableSsl = ConfigManager.Instance.MailSsl;
             mailClient.UseDefaultCredentials = false;
-            mailClient.Timeout = 1;
+            // .NET applies Timeout (ms) to SendAsync as well, so 1 failed every send; the page's own wait is 30 s.
+            mailClient.Timeout = 30000;
             mailClient.Credentials = new System.Net.NetworkCredential("feedback-sender@mail.example", "<SMTP_PASSWORD>");
             MailMessage mail = new MailMessage(new MailAddress("feedback-sender@mail.example"), new MailAddress("feedback-inbox@mail.example"));
             mail.Body = body;//邮件内容
