@@ -740,9 +740,10 @@ public class UIPaySetting : UIBase
                 break;
             case EPAYMENT_RESULT.ShowNativeCode:
                 // The QR payment keeps the order open. It ends through the close button of the QR
-                // window or a later result callback.
+                // window (input is unlocked for it) or a later result callback.
                 OpenWinCode(order);
                 UIManager.Instance.CloseUI(EUITYPE.LoadingSimple);
+                _handelAble = true;
                 break;
             case EPAYMENT_RESULT.ServerPayCheckSuccess:
                 // Success is acted on only when the order state agrees. Any other state is ignored

@@ -6,7 +6,7 @@ namespace UnityFramework
     public enum EPAYMENTORDER_STATE
     {
         Init,
-        ReadyToSell,
+        ReadyToSell = Init,   // a new order (PaymentOrder sets Init) is ready to sell (PaymentManager checks ReadyToSell)
         WaitPaymentRequest,
         ServerRequest_Wait,
         ServerRequest_Success,

@@ -155,6 +155,10 @@ namespace GameServerStandIn
                         ValidTime = DateTime.Now.AddDays((int)t["valid_days"]).ToString("yyyy-MM-dd"),
                     });
                 }
+                if (State.NewAccountTrialDays > 0)
+                {
+                    u.TrialDue = DateTimeOffset.Now.ToUnixTimeSeconds() + State.NewAccountTrialDays * 86400L;
+                }
                 State.Users[u.Uid] = u;
                 Note("new account uid=" + u.Uid + " for " + account + ", pauth " + u.Pauth);
             }
@@ -194,8 +198,8 @@ namespace GameServerStandIn
                 ["unlocked_city"] = Strings(u.UnlockedCities),
                 ["head_dress"] = u.HeadDress,
                 ["privacy"] = u.Privacy,
-                ["experience_due_date"] = -1,
-                ["is_in_experiencedate"] = false,
+                ["experience_due_date"] = u.TrialDue,
+                ["is_in_experiencedate"] = InTrial(u),
             };
             return new JsonObject { ["commondata"] = common, ["gameinfo"] = game };
         }
@@ -369,6 +373,11 @@ namespace GameServerStandIn
             return long.Parse(u.DueDate) >= DateTimeOffset.Now.ToUnixTimeSeconds() ? 1 : -1;
         }
 
+        private static bool InTrial(User u)
+        {
+            return u.TrialDue > DateTimeOffset.Now.ToUnixTimeSeconds();
+        }
+
         private Reply IsPayThisSection(Fields f, bool guest)
         {
             User u;
@@ -386,7 +395,7 @@ namespace GameServerStandIn
             return Ok(new JsonObject
             {
                 ["purchase"] = purchase,
-                ["experience"] = new JsonObject { ["is_in_experiencedate"] = false, ["experience_due_date"] = -1 },
+                ["experience"] = new JsonObject { ["is_in_experiencedate"] = InTrial(u), ["experience_due_date"] = u.TrialDue },
                 ["is_pop"] = purchase == -1 ? 1 : 0,
             });
         }
@@ -424,7 +433,7 @@ namespace GameServerStandIn
                     break;
                 case "interface3":
                     string codeUrl = BaseUrl + "/pay/qr?orderid=" + o.OrderId;
-                    data = new JsonObject { ["orderid"] = o.OrderId, ["code_url"] = codeUrl, ["sign"] = CustomEncryption.MD5Translation.SignWXCodeInterUrl(codeUrl), ["price"] = priceStr };
+                    data = new JsonObject { ["orderid"] = o.OrderId, ["code_url"] = codeUrl, ["sign"] = CustomEncryption.MD5Translation.SignWXCodeInterUrl(codeUrl), ["price"] = Math.Round(o.Price * 100).ToString(CultureInfo.InvariantCulture) };  // QR price in cents
                     break;
                 case "interface11":
                 case "ApplePay":

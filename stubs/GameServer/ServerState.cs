@@ -14,6 +14,7 @@ namespace GameServerStandIn
         public int NextOrder = 1;
         public int NextCoupon = 1;
         public int SmsSent;
+        public int NewAccountTrialDays;   // trial a new account gets (test hook GiveNewAccountsTrial)
         public string ApkVersion;   // null: offer the version the client sends in App-Version
         public bool ApkForce;
     }
@@ -35,6 +36,7 @@ namespace GameServerStandIn
         public int Exp;
         public int Privacy = 1;
         public string DueDate = "";      // "" never bought, "0" lifetime, else unix seconds
+        public long TrialDue = -1;       // unix seconds the trial ends, -1 no trial
         public string HeadDress = "1";
         public List<string> HeadDresses = new List<string>();
         public List<string> UnlockedCities = new List<string>();
