@@ -103,4 +103,187 @@ public class StoreTests : GameTest
         Do("wait 5");
         Assert.Null(EngineHost.Find("UIRoot/UITipWinPaySuccess"));
     }
+
+    [Theory]
+    [InlineData("_btnLiaInter", "com.eg.android.AlipayGphone", "interface4", "AskForInterface4Pay")]
+    [InlineData("_btnWxInter", "com.tencent.mm", "interface2", "AskForInterface2Pay")]
+    public void AnAppPaymentTheSdkCancelsEndsInNotPaid(string button, string app, string channel, string sdkCall)
+    {
+        BootSignedIn();
+        OpenCheckout(1);
+        Do("click " + Checkout + button);
+        Assert.Contains("[Android] MakeToast", AndroidDevice.Lines.Last());
+        Assert.Empty(Server.State.Orders);
+
+        AndroidDevice.InstalledPackages.Add(app);
+        Do("click " + Checkout + button, "wait 1");
+        Assert.Equal((channel, 15.0, false), (OnlyOrder().Channel, OnlyOrder().Price, OnlyOrder().Paid));
+        Assert.Contains(AndroidDevice.Lines, l => l.StartsWith("[Android] " + sdkCall + " ") && l.Contains(OnlyOrder().OrderId));
+        Assert.Equal("支付失败", TextAt("UIRoot/UITipWindow/Normal/TxtContent"));
+    }
+
+    [Fact]
+    public void TheCouponChosenAtCheckoutGoesIntoThePriceAndTheOrder()
+    {
+        BootSignedIn();
+        OpenCheckout(1);
+        Do("click " + Checkout + "_btnCoupon", "wait 1");
+        Transform list = EngineHost.Find("UIRoot/UICouponListPage/_grid").transform;
+        Assert.Equal(2, list.childCount);
+        Assert.Equal("Friend coupon", list.GetChild(1).Find("_nameText").GetComponent<Text>().text);
+        list.GetChild(1).Find("_chooseTge").GetComponent<Toggle>().isOn = true;
+        Do("click UIRoot/UICouponListPage/_backBtn", "wait 1");
+        Assert.Equal("- ¥20", TextAt(Checkout + "_txtCoupon"));
+        Assert.Equal("¥5", TextAt(Checkout + "_txtPrice"));
+
+        Do("click " + Checkout + "_btnWxInterSweep", "wait 1");
+        Assert.Equal((5.0, 2), (OnlyOrder().Price, OnlyOrder().CouponId));
+        Assert.Contains("¥5<", TextAt(Checkout + "_winQRCode/_txtQRCodePrice"));
+    }
+
+    [Fact]
+    public void TheParentCentreCouponListUsesACouponOnTheStorePage()
+    {
+        BootSignedIn();
+        var intent = new UIIntent(EUITYPE.CouponListPage);   // as the account page's coupon button opens it
+        intent.PutExtra("enterBy", ECouponListEntrance.ParentCenter);
+        UIManager.Instance.OpenUI(intent);
+        Do("wait 1");
+        Assert.Equal("我的优惠券", TextAt("UIRoot/UICouponListPage/_title"));
+        Assert.Equal("可使用", TextAt("UIRoot/UICouponListPage/_grid/_couponItemTmp(Clone)/_stateText"));
+        Do("click UIRoot/UICouponListPage/_grid/_couponItemTmp(Clone)/_useBtn", "wait 1");
+        Assert.Null(EngineHost.Find("UIRoot/UICouponListPage"));
+        Assert.Null(EngineHost.Find("UIRoot/UIParentLock"));
+        Assert.Contains(AndroidDevice.Lines, l => l.StartsWith("[Android] ShowWebView http://127.0.0.1:" + Server.Port + "/page/buy?"));
+        Assert.Equal(EPAYMENTENTERWAY.CouponPage, PaymentManager.Instance.PaymentEnterWay.EnterBy);
+    }
+
+    [Fact]
+    public void RestoreWithNothingBoughtOffersTheStoreAgain()
+    {
+        BootSignedIn();
+        Do("click UIRoot/UIMainMenu/_btnBuy");
+        PassParentLock();
+        Do("native PlatformCallback {\"msg_type\":\"onBuy\",\"buy_result\":\"Restore\"}", "wait 1");
+        Assert.Contains("[Android] RestoreAppleOrder", AndroidDevice.Lines);
+        Assert.Equal("未购买该课程，是否购买？", TextAt("UIRoot/UITipWindow/Normal/TxtContent"));
+        Do("click UIRoot/UITipWindow/Normal/BtnOK", "wait 1");
+        Assert.Equal(2, AndroidDevice.Lines.Count(l => l.StartsWith("[Android] ShowWebView")));
+        Assert.True(Shown("UIRoot/UIBuyPage"));
+    }
+
+    [Fact]
+    public void AStorePageThatTimesOutClosesWithTheNetworkToast()
+    {
+        BootSignedIn();
+        Do("click UIRoot/UIMainMenu/_btnBuy");
+        PassParentLock();
+        Do("native PlatformCallback {\"msg_type\":\"onBuy\",\"buy_result\":\"OverTime\"}", "wait 1");
+        Assert.Equal("[Android] MakeToast 网络连接失败，请重试", AndroidDevice.Lines.Last());
+        Assert.Null(EngineHost.Find("UIRoot/UIBuyPage"));
+    }
+
+    [Fact]
+    public void ClosingTheParentLockClosesTheStore()
+    {
+        BootSignedIn();
+        Do("click UIRoot/UIMainMenu/_btnBuy", "click UIRoot/UIParentLock/_closeBtn", "wait 1");
+        Assert.Null(EngineHost.Find("UIRoot/UIBuyPage"));
+        Assert.DoesNotContain(AndroidDevice.Lines, l => l.StartsWith("[Android] ShowWebView"));
+    }
+
+    [Theory]
+    [InlineData(false, EUNFINISHEDORDERSTATE.Fail)]
+    [InlineData(true, EUNFINISHEDORDERSTATE.Success)]
+    public void AnUnfinishedOrderCountsOnlyWhenTheServerHasItPaid(bool paid, EUNFINISHEDORDERSTATE expected)
+    {
+        BootSignedIn();
+        OpenCheckout(3);
+        Do("click " + Checkout + "_btnWxInterSweep", "wait 1", "click " + Checkout + "_winQRCode/_btnCloseCodeWin");
+        if (paid)
+        {
+            Server.MarkOrderPaid(OnlyOrder().OrderId);
+        }
+        EUNFINISHEDORDERSTATE state = EUNFINISHEDORDERSTATE.None;
+        PaymentManager.Instance.DealUnfinishedOrder(s => state = s);
+        AndroidDevice.PageMessage("{\"msg_type\":\"UnfinishOrder\",\"channel\":\"applepay\",\"resultStatus\":\"1\",\"resultInfo\":{\"orderid\":\"" + OnlyOrder().OrderId + "\",\"key\":\"receipt\"}}");
+        Do("wait 1");
+        Assert.Equal(expected, state);
+        Assert.Equal(paid, ProxyPlayer.Instance.IsForeverVIP);
+    }
+
+    [Fact]
+    public void ComingBackFromTheStorePageWithoutBuyingClosesIt()
+    {
+        BootSignedIn();
+        Do("click UIRoot/UIMainMenu/_btnBuy");
+        PassParentLock();
+        Do("pause", "resume", "wait 1");
+        Assert.Null(EngineHost.Find("UIRoot/UIBuyPage"));
+    }
+
+    [Fact]
+    public void AGuestAtCheckoutIsAskedToSignIn()
+    {
+        BootToMainMenu();
+        Do("click UIRoot/UITipAd/CloseAdBtn", "wait 1");
+        OpenCheckout(2);
+        Assert.Contains(AndroidDevice.Lines, l => l.StartsWith("[Android] ShowWebView") && l.Contains("&device_id="));
+        Do("click " + Checkout + "_btnWxInterSweep", "wait 1");
+        Assert.Equal("请登录后再进行购买", TextAt("UIRoot/UITipWindow/Normal/TxtContent"));
+        Assert.Empty(Server.State.Orders);
+    }
+
+    [Fact]
+    public void WithoutNetworkCheckoutSendsNoOrder()
+    {
+        BootSignedIn();
+        OpenCheckout(2);
+        AndroidDevice.NetworkType = 0;
+        Do("wait 1", "click " + Checkout + "_btnWxInterSweep", "wait 1");
+        Assert.Equal("[Android] MakeToast 网络连接失败，请重试", AndroidDevice.Lines.Last());
+        Assert.Empty(Server.State.Orders);
+    }
+
+    [Fact]
+    public void TheUpgradeDialogShowsTheServersOfferAndLeadsToTheStoreBehindTheLock()
+    {
+        BootSignedIn();
+        var intent = new UIIntent(EUITYPE.UpgradeDialog);   // as a locked exercise opens it
+        intent.PutExtra("enterWay", EPAYMENTENTERWAY.BuyExercise_Upgrade);
+        intent.PutExtra("showType", 1);
+        UIManager.Instance.OpenUI(intent);
+        Do("wait 1");
+        Assert.Equal("Join now", TextAt("UIRoot/UIUpgradeDialog/_txtBtn"));
+        Do("click UIRoot/UIUpgradeDialog/_btnConfirm", "wait 1");
+        Assert.Null(EngineHost.Find("UIRoot/UIUpgradeDialog"));
+        PassParentLock();
+        Assert.Contains(AndroidDevice.Lines, l => l.StartsWith("[Android] ShowWebView"));
+        Assert.Equal(EPAYMENTENTERWAY.BuyExercise_Upgrade, PaymentManager.Instance.PaymentEnterWay.EnterBy);
+    }
+
+    [Fact]
+    public void AGuestWhoseCourseExpiredGetsTheTextNotice()
+    {
+        BootToMainMenu();
+        var intent = new UIIntent(EUITYPE.UpgradeDialog);
+        intent.PutExtra("enterWay", EPAYMENTENTERWAY.BuyExercise_Expire);
+        intent.PutExtra("showType", 2);
+        UIManager.Instance.OpenUI(intent);
+        Do("frames 1");
+        Assert.Equal("您购买的课程已到期\n请注意续期哦", TextAt("UIRoot/UIUpgradeDialog/_defaultExpireWin/_txtDefaultExpire"));
+        Assert.False(Shown("UIRoot/UIUpgradeDialog/_btnConfirm"));
+    }
+
+    [Fact]
+    public void ATrialAccountSeesTheTrialNoticeOnce()
+    {
+        Server.GiveNewAccountsTrial(7);
+        Boot(2);
+        Do("click UIRoot/UIPrivacy/AgreeBtn", "wait 8", "click UIRoot/UILogin/loginBtn", "wait 3");
+        string end = System.DateTime.Now.AddDays(7).ToString("yyyy.MM.dd");
+        Assert.Equal("课程有效期至：" + end, TextAt("UIRoot/UIExperienceActivate/_txtDueDate"));
+        Do("click UIRoot/UIExperienceActivate/_btnClose", "click UIRoot/UIMainMenu/_btnBuy", "click UIRoot/UIParentLock/_closeBtn", "wait 1");
+        Assert.Null(EngineHost.Find("UIRoot/UIExperienceActivate"));
+    }
 }
