@@ -7,8 +7,8 @@ namespace UnityFramework
     /// Base of the game's screens, made, opened and closed by UIManager: OnCreate when it is made (loaded);
     /// GetIntentHandle, OnVisible and OnResume each time it is opened; OnPause and OnResume when another screen
     /// covers and uncovers it; OnStop, then its disappear animation, then OnDestroy when closed. Input is let
-    /// through (_handelAble) while it is opened (screens act on their first page in GetIntentHandle) and again
-    /// once it has appeared.
+    /// through (_handelAble) from the moment it is opened (screens act on their first page in GetIntentHandle);
+    /// a screen locks it itself while it loads its content.
     /// </summary>
     public class UIBase : MonoBehaviour
     {
@@ -72,7 +72,6 @@ namespace UnityFramework
         {
             yield return AppearAnimation();
             _apperaAnima = null;
-            _handelAble = true;
         }
     }
 }
