@@ -130,15 +130,15 @@ public static class Program
         EngineHost.Frame();
     }
 
-    /// <summary>Drags from the object's position by (DX, DY) in five steps, as events and as the pointer.</summary>
+    /// <summary>Drags from the object's position by (DX, DY) in five steps, as events and as the pointer (down before the press event, as in Unity).</summary>
     private static void Drag(GameObject go, string delta)
     {
         string[] d = delta.Split(' ');
         Vector2 start = go.transform.position, step = new Vector2(float.Parse(d[0]), float.Parse(d[1])) / 5;
         var e = new PointerEventData { position = start, pressPosition = start };
+        EngineHost.Pointer(start, TouchPhase.Began);
         foreach (IPointerDownHandler h in go.GetComponents<IPointerDownHandler>()) h.OnPointerDown(e);
         foreach (IBeginDragHandler h in go.GetComponents<IBeginDragHandler>()) h.OnBeginDrag(e);
-        EngineHost.Pointer(start, TouchPhase.Began);
         for (int i = 1; i <= 5; i++)
         {
             e.delta = step;
@@ -151,7 +151,7 @@ public static class Program
         EngineHost.Pointer(e.position, TouchPhase.Ended);
     }
 
-    /// <summary>One line per active object under the UI root, indented by depth, with its text.</summary>
+    /// <summary>One line per active object under the UI root, indented by depth, with its text and its picture's name.</summary>
     private static void Dump(Transform t, int depth)
     {
         if (!t.gameObject.activeInHierarchy)
@@ -160,6 +160,7 @@ public static class Program
         }
         var line = new StringBuilder(new string(' ', depth * 2)).Append(t.name);
         foreach (Text text in t.GetComponents<Text>()) line.Append(" \"").Append(text.text.Replace("\n", "\\n")).Append('"');
+        foreach (Image image in t.GetComponents<Image>()) if (image.sprite != null) line.Append(" <").Append(image.sprite.name).Append('>');
         foreach (InputField field in t.GetComponents<InputField>()) line.Append(" [").Append(field.text).Append(']');
         foreach (Toggle toggle in t.GetComponents<Toggle>()) line.Append(toggle.isOn ? " (on)" : " (off)");
         Console.WriteLine(line);

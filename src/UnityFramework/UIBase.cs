@@ -7,11 +7,12 @@ namespace UnityFramework
     /// Base of the game's screens, made, opened and closed by UIManager: OnCreate when it is made (loaded);
     /// GetIntentHandle, OnVisible and OnResume each time it is opened; OnPause and OnResume when another screen
     /// covers and uncovers it; OnStop, then its disappear animation, then OnDestroy when closed. Input is let
-    /// through (_handelAble) once it has appeared.
+    /// through (_handelAble) while it is opened (GetIntentHandle may already act on it), held during its appear
+    /// animation and let through again once it has appeared.
     /// </summary>
     public class UIBase : MonoBehaviour
     {
-        protected bool _handelAble;
+        protected bool _handelAble = true;
         protected Coroutine _apperaAnima;
 
         public EUITYPE UIType { get; internal set; }
@@ -60,7 +61,6 @@ namespace UnityFramework
 
         internal void Open(UIIntent intent)
         {
-            _handelAble = false;
             GetIntentHandle(intent);
             OnVisible();
             OnResume();
@@ -69,6 +69,7 @@ namespace UnityFramework
 
         private IEnumerator Appear()
         {
+            _handelAble = false;
             yield return AppearAnimation();
             _apperaAnima = null;
             _handelAble = true;

@@ -43,19 +43,24 @@ namespace GameServerStandIn
         {
             if (args.Length < 1 || !int.TryParse(args[0], out int port))
             {
-                Console.WriteLine("usage: GameServer <port> [--res DIR] [--apk-version X.Y.Z] [--apk-force]");
+                Console.WriteLine("usage: GameServer <port> [--res DIR] [--apk-version X.Y.Z] [--apk-force] [--start-exp N] [--start-coins N]");
                 return;
             }
             string res = null;
             string apkVersion = null;
             bool force = false;
+            int startExp = 0, startCoins = 0;
             for (int i = 1; i < args.Length; i++)
             {
                 if (args[i] == "--res" && i + 1 < args.Length) res = args[++i];
                 else if (args[i] == "--apk-version" && i + 1 < args.Length) apkVersion = args[++i];
                 else if (args[i] == "--apk-force") force = true;
+                else if (args[i] == "--start-exp" && i + 1 < args.Length) startExp = int.Parse(args[++i]);
+                else if (args[i] == "--start-coins" && i + 1 < args.Length) startCoins = int.Parse(args[++i]);
             }
             GameServer server = new GameServer(res);
+            server.State.StartExp = startExp;
+            server.State.StartCoins = startCoins;
             if (apkVersion != null || force)
             {
                 server.SetApkVersion(apkVersion, force);

@@ -116,7 +116,8 @@ namespace GameServerStandIn
         private User NewUser()
         {
             User u = new User();
-            u.Coins = (int)_cat["rewards"]["new_user_coin"];
+            u.Coins = (int)_cat["rewards"]["new_user_coin"] + State.StartCoins;
+            u.Exp = State.StartExp;
             foreach (KeyValuePair<string, JsonNode> hd in _cat["head_dresses"].AsObject())
             {
                 if ((int)hd.Value == 0)

@@ -16,6 +16,8 @@ namespace GameServerStandIn
         public int SmsSent;
         public string ApkVersion;   // null: offer the version the client sends in App-Version
         public bool ApkForce;
+        public int StartExp;        // EXP and coins a new account starts with (as a player who has learnt before)
+        public int StartCoins;
     }
 
     public class User

@@ -164,6 +164,7 @@ namespace UnityEngine
         /// <summary>Runs the coroutine until it yields something to wait for, or ends.</summary>
         internal void Step()
         {
+            IEnumerator fresh = null;
             while (!m_Done)
             {
                 IEnumerator top = m_Stack.Peek();
@@ -185,8 +186,16 @@ namespace UnityEngine
                     {
                         m_Done = true;
                     }
+                    else if (top == fresh)
+                    {
+                        // As in Unity, a nested routine that ends without yielding lets the outer one go on at
+                        // the next frame.
+                        Wait(null);
+                        return;
+                    }
                     continue;
                 }
+                fresh = null;
                 object current = top.Current;
                 if (current is IEnumerator nested)
                 {
@@ -195,6 +204,7 @@ namespace UnityEngine
                         continue;
                     }
                     m_Stack.Push(nested);
+                    fresh = nested;
                     if (nested is CustomYieldInstruction)
                     {
                         Wait(null);

@@ -8,6 +8,7 @@
 // field (Sprite, AudioClip...) takes the name of a blank asset; arrays are JSON arrays; enums take member names;
 // Color and vectors take number arrays; a [Serializable] class takes a JSON object. A placeholder object made for a
 // field of a component class T takes the prefab Resources/Prefabs/T.prefab where there is one, as a nested prefab.
+// An object may also give its "position" (local, [x, y]) and its RectTransform "size" ([w, h]).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -79,6 +80,14 @@ namespace UnityEngine
             else if (e.TryGetProperty("active", out value))
             {
                 go.m_ActiveSelf = value.GetBoolean();
+            }
+            if (e.TryGetProperty("position", out value))
+            {
+                go.transform.localPosition = (Vector3)Convert(value, typeof(Vector3), null, null);
+            }
+            if (e.TryGetProperty("size", out value))
+            {
+                ((RectTransform)go.transform).sizeDelta = (Vector2)Convert(value, typeof(Vector2), null, null);
             }
             if (e.TryGetProperty("children", out value))
             {

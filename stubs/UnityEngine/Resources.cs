@@ -103,7 +103,8 @@ namespace UnityEngine
 
         /// <summary>
         /// A file of a bundle folder named after the asset where there is one (a text asset, or the bundle's
-        /// prefab whose script reads it), else a blank placeholder of the type.
+        /// prefab whose script reads it); for a bundle file, the prefab Resources/Prefabs/[asset].prefab where
+        /// there is one; else a blank placeholder of the type.
         /// </summary>
         public Object LoadAsset(string name, Type type)
         {
@@ -112,7 +113,7 @@ namespace UnityEngine
             {
                 return TextAsset.FromFirstFile(dir == null ? null : Path.Combine(dir, name), s_TextExtensions);
             }
-            return Asset.Blank(type, name, dir, dir == null ? null : Path.Combine(dir, name));
+            return Asset.Blank(type, name, dir, Path.Combine(dir ?? Path.Combine(Resources.Root, "Prefabs"), name));
         }
 
         public T LoadAsset<T>(string name) where T : Object

@@ -76,7 +76,15 @@ namespace UnityEngine.UI
 
     public class Text : MaskableGraphic
     {
-        public virtual string text { get; set; } = "";
+        private string m_Text = "";
+
+        /// <summary>As in Unity, null sets "".</summary>
+        public virtual string text
+        {
+            get { return m_Text; }
+            set { m_Text = value ?? ""; }
+        }
+
         public int fontSize { get; set; } = 14;
         public TextAnchor alignment { get; set; }
         public FontStyle fontStyle { get; set; }
