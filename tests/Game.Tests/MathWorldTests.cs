@@ -65,6 +65,7 @@ public class MathWorldTests : GameTest
         Assert.Equal("Roof2", Picture(land + "_roofImg"));
         Assert.Equal("Decorate1", Picture(land + "Deco2"));
         Assert.Null(Picture(land + "Deco1"));
+        Assert.False(Shown("UIRoot/UIMathWorldCityMap/_guidePanel"));
 
         Do("click UIRoot/UIMathWorldCityMap/City1(Clone)/Lands/Land3", "wait 5");
         Assert.Equal("House1", Picture(Diy + "Guide/Panel/House"));
@@ -170,6 +171,20 @@ public class MathWorldTests : GameTest
         Assert.Empty(Player.UnlockedCities);
         Assert.Equal(MathWorld.CityChooseState.WaitUnLock, EngineHost.Find(List + "City1").GetComponent<MathWorld.CityChooseItem>().State);
         Assert.Null(UIManager.Instance.GetLoadedUI(EUITYPE.MathWorldCityMap));
+    }
+
+    [Fact]
+    public void AGuestIsAskedToSignInAndThenFindsTheCityOpenToUnlock()
+    {
+        BootToMainMenu();
+        Server.State.StartExp = 5;
+        Do("click UIRoot/UIMainMenu/_btnMathWorld", "wait 4", "click " + List + "City1/_clickBtn", "wait 1");
+        Assert.Equal("登录提示", TextAt("UIRoot/UITipWindow/Normal/TxtTitle"));
+        Assert.Equal("LV1", TextAt(List + "City1/_unlockLevelTxt"));
+
+        Do("click UIRoot/UITipWindow/Normal/BtnOK", "wait 4");
+        Assert.Equal(MathWorld.CityChooseState.WaitUnLock, EngineHost.Find(List + "City1").GetComponent<MathWorld.CityChooseItem>().State);
+        Assert.Equal("", TextAt(List + "City1/_unlockLevelTxt"));
     }
 
     [Fact]
