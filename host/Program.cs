@@ -1,6 +1,6 @@
 // The example host: does the engine's part for the game. It makes the first scene's boot object (Client, or
 // another MonoBehaviour with --scene), runs frames, and takes commands from a script file or standard input:
-// frames N | wait SECONDS | click PATH | type PATH TEXT | drag PATH DX DY | key NAME | back | native METHOD ARG |
+// frames N | wait SECONDS | sleep MS | click PATH | type PATH TEXT | drag PATH DX DY | key NAME | back | native METHOD ARG |
 // device SETTING [VALUE] | pause | resume | dump | quit.
 using System;
 using System.IO;
@@ -72,6 +72,7 @@ public static class Program
         {
             case "frames": EngineHost.Frames(int.Parse(c[1])); break;
             case "wait": EngineHost.Wait(float.Parse(c[1])); break;
+            case "sleep": System.Threading.Thread.Sleep(int.Parse(c[1])); break;
             case "click": Click(Find(c[1])); break;
             case "type": Type(Find(c[1]), c.Length > 2 ? c[2] : ""); break;
             case "drag": Drag(Find(c[1]), c[2]); break;
@@ -88,7 +89,7 @@ public static class Program
     }
 
     /// <summary>Tells the device stand-in how to answer from now on: debugger, rooted, refuse-permissions,
-    /// network N (0 none, 1 mobile data, 2 WIFI; the change reaches the game at the next frame).</summary>
+    /// network N (0 none, 1 mobile data, 2 WIFI; the change reaches the game at the next frame), install PACKAGE.</summary>
     private static void Device(string setting, string value)
     {
         switch (setting)
@@ -97,6 +98,7 @@ public static class Program
             case "rooted": AndroidDevice.Rooted = true; break;
             case "refuse-permissions": AndroidDevice.RefusePermissionsOnce = true; break;
             case "network": AndroidDevice.NetworkType = int.Parse(value); EngineHost.Frame(); break;
+            case "install": AndroidDevice.InstalledPackages.Add(value); break;
             default: throw new ArgumentException("unknown device setting " + setting);
         }
     }
@@ -145,15 +147,15 @@ public static class Program
         EngineHost.Frame();
     }
 
-    /// <summary>Drags from the object's position by (DX, DY) in five steps, as events and as the pointer.</summary>
+    /// <summary>Drags from the object's position by (DX, DY) in five steps, as events and as the pointer (down before the press event, as in Unity).</summary>
     private static void Drag(GameObject go, string delta)
     {
         string[] d = delta.Split(' ');
         Vector2 start = go.transform.position, step = new Vector2(float.Parse(d[0]), float.Parse(d[1])) / 5;
         var e = new PointerEventData { position = start, pressPosition = start };
+        EngineHost.Pointer(start, TouchPhase.Began);
         foreach (IPointerDownHandler h in go.GetComponents<IPointerDownHandler>()) h.OnPointerDown(e);
         foreach (IBeginDragHandler h in go.GetComponents<IBeginDragHandler>()) h.OnBeginDrag(e);
-        EngineHost.Pointer(start, TouchPhase.Began);
         for (int i = 1; i <= 5; i++)
         {
             e.delta = step;
@@ -166,7 +168,7 @@ public static class Program
         EngineHost.Pointer(e.position, TouchPhase.Ended);
     }
 
-    /// <summary>One line per active object under the UI root, indented by depth, with its text.</summary>
+    /// <summary>One line per active object under the UI root, indented by depth, with its text and its picture's name.</summary>
     private static void Dump(Transform t, int depth)
     {
         if (!t.gameObject.activeInHierarchy)
@@ -175,8 +177,10 @@ public static class Program
         }
         var line = new StringBuilder(new string(' ', depth * 2)).Append(t.name);
         foreach (Text text in t.GetComponents<Text>()) line.Append(" \"").Append(text.text.Replace("\n", "\\n")).Append('"');
+        foreach (Image image in t.GetComponents<Image>()) if (image.sprite != null) line.Append(" <").Append(image.sprite.name).Append('>');
         foreach (InputField field in t.GetComponents<InputField>()) line.Append(" [").Append(field.text).Append(']');
         foreach (Toggle toggle in t.GetComponents<Toggle>()) line.Append(toggle.isOn ? " (on)" : " (off)");
+        foreach (Image image in t.GetComponents<Image>()) if (image.sprite != null) line.Append(" <").Append(image.sprite.name).Append('>');
         Console.WriteLine(line);
         foreach (Transform child in t)
         {
