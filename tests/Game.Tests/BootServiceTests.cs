@@ -87,6 +87,18 @@ public class BootServiceTests : GameTest
     }
 
     [Fact]
+    public void RestoringResourcesDeletesADamagedDownloadedBundle()
+    {
+        BootToMainMenu();
+        File.WriteAllText(Hot("games/g3"), "damaged");
+        UIManager.Instance.OpenUI(EUITYPE.RestoreRes);
+        Do("wait 3");
+
+        Assert.Equal("修复成功，请返回继续学习噢~", TextAt(Tip + "TxtContent"));
+        Assert.False(File.Exists(Hot("games/g3")));
+    }
+
+    [Fact]
     public void AMissingHotBundleIsDownloadedFromTheServerAndChecked()
     {
         BootToMainMenu();
