@@ -357,12 +357,17 @@ namespace UnityEngine
             s_Coroutines.RemoveAll(c => c.m_Done);
         }
 
-        /// <summary>Destroys the whole scene and forgets all state, for a fresh start.</summary>
+        /// <summary>Destroys the whole scene (and what its OnDestroy calls made meanwhile) and forgets all state,
+        /// for a fresh start.</summary>
         internal static void Reset()
         {
-            foreach (GameObject go in s_Roots.ToArray())
+            GameObject[] roots;
+            while ((roots = s_Roots.FindAll(go => !go.m_Destroyed).ToArray()).Length > 0)
             {
-                DestroyNow(go);
+                foreach (GameObject go in roots)
+                {
+                    DestroyNow(go);
+                }
             }
             s_Roots.Clear();
             s_Behaviours.Clear();
