@@ -52,12 +52,12 @@ public class ResourcesHotUpdateManager
     #region Const
 
     //外网真实储存仓库
-    private const string DownloadURLHead = "https://pic.resources.example/map/resource/xueshuxue/";
+    private static string DownloadURLHead { get { return ConfigManager.Instance.DownloadURLHead; } }
 
 	//外网内测服务器
-	private const string DownloadURLHead_Test_Internal = "http://t.pic.resources.example/map/resource/xueshuxue/";
+	private static string DownloadURLHead_Test_Internal { get { return ConfigManager.Instance.DownloadURLHead_Test_Internal; } }
     //外网测试服务器
-    private const string DownloadURLHead_Test_External = "http://d.server.resources.example/map/resource/xueshuxue/";
+    private static string DownloadURLHead_Test_External { get { return ConfigManager.Instance.DownloadURLHead_Test_External; } }
 
 	/// <summary>
 	/// This is appended straight to HotUpdatePath, hence the slashes at both ends.

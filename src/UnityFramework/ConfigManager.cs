@@ -5,8 +5,8 @@ using UnityEngine;
 namespace UnityFramework
 {
     /// <summary>
-    /// The client's settings, from the settings file Resources/ClientConfig (JSON): the server URLs for each
-    /// server environment, the channel, the version and the height the screens were built for.
+    /// The client's settings, from the settings file Resources/ClientConfig (JSON): the server URLs and the resource
+    /// download heads for each server environment, the channel, the version and the height the screens were built for.
     /// </summary>
     public class ConfigManager
     {
@@ -45,6 +45,21 @@ namespace UnityFramework
         public string HttpURLHead_Test_External
         {
             get { return _settings["HttpURLHead_Test_External"] as string; }
+        }
+
+        public string DownloadURLHead
+        {
+            get { return _settings["DownloadURLHead"] as string; }
+        }
+
+        public string DownloadURLHead_Test_Internal
+        {
+            get { return _settings["DownloadURLHead_Test_Internal"] as string; }
+        }
+
+        public string DownloadURLHead_Test_External
+        {
+            get { return _settings["DownloadURLHead_Test_External"] as string; }
         }
 
         public string Channel

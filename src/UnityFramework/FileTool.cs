@@ -13,9 +13,10 @@ namespace UnityFramework
             Directory.CreateDirectory(path);
         }
 
+        /// <summary>A file, or a folder bundle (the engine stand-in's bundle may be a folder).</summary>
         public static bool ExistsFile(string path)
         {
-            return File.Exists(path);
+            return File.Exists(path) || Directory.Exists(path);
         }
 
         public static void DeleteFile(string directory, string fileName)

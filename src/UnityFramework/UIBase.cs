@@ -5,8 +5,8 @@ namespace UnityFramework
 {
     /// <summary>
     /// Base of the game's screens, made, opened and closed by UIManager: OnCreate when it is made (loaded);
-    /// GetIntentHandle, OnVisible and OnResume each time it is opened; OnPause and OnResume when another screen
-    /// covers and uncovers it; OnStop, then its disappear animation, then OnDestroy when closed. Input is let
+    /// OnVisible, GetIntentHandle (which may read what OnVisible built) and OnResume each time it is opened; OnPause
+    /// and OnResume when another screen covers and uncovers it; OnStop, then its disappear animation, then OnDestroy when closed. Input is let
     /// through (_handelAble) once it has appeared.
     /// </summary>
     public class UIBase : MonoBehaviour
@@ -61,8 +61,8 @@ namespace UnityFramework
         internal void Open(UIIntent intent)
         {
             _handelAble = false;
-            GetIntentHandle(intent);
             OnVisible();
+            GetIntentHandle(intent);
             OnResume();
             _apperaAnima = StartCoroutine(Appear());
         }

@@ -108,6 +108,16 @@ namespace GameServerStandIn
             }
         }
 
+        /// <summary>Gives the account a trial until the given time (unix seconds): purchase checks then answer "in trial".</summary>
+        public void MarkUserTrial(string uid, long dueUnixSeconds)
+        {
+            lock (_lock)
+            {
+                State.Users[uid].TrialDue = dueUnixSeconds;
+                Note("user " + uid + " in trial until " + dueUnixSeconds);
+            }
+        }
+
         /// <summary>Marks an order paid and grants its product; false for an unknown order.</summary>
         public bool MarkOrderPaid(string orderId)
         {

@@ -194,8 +194,8 @@ namespace GameServerStandIn
                 ["unlocked_city"] = Strings(u.UnlockedCities),
                 ["head_dress"] = u.HeadDress,
                 ["privacy"] = u.Privacy,
-                ["experience_due_date"] = -1,
-                ["is_in_experiencedate"] = false,
+                ["experience_due_date"] = u.TrialDue,
+                ["is_in_experiencedate"] = InTrial(u),
             };
             return new JsonObject { ["commondata"] = common, ["gameinfo"] = game };
         }
@@ -369,6 +369,11 @@ namespace GameServerStandIn
             return long.Parse(u.DueDate) >= DateTimeOffset.Now.ToUnixTimeSeconds() ? 1 : -1;
         }
 
+        private static bool InTrial(User u)
+        {
+            return u.TrialDue >= DateTimeOffset.Now.ToUnixTimeSeconds();
+        }
+
         private Reply IsPayThisSection(Fields f, bool guest)
         {
             User u;
@@ -386,7 +391,7 @@ namespace GameServerStandIn
             return Ok(new JsonObject
             {
                 ["purchase"] = purchase,
-                ["experience"] = new JsonObject { ["is_in_experiencedate"] = false, ["experience_due_date"] = -1 },
+                ["experience"] = new JsonObject { ["is_in_experiencedate"] = InTrial(u), ["experience_due_date"] = u.TrialDue },
                 ["is_pop"] = purchase == -1 ? 1 : 0,
             });
         }

@@ -35,6 +35,7 @@ namespace GameServerStandIn
         public int Exp;
         public int Privacy = 1;
         public string DueDate = "";      // "" never bought, "0" lifetime, else unix seconds
+        public long TrialDue = -1;        // end of a trial, unix seconds; -1 never had one
         public string HeadDress = "1";
         public List<string> HeadDresses = new List<string>();
         public List<string> UnlockedCities = new List<string>();

@@ -161,10 +161,24 @@ namespace UnityEngine
             Transform current = parent;
             foreach (string part in path.Split('/'))
             {
+                // "NAME#N" is the N-th active child of that name (items made from one template share its name).
+                int hash = part.LastIndexOf('#'), nth = 0;
+                string name = hash > 0 && int.TryParse(part.Substring(hash + 1), out nth) ? part.Substring(0, hash) : part;
                 Transform next = null;
                 foreach (Transform child in current.m_Children)
                 {
-                    if (child.name == part && (next == null || child.gameObject.activeInHierarchy && !next.gameObject.activeInHierarchy))
+                    if (child.name != name)
+                    {
+                        continue;
+                    }
+                    if (nth > 0)
+                    {
+                        if (child.gameObject.activeInHierarchy && --nth == 0)
+                        {
+                            next = child;
+                        }
+                    }
+                    else if (next == null || child.gameObject.activeInHierarchy && !next.gameObject.activeInHierarchy)
                     {
                         next = child;
                     }

@@ -16,6 +16,7 @@ using UnityFramework;
 public abstract class GameTest : EngineTest
 {
     private static readonly string Settings = Path.Combine(AppContext.BaseDirectory, "Resources", "ClientConfig.json");
+    private static readonly string LessonVideos = Path.Combine(AppContext.BaseDirectory, "Resources", "data", "gamedata", "lessonVideo.xml");
     private static Dictionary<FieldInfo, object> s_Statics;
     private static HashSet<object> s_EmptyAtStart;
     protected readonly GameServer Server = new GameServer();
@@ -25,6 +26,7 @@ public abstract class GameTest : EngineTest
         ResetStatics();
         Server.Start(0);
         File.WriteAllText(Settings, Regex.Replace(File.ReadAllText(Settings), @"127\.0\.0\.1:\d+", "127.0.0.1:" + Server.Port));
+        File.WriteAllText(LessonVideos, Regex.Replace(File.ReadAllText(LessonVideos), @"127\.0\.0\.1:\d+", "127.0.0.1:" + Server.Port));
     }
 
     public override void Dispose()
