@@ -360,9 +360,13 @@ namespace UnityEngine
         /// <summary>Destroys the whole scene and forgets all state, for a fresh start.</summary>
         internal static void Reset()
         {
-            foreach (GameObject go in s_Roots.ToArray())
+            // An OnDestroy may make a new object (a singleton reached while the scene goes); a few passes take those too.
+            for (int pass = 0; pass < 3 && s_Roots.Count > 0; pass++)
             {
-                DestroyNow(go);
+                foreach (GameObject go in s_Roots.ToArray())
+                {
+                    DestroyNow(go);
+                }
             }
             s_Roots.Clear();
             s_Behaviours.Clear();

@@ -22,6 +22,7 @@ namespace UnityEngine
             Engine.Reset();
             AndroidDevice.Reset();
             PlayerPrefs.Unload();
+            Random.Generator = new System.Random(12345);
             Application.s_PersistentDataPath = Path.GetFullPath(persistentDataPath);
             Input.s_Held.Clear();
             Input.s_Touches.Clear();

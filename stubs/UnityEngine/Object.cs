@@ -50,13 +50,16 @@ namespace UnityEngine
             return ReferenceEquals(o, null) || o.m_Destroyed;
         }
 
+        /// <summary>As in Unity: a destroyed object equals null; two objects are equal only if they are the same.</summary>
         public static bool operator ==(Object a, Object b)
         {
-            bool aNull = IsNull(a);
-            bool bNull = IsNull(b);
-            if (aNull || bNull)
+            if (ReferenceEquals(a, null))
             {
-                return aNull && bNull;
+                return IsNull(b);
+            }
+            if (ReferenceEquals(b, null))
+            {
+                return a.m_Destroyed;
             }
             return ReferenceEquals(a, b);
         }

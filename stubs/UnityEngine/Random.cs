@@ -1,9 +1,10 @@
-// Stand-in for the Unity engine (UnityEngine): UnityEngine.Random, seeded with a fixed value so every run repeats.
+// Stand-in for the Unity engine (UnityEngine): UnityEngine.Random, seeded with a fixed value at each start
+// (EngineHost.Reset) so every run repeats.
 namespace UnityEngine
 {
     public static class Random
     {
-        private static readonly System.Random Generator = new System.Random(12345);
+        internal static System.Random Generator = new System.Random(12345);
 
         // The int form excludes max; min when the range is empty.
         public static int Range(int min, int max) => min < max ? Generator.Next(min, max) : min;

@@ -201,7 +201,7 @@ end";
         }
         OpenChooser();
         Do("click " + Cell + "17/_btn", "wait 1", "click " + Level + "1/_btn", "wait 1");
-        Assert.Equal(offer, UIManager.Instance.GetLoadedUI(EUITYPE.UpgradeDialog) == null ? null : TextAt("UIRoot/UIUpgradeDialog/_btnConfirm/_txtBtn"));
+        Assert.Equal(offer, UIManager.Instance.GetLoadedUI(EUITYPE.UpgradeDialog) == null ? null : TextAt("UIRoot/UIUpgradeDialog/_txtBtn"));
         Assert.Equal(offer == null, Shown("UIRoot/UILoadingGame"));
     }
 
@@ -211,7 +211,7 @@ end";
         BootToMainMenu();
         OpenChooser();
         Do("click " + Cell + "17/_btn", "wait 1", "click " + Level + "2/_btn", "wait 1");
-        Assert.Equal("Join now", TextAt("UIRoot/UIUpgradeDialog/_btnConfirm/_txtBtn"));
+        Assert.Equal("Join now", TextAt("UIRoot/UIUpgradeDialog/_txtBtn"));
         Assert.DoesNotContain(Log, line => line.StartsWith("检查购买权限回调"));
     }
 

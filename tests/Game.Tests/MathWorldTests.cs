@@ -178,7 +178,7 @@ public class MathWorldTests : GameTest
     {
         BootToMainMenu();
         Server.State.StartExp = 5;
-        Do("click UIRoot/UIMainMenu/_btnMathWorld", "wait 4", "click " + List + "City1/_clickBtn", "wait 1");
+        Do("click UIRoot/UITipAd/CloseAdBtn", "click UIRoot/UIMainMenu/_btnMathWorld", "wait 4", "click " + List + "City1/_clickBtn", "wait 1");
         Assert.Equal("登录提示", TextAt("UIRoot/UITipWindow/Normal/TxtTitle"));
         Assert.Equal("LV1", TextAt(List + "City1/_unlockLevelTxt"));
 
