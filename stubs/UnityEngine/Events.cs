@@ -14,6 +14,8 @@ namespace UnityEngine.Events
     public abstract class UnityEventBase
     {
         internal readonly List<Delegate> m_Listeners = new List<Delegate>();
+        /// <summary>Calls set in the inspector (a view's event field), run before the listeners: {target, method, argument}.</summary>
+        internal readonly List<object[]> m_PersistentCalls = new List<object[]>();
 
         public void RemoveAllListeners()
         {
@@ -22,6 +24,17 @@ namespace UnityEngine.Events
 
         internal void InvokeAll(params object[] args)
         {
+            foreach (object[] call in m_PersistentCalls.ToArray())
+            {
+                try
+                {
+                    ((System.Reflection.MethodInfo)call[1]).Invoke(call[0], call[2] == null ? null : new[] { call[2] });
+                }
+                catch (System.Reflection.TargetInvocationException e)
+                {
+                    Debug.LogException(e.InnerException);
+                }
+            }
             foreach (Delegate listener in m_Listeners.ToArray())
             {
                 try

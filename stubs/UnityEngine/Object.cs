@@ -190,6 +190,13 @@ namespace UnityEngine
                         continue;
                     }
                     object value = f.GetValue(source);
+                    if (engine && !all && value is UnityEngine.Events.UnityEventBase e && f.GetValue(target) is UnityEngine.Events.UnityEventBase copy)
+                    {
+                        foreach (object[] call in e.m_PersistentCalls)
+                        {
+                            copy.m_PersistentCalls.Add(new[] { CopyValue(call[0], typeof(object), map, engine), call[1], CopyValue(call[2], typeof(object), map, engine) });
+                        }
+                    }
                     if (engine && !all && (value is Delegate || value is UnityEngine.Events.UnityEventBase))
                     {
                         continue;

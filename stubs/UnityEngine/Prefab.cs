@@ -4,10 +4,12 @@
 // placeholder prefab (see Placeholder.cs). Example:
 //   { "components": { "UITipWindow": { "tipArray": ["Normal"] } },
 //     "children": [ { "name": "Normal", "components": { "TipNormalWindow": { "tipBgType": "Normal" } } } ] }
-// A field of a component or GameObject type takes the path of an object of the prefab ("" is the root); an art
-// field (Sprite, AudioClip...) takes the name of a blank asset; arrays are JSON arrays; enums take member names;
-// Color and vectors take number arrays; a [Serializable] class takes a JSON object. A placeholder object made for a
-// field of a component class T takes the prefab Resources/Prefabs/T.prefab where there is one, as a nested prefab.
+// A field (or settable property) of a component or GameObject type takes the path of an object of the prefab ("" is
+// the root); an art field (Sprite, AudioClip...) takes the name of a blank asset; arrays are JSON arrays; enums take
+// member names; Color and vectors take number arrays; a [Serializable] class takes a JSON object; an event (a
+// Button's onClick) takes the calls set in the inspector: [{ "target": path, "method": name, "arg": object path }].
+// A placeholder object made for a field of a component class T takes the prefab Resources/Prefabs/T.prefab where
+// there is one, as a nested prefab.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -47,6 +49,17 @@ namespace UnityEngine
                 {
                     foreach (JsonProperty field in pair.Value.EnumerateObject())
                     {
+                        PropertyInfo p = pair.Key.GetType().GetProperty(field.Name);
+                        if (p != null && typeof(UnityEngine.Events.UnityEventBase).IsAssignableFrom(p.PropertyType))
+                        {
+                            AddCalls((UnityEngine.Events.UnityEventBase)p.GetValue(pair.Key), field.Value, root);
+                            continue;
+                        }
+                        if (p != null && p.CanWrite)
+                        {
+                            p.SetValue(pair.Key, Convert(field.Value, p.PropertyType, root, bundleDir));
+                            continue;
+                        }
                         FieldInfo f = FindField(pair.Key.GetType(), field.Name);
                         f.SetValue(pair.Key, Convert(field.Value, f.FieldType, root, bundleDir));
                     }
@@ -98,6 +111,21 @@ namespace UnityEngine
                 }
             }
             return go;
+        }
+
+        /// <summary>An event's inspector calls: [{ "target": path, "method": name, "arg": path (optional) }], each a
+        /// public method of a component of the target, given the object at arg.</summary>
+        private static void AddCalls(UnityEngine.Events.UnityEventBase ev, JsonElement calls, GameObject root)
+        {
+            foreach (JsonElement call in calls.EnumerateArray())
+            {
+                string method = call.GetProperty("method").GetString();
+                string target = call.GetProperty("target").GetString();
+                Component c = (target.Length == 0 ? root.transform : root.transform.Find(target)).gameObject.m_Components.Find(x => x.GetType().GetMethod(method) != null);
+                JsonElement arg;
+                object value = call.TryGetProperty("arg", out arg) ? Convert(arg, typeof(GameObject), root, null) : null;
+                ev.m_PersistentCalls.Add(new[] { c, c.GetType().GetMethod(method), value });
+            }
         }
 
         private static FieldInfo FindField(Type type, string name)
