@@ -1,7 +1,7 @@
 // The example host: does the engine's part for the game. It makes the first scene's boot object (Client, or
 // another MonoBehaviour with --scene), runs frames, and takes commands from a script file or standard input:
 // frames N | wait SECONDS | click PATH | type PATH TEXT | drag PATH DX DY | key NAME | back | native METHOD ARG |
-// pause | resume | dump | quit.
+// account NAME | pause | resume | dump | quit.
 using System;
 using System.IO;
 using System.Linq;
@@ -78,6 +78,7 @@ public static class Program
             case "key": EngineHost.PressKey(Enum.Parse<KeyCode>(c[1])); break;
             case "back": EngineHost.PressKey(KeyCode.Escape); break;
             case "native": EngineHost.UnitySendMessage(DeviceEventHandle.Instance.name, c[1], c.Length > 2 ? c[2] : ""); EngineHost.Frame(); break;
+            case "account": AndroidDevice.Account = c.Length > 1 ? c[1] : ""; break;
             case "pause": EngineHost.Pause(true); EngineHost.Frame(); break;
             case "resume": EngineHost.Pause(false); EngineHost.Frame(); break;
             case "dump": Dump(EngineHost.Find("UIRoot").transform, 0); break;

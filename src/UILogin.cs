@@ -194,7 +194,7 @@ public class UILogin : UIBase
             return;
 
         }
-        DeviceEventHandle.Instance.CallFunction("ShowWebView", new object[]{ "https://www.example/h5/agreement/", "", 3 });
+        DeviceEventHandle.Instance.CallFunction("ShowWebView", new object[]{ ProxyNetData.Instance.GetAgreementUrl(), "", 3 });
     }
 
     private void OnPrivacyClick()
@@ -212,6 +212,6 @@ public class UILogin : UIBase
 
         }
 
-        DeviceEventHandle.Instance.CallFunction("ShowWebView", new object[] { "http://udc.example/udc/app/privacy/", "", 3 });
+        DeviceEventHandle.Instance.CallFunction("ShowWebView", new object[] { ProxyNetData.Instance.GetPrivacyUrl(), "", 3 });
     }
 }
