@@ -1,5 +1,6 @@
 // Stand-in for the Unity engine (UnityEngine): Transform and RectTransform. Positions, rotations (as Euler
-// angles), scales and sizes are stored values; nothing is laid out. World values follow the parent chain.
+// angles), scales and sizes are stored values; nothing is laid out. World values follow the parent chain. A
+// RectTransform's anchoredPosition is measured from its anchor point in the parent's rect (sizeDelta as the size).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -202,14 +203,26 @@ namespace UnityEngine
 
         public Vector2 anchoredPosition
         {
-            get { return new Vector2(m_LocalPosition.x, m_LocalPosition.y); }
-            set { m_LocalPosition = new Vector3(value.x, value.y, m_LocalPosition.z); }
+            get { Vector2 a = AnchorPoint(); return new Vector2(m_LocalPosition.x - a.x, m_LocalPosition.y - a.y); }
+            set { Vector2 a = AnchorPoint(); m_LocalPosition = new Vector3(value.x + a.x, value.y + a.y, m_LocalPosition.z); }
         }
 
         public Vector3 anchoredPosition3D
         {
-            get { return m_LocalPosition; }
-            set { m_LocalPosition = value; }
+            get { Vector2 a = AnchorPoint(); return new Vector3(m_LocalPosition.x - a.x, m_LocalPosition.y - a.y, m_LocalPosition.z); }
+            set { Vector2 a = AnchorPoint(); m_LocalPosition = new Vector3(value.x + a.x, value.y + a.y, value.z); }
+        }
+
+        /// <summary>The anchor point (the anchors interpolated by the pivot) in the parent's local space.</summary>
+        private Vector2 AnchorPoint()
+        {
+            RectTransform p = m_Parent as RectTransform;
+            if (p == null)
+            {
+                return new Vector2(0, 0);
+            }
+            return new Vector2(p.m_SizeDelta.x * (m_AnchorMin.x + (m_AnchorMax.x - m_AnchorMin.x) * m_Pivot.x - p.m_Pivot.x),
+                p.m_SizeDelta.y * (m_AnchorMin.y + (m_AnchorMax.y - m_AnchorMin.y) * m_Pivot.y - p.m_Pivot.y));
         }
 
         public Vector2 sizeDelta

@@ -1,6 +1,7 @@
 // Stand-in for the Unity engine (UnityEngine.UI): the UI components as plain state and their UnityEvents;
 // nothing is drawn or laid out. Setting a Toggle, InputField, Scrollbar or ScrollRect value raises its
-// onValueChanged as the user's change would; a Toggle in a group turns the others of the group off.
+// onValueChanged as the user's change would; a Toggle in a group turns the others of the group off; a drag on a
+// ScrollRect moves its content along its scrolling axes.
 using System.Collections.Generic;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
@@ -229,7 +230,7 @@ namespace UnityEngine.UI
         }
     }
 
-    public class ScrollRect : UIBehaviour
+    public class ScrollRect : UIBehaviour, IDragHandler
     {
         public class ScrollRectEvent : UnityEvent<Vector2>
         {
@@ -260,6 +261,14 @@ namespace UnityEngine.UI
             {
                 m_Normalized.y = value;
                 onValueChanged.Invoke(m_Normalized);
+            }
+        }
+
+        public void OnDrag(PointerEventData eventData)
+        {
+            if (content != null)
+            {
+                content.anchoredPosition += new Vector2(horizontal ? eventData.delta.x : 0, vertical ? eventData.delta.y : 0);
             }
         }
     }
