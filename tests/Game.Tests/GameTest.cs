@@ -50,6 +50,14 @@ public abstract class GameTest : EngineTest
         Do("click UIRoot/UIPrivacy/AgreeBtn", "wait 8", "click UIRoot/UILogin/touristsBtn", "click UIRoot/UITipWindow/Normal/BtnCancel", "wait 3");
     }
 
+    /// <summary>The player quits the game; the next Boot starts it again on the same device (same persistent folder).</summary>
+    protected void Restart()
+    {
+        EngineHost.Quit();
+        EngineHost.Reset(DataDir);
+        ResetStatics();
+    }
+
     /// <summary>Host commands, one a string.</summary>
     protected static void Do(params string[] commands)
     {
