@@ -14,8 +14,24 @@ namespace UnityEngine.Events
     public abstract class UnityEventBase
     {
         internal readonly List<Delegate> m_Listeners = new List<Delegate>();
-        /// <summary>Calls set in the inspector (a view's event field), run before the listeners: {target, method, argument}.</summary>
-        internal readonly List<object[]> m_PersistentCalls = new List<object[]>();
+
+        /// <summary>Calls wired in the editor (a prefab's): target component, method, object argument or null.</summary>
+        internal readonly List<Tuple<Object, System.Reflection.MethodInfo, Object>> m_Persistent = new List<Tuple<Object, System.Reflection.MethodInfo, Object>>();
+
+        /// <summary>Gives a copy's event the persistent calls, pointed at the copies (Instantiate's map).</summary>
+        internal void CopyPersistentTo(UnityEventBase copy, Dictionary<object, object> map)
+        {
+            object target, arg = null;
+            foreach (var call in m_Persistent)
+            {
+                map.TryGetValue(call.Item1, out target);
+                if (call.Item3 != null)
+                {
+                    map.TryGetValue(call.Item3, out arg);
+                }
+                copy.m_Persistent.Add(Tuple.Create((Object)(target ?? call.Item1), call.Item2, (Object)(arg ?? call.Item3)));
+            }
+        }
 
         public void RemoveAllListeners()
         {
@@ -24,11 +40,11 @@ namespace UnityEngine.Events
 
         internal void InvokeAll(params object[] args)
         {
-            foreach (object[] call in m_PersistentCalls.ToArray())
+            foreach (var call in m_Persistent.ToArray())
             {
                 try
                 {
-                    ((System.Reflection.MethodInfo)call[1]).Invoke(call[0], call[2] == null ? null : new[] { call[2] });
+                    call.Item2.Invoke(call.Item1, call.Item3 == null ? new object[0] : new object[] { call.Item3 });
                 }
                 catch (System.Reflection.TargetInvocationException e)
                 {

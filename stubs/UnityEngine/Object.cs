@@ -190,15 +190,9 @@ namespace UnityEngine
                         continue;
                     }
                     object value = f.GetValue(source);
-                    if (engine && !all && value is UnityEngine.Events.UnityEventBase e && f.GetValue(target) is UnityEngine.Events.UnityEventBase copy)
-                    {
-                        foreach (object[] call in e.m_PersistentCalls)
-                        {
-                            copy.m_PersistentCalls.Add(new[] { CopyValue(call[0], typeof(object), map, engine), call[1], CopyValue(call[2], typeof(object), map, engine) });
-                        }
-                    }
                     if (engine && !all && (value is Delegate || value is UnityEngine.Events.UnityEventBase))
                     {
+                        (value as UnityEngine.Events.UnityEventBase)?.CopyPersistentTo((UnityEngine.Events.UnityEventBase)f.GetValue(target), map);
                         continue;
                     }
                     f.SetValue(target, CopyValue(value, f.FieldType, map, engine));

@@ -31,7 +31,7 @@ public class AccountTests : GameTest
             Do("click UIRoot/UITipAd/CloseAdBtn", "wait 1");
         }
         Do("click UIRoot/UIMainMenu/_btnParentCenter", "wait 1");
-        string shape = TextAt("UIRoot/UIParentLock/bg/QuestionT");
+        string shape = TextAt("UIRoot/UIParentLock/QuestionT");
         Do("click UIRoot/UIParentLock/bg/" + XmlManager.Instance.ShapeData.List.Find(s => s.Shape == shape).Id, "wait 2");
     }
 
