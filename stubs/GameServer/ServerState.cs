@@ -17,6 +17,8 @@ namespace GameServerStandIn
         public int NewAccountTrialDays;   // trial a new account gets (test hook GiveNewAccountsTrial)
         public string ApkVersion;   // null: offer the version the client sends in App-Version
         public bool ApkForce;
+        public int StartExp;        // EXP and coins a new account starts with (as a player who has learnt before)
+        public int StartCoins;
     }
 
     public class User
