@@ -161,18 +161,24 @@ namespace UnityEngine
             Transform current = parent;
             foreach (string part in path.Split('/'))
             {
-                Transform next = null;
-                // "name#n": the n-th child of that name (1-based), for rows made from one template.
+                // "NAME#N" is the N-th active child of that name (items made from one template share its name).
                 int hash = part.LastIndexOf('#'), nth = 0;
                 string name = hash > 0 && int.TryParse(part.Substring(hash + 1), out nth) ? part.Substring(0, hash) : part;
+                Transform next = null;
                 foreach (Transform child in current.m_Children)
                 {
-                    if (child.name == name && nth > 0 && --nth == 0)
+                    if (child.name != name)
                     {
-                        next = child;
-                        break;
+                        continue;
                     }
-                    if (child.name == name && nth == 0 && (next == null || child.gameObject.activeInHierarchy && !next.gameObject.activeInHierarchy))
+                    if (nth > 0)
+                    {
+                        if (child.gameObject.activeInHierarchy && --nth == 0)
+                        {
+                            next = child;
+                        }
+                    }
+                    else if (next == null || child.gameObject.activeInHierarchy && !next.gameObject.activeInHierarchy)
                     {
                         next = child;
                     }
