@@ -23,13 +23,19 @@ public class AccountTests : GameTest
         Do("click UIRoot/UIPrivacy/AgreeBtn", "wait 8", "click UIRoot/UILogin/loginBtn", "wait 3");
     }
 
-    /// <summary>Main menu → parent lock (the picture of the shape its question names) → the account page.</summary>
-    private void OpenAccountPage()
+    /// <summary>Closes the home pop-up ad where the boot showed one.</summary>
+    private void CloseAd()
     {
         if (Shown("UIRoot/UITipAd/CloseAdBtn"))
         {
             Do("click UIRoot/UITipAd/CloseAdBtn", "wait 1");
         }
+    }
+
+    /// <summary>Main menu → parent lock (the picture of the shape its question names) → the account page.</summary>
+    private void OpenAccountPage()
+    {
+        CloseAd();
         Do("click UIRoot/UIMainMenu/_btnParentCenter", "wait 1");
         string shape = TextAt("UIRoot/UIParentLock/QuestionT");
         Do("click UIRoot/UIParentLock/bg/" + XmlManager.Instance.ShapeData.List.Find(s => s.Shape == shape).Id, "wait 2");
@@ -133,7 +139,8 @@ public class AccountTests : GameTest
     public void TaskBoardEditRefusesAnEmptyNicknameAndSavesNickAndSex()
     {
         BootAndSignIn();
-        Do("click UIRoot/UITipAd/CloseAdBtn", "wait 1", "click UIRoot/UIMainMenu/_btnUserInfo", "wait 2",
+        CloseAd();
+        Do("click UIRoot/UIMainMenu/_btnUserInfo", "wait 2",
             "click UIRoot/UITask/_editorInfoBtn", "click UIRoot/UITask/_editUser/_btnSave");
         Assert.Contains("[Android] MakeToast 昵称不能为空", AndroidDevice.Lines);
         Assert.True(Shown("UIRoot/UITask/_editUser"));
