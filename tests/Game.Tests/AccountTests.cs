@@ -152,17 +152,16 @@ public class AccountTests : GameTest
     }
 
     [Fact]
-    public void TheHeadDressEntryOpensTheHeadDressScreenAndAChosenIconIsSaved()
+    public void AnIconChosenThroughTheHeadDressEntryIsSavedAndShown()
     {
         BootAndSignIn();
         OpenAccountPage();
-        Do("click " + Page + "_loginPannel/_btnEdit", "click " + Edit + "_btnHeadDress", "wait 1");
-        Assert.NotNull(UIManager.Instance.GetLoadedUI(EUITYPE.HeadDress));
+        Do("click " + Page + "_loginPannel/_btnEdit", "click " + Edit + "_btnHeadDress", "wait 1",
+            "click UIRoot/UIHeadDress/DefaultHeadView/Mask/Container/2/_btn", "click UIRoot/UIHeadDress/_okBtn", "wait 1");
 
-        ProxyPlayer.Instance.UpdateUserIcon("3");
-        Do("wait 1");
         Assert.Equal("3", Player.Icon);
-        Assert.Equal("3", ProxyPlayer.Instance.CurrentUserInfo.UserIconId);
+        Assert.Contains("[Android] MakeToast 修改成功", AndroidDevice.Lines);
+        Assert.Equal("head_3", EngineHost.Find(Edit + "_headDisplayer/_headImg").GetComponent<Image>().sprite.name);
     }
 
     [Fact]
