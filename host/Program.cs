@@ -1,7 +1,7 @@
 // The example host: does the engine's part for the game. It makes the first scene's boot object (Client, or
 // another MonoBehaviour with --scene), runs frames, and takes commands from a script file or standard input:
 // frames N | wait SECONDS | sleep MS | click PATH | type PATH TEXT | drag PATH DX DY | key NAME | back | native METHOD ARG |
-// device SETTING [VALUE] | pause | resume | dump | quit.
+// device SETTING [VALUE] | account NAME | pause | resume | dump | quit.
 using System;
 using System.IO;
 using System.Linq;
@@ -80,6 +80,7 @@ public static class Program
             case "back": EngineHost.PressKey(KeyCode.Escape); break;
             case "device": Device(c[1], c.Length > 2 ? c[2] : ""); break;
             case "native": EngineHost.UnitySendMessage(DeviceEventHandle.Instance.name, c[1], c.Length > 2 ? c[2] : ""); EngineHost.Frame(); break;
+            case "account": AndroidDevice.Account = c.Length > 1 ? c[1] : ""; break;
             case "pause": EngineHost.Pause(true); EngineHost.Frame(); break;
             case "resume": EngineHost.Pause(false); EngineHost.Frame(); break;
             case "dump": Dump(EngineHost.Find("UIRoot").transform, 0); break;
