@@ -1,7 +1,7 @@
 // The example host: does the engine's part for the game. It makes the first scene's boot object (Client, or
 // another MonoBehaviour with --scene), runs frames, and takes commands from a script file or standard input:
-// frames N | wait SECONDS | click PATH | type PATH TEXT | drag PATH DX DY | key NAME | back | native METHOD ARG |
-// pause | resume | dump | quit.
+// frames N | wait SECONDS | click PATH | tap X Y | type PATH TEXT | drag PATH DX DY | key NAME | back |
+// native METHOD ARG | pause | resume | dump | quit.
 using System;
 using System.IO;
 using System.Linq;
@@ -28,19 +28,19 @@ public static class Program
             }
         }
         EngineHost.Reset(data);
-        var boot = new GameObject(scene ?? "Client");
-        boot.SetActive(false);
         if (scene == null)
         {
+            var boot = new GameObject("Client");
+            boot.SetActive(false);
             Client client = boot.AddComponent<Client>();
             client.mode = mode;
             client.serverEnv = Client.ServerEnv.External;
+            boot.SetActive(true);
         }
         else
         {
-            boot.AddComponent(typeof(Client).Assembly.GetTypes().First(t => t.Name == scene));
+            Scene(scene);
         }
-        boot.SetActive(true);
         TextReader input = script == null ? Console.In : new StreamReader(script);
         string line;
         while (!EngineHost.QuitRequested && (line = input.ReadLine()) != null)
@@ -64,6 +64,17 @@ public static class Program
         return 0;
     }
 
+    /// <summary>
+    /// Makes a test scene's object: the view Resources/Scenes/NAME.prefab, or a placeholder carrying the
+    /// MonoBehaviour class NAME.
+    /// </summary>
+    public static GameObject Scene(string name)
+    {
+        GameObject boot = GameObject.Instantiate(Resources.Load<GameObject>("Scenes/" + name));
+        boot.name = name;
+        return boot;
+    }
+
     /// <summary>Runs one command, as a player (or the device) would act.</summary>
     public static void Run(string line)
     {
@@ -73,6 +84,7 @@ public static class Program
             case "frames": EngineHost.Frames(int.Parse(c[1])); break;
             case "wait": EngineHost.Wait(float.Parse(c[1])); break;
             case "click": Click(Find(c[1])); break;
+            case "tap": Tap(new Vector2(float.Parse(c[1]), float.Parse(c[2]))); break;
             case "type": Type(Find(c[1]), c.Length > 2 ? c[2] : ""); break;
             case "drag": Drag(Find(c[1]), c[2]); break;
             case "key": EngineHost.PressKey(Enum.Parse<KeyCode>(c[1])); break;
@@ -119,6 +131,13 @@ public static class Program
             toggle.isOn = toggle.group == null || !toggle.isOn ? !toggle.isOn : true;
         }
         EngineHost.Frame();
+    }
+
+    /// <summary>Presses and releases the pointer at a screen point (what reaches the immediate-mode GUI).</summary>
+    private static void Tap(Vector2 position)
+    {
+        EngineHost.Pointer(position, TouchPhase.Began);
+        EngineHost.Pointer(position, TouchPhase.Ended);
     }
 
     private static void Type(GameObject go, string text)

@@ -63,7 +63,7 @@ public class GMUserInfo : MonoBehaviour {
         int coin = 0;
         if (int.TryParse(_addCoinInput.text, out coin) && coin > 0)
         {
-            HttpHandle hh = new HttpHandle("http://test-server.example/xsxApp/?r=api&m=info&ac=getCoinOnTestServer&v=1.0.0&client=android&uid=" + ProxyPlayer.Instance.CurrentUserInfo.Id + "&coin=" + coin.ToString(), (HttpHandle handleCallback) =>
+            HttpHandle hh = new HttpHandle(ConfigManager.Instance.HttpURLHead_Test_External + "r=api&m=info&ac=getCoinOnTestServer&v=1.0.0&client=android&uid=" + ProxyPlayer.Instance.CurrentUserInfo.Id + "&coin=" + coin.ToString(), (HttpHandle handleCallback) =>
             {
                 // The null guard covers only the log line. The next line dereferences
                 // handleCallback regardless.

@@ -121,12 +121,13 @@ namespace UnityEngine
         }
     }
 
-    /// <summary>Immediate-mode GUI: nothing is drawn, so no button is ever pressed.</summary>
+    /// <summary>Immediate-mode GUI: nothing is drawn; a button is pressed when the pointer is released over its
+    /// rectangle (GUI coordinates: from the top left of the screen).</summary>
     public static class GUI
     {
         public static bool Button(Rect position, string text)
         {
-            return false;
+            return Input.GetMouseButtonUp(0) && position.Contains(new Vector2(Input.mousePosition.x, Screen.height - Input.mousePosition.y));
         }
     }
 }

@@ -1,6 +1,6 @@
 // Stand-in for the Unity engine (UnityEngine): the scene and the player loop. Each frame advances time by a
-// fixed 1/30 s, then runs Start, FixedUpdate, Update, Invoke, coroutines, LateUpdate, end-of-frame coroutines
-// and the pending destroys. An exception in one callback is logged and the frame goes on.
+// fixed 1/30 s, then runs Start, FixedUpdate, Update, Invoke, coroutines, LateUpdate, OnGUI, end-of-frame
+// coroutines and the pending destroys. An exception in one callback is logged and the frame goes on.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -299,6 +299,7 @@ namespace UnityEngine
             RunInvokes();
             ResumeCoroutines(Phase.Update);
             Broadcast("LateUpdate", true);
+            Broadcast("OnGUI", true);
             s_Phase = Phase.EndOfFrame;
             ResumeCoroutines(Phase.EndOfFrame);
             while (s_DestroyQueue.Count > 0)
