@@ -28,7 +28,7 @@ public class FeedBackPage : MonoBehaviour
     /// <summary>
     /// One client is shared across sends; its completion handler is attached once in Awake.
     /// </summary>
-    SmtpClient mailClient = new SmtpClient("smtp.exmail.qq.com");
+    SmtpClient mailClient = new SmtpClient(ConfigManager.Instance.MailHost);
     
     private void Awake()
     {
@@ -199,10 +199,11 @@ public class FeedBackPage : MonoBehaviour
                       + "\n\r设备码：" + deviceId +
                       "\n\r渠道：" + ConfigManager.Instance.Channel + ProxyNetData.Instance.GetHeaderInfo();
 
-            mailClient.Port = 25;
-            mailClient.EnableSsl = true;
+            mailClient.Port = ConfigManager.Instance.MailPort;
+            mailClient.EnableSsl = ConfigManager.Instance.MailSsl;
             mailClient.UseDefaultCredentials = false;
-            mailClient.Timeout = 1;
+            // .NET applies Timeout (ms) to SendAsync as well, so 1 failed every send; the page's own wait is 30 s.
+            mailClient.Timeout = 30000;
             mailClient.Credentials = new System.Net.NetworkCredential("feedback-sender@mail.example", "<SMTP_PASSWORD>");
             MailMessage mail = new MailMessage(new MailAddress("feedback-sender@mail.example"), new MailAddress("feedback-inbox@mail.example"));
             mail.Body = body;//邮件内容

@@ -116,7 +116,8 @@ namespace GameServerStandIn
         private User NewUser()
         {
             User u = new User();
-            u.Coins = (int)_cat["rewards"]["new_user_coin"];
+            u.Coins = (int)_cat["rewards"]["new_user_coin"] + State.StartCoins;
+            u.Exp = State.StartExp;
             foreach (KeyValuePair<string, JsonNode> hd in _cat["head_dresses"].AsObject())
             {
                 if ((int)hd.Value == 0)
@@ -154,6 +155,10 @@ namespace GameServerStandIn
                         Value = (int)t["coupon_value"],
                         ValidTime = DateTime.Now.AddDays((int)t["valid_days"]).ToString("yyyy-MM-dd"),
                     });
+                }
+                if (State.NewAccountTrialDays > 0)
+                {
+                    u.TrialDue = DateTimeOffset.Now.ToUnixTimeSeconds() + State.NewAccountTrialDays * 86400L;
                 }
                 State.Users[u.Uid] = u;
                 Note("new account uid=" + u.Uid + " for " + account + ", pauth " + u.Pauth);
@@ -194,8 +199,8 @@ namespace GameServerStandIn
                 ["unlocked_city"] = Strings(u.UnlockedCities),
                 ["head_dress"] = u.HeadDress,
                 ["privacy"] = u.Privacy,
-                ["experience_due_date"] = -1,
-                ["is_in_experiencedate"] = false,
+                ["experience_due_date"] = u.TrialDue,
+                ["is_in_experiencedate"] = InTrial(u),
             };
             return new JsonObject { ["commondata"] = common, ["gameinfo"] = game };
         }
@@ -369,6 +374,11 @@ namespace GameServerStandIn
             return long.Parse(u.DueDate) >= DateTimeOffset.Now.ToUnixTimeSeconds() ? 1 : -1;
         }
 
+        private static bool InTrial(User u)
+        {
+            return u.TrialDue > DateTimeOffset.Now.ToUnixTimeSeconds();
+        }
+
         private Reply IsPayThisSection(Fields f, bool guest)
         {
             User u;
@@ -386,7 +396,7 @@ namespace GameServerStandIn
             return Ok(new JsonObject
             {
                 ["purchase"] = purchase,
-                ["experience"] = new JsonObject { ["is_in_experiencedate"] = false, ["experience_due_date"] = -1 },
+                ["experience"] = new JsonObject { ["is_in_experiencedate"] = InTrial(u), ["experience_due_date"] = u.TrialDue },
                 ["is_pop"] = purchase == -1 ? 1 : 0,
             });
         }
@@ -424,7 +434,7 @@ namespace GameServerStandIn
                     break;
                 case "interface3":
                     string codeUrl = BaseUrl + "/pay/qr?orderid=" + o.OrderId;
-                    data = new JsonObject { ["orderid"] = o.OrderId, ["code_url"] = codeUrl, ["sign"] = CustomEncryption.MD5Translation.SignWXCodeInterUrl(codeUrl), ["price"] = priceStr };
+                    data = new JsonObject { ["orderid"] = o.OrderId, ["code_url"] = codeUrl, ["sign"] = CustomEncryption.MD5Translation.SignWXCodeInterUrl(codeUrl), ["price"] = Math.Round(o.Price * 100).ToString(CultureInfo.InvariantCulture) };  // QR price in cents
                     break;
                 case "interface11":
                 case "ApplePay":
@@ -814,7 +824,7 @@ namespace GameServerStandIn
             if (!u.HeadDresses.Contains(id)) return Fail("还没有这个头像框");
             u.HeadDress = id;
             Note("head dress worn by " + u.Uid + " = " + id);
-            return Ok(new JsonObject { ["head_dress"] = id });
+            return Ok(new JsonObject { ["head_dress"] = id }, "装扮成功");
         }
 
         // ---- math world ----
