@@ -1,10 +1,13 @@
-// The example host: does the engine's part for the game. It makes the first scene's boot object (Client, or
-// another MonoBehaviour with --scene), runs frames, and takes commands from a script file or standard input:
-// frames N | wait SECONDS | sleep MS | click PATH | tap X Y | type PATH TEXT | drag PATH DX DY | key NAME | back |
-// native METHOD ARG | device SETTING [VALUE] | pause | resume | dump | quit.
+// The example host: does the engine's part for the game. It makes the first scene's boot object (Client, or the
+// objects of a developers' test scene with --scene NAME, repeatable), runs frames, and takes commands from a
+// script file or standard input:
+// frames N | wait SECONDS | sleep MS | click PATH | tap X Y | menu PATH ITEM | type PATH TEXT | drag PATH DX DY |
+// key NAME | back | native METHOD ARG | device SETTING [VALUE] | pause | resume | dump | quit.
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Text;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -13,9 +16,12 @@ using UnityFramework;
 
 public static class Program
 {
+    private static readonly List<GameObject> s_Scene = new List<GameObject>();
+
     public static int Main(string[] args)
     {
-        string data = "data", script = null, scene = null;
+        string data = "data", script = null;
+        var scenes = new List<string>();
         Client.ClientMode mode = Client.ClientMode.Release;
         for (int i = 0; i < args.Length; i++)
         {
@@ -23,12 +29,12 @@ public static class Program
             {
                 case "--data": data = args[++i]; break;
                 case "--mode": mode = Enum.Parse<Client.ClientMode>(args[++i]); break;
-                case "--scene": scene = args[++i]; break;
+                case "--scene": scenes.Add(args[++i]); break;
                 default: script = args[i]; break;
             }
         }
         EngineHost.Reset(data);
-        if (scene == null)
+        if (scenes.Count == 0)
         {
             var boot = new GameObject("Client");
             boot.SetActive(false);
@@ -37,10 +43,7 @@ public static class Program
             client.serverEnv = Client.ServerEnv.External;
             boot.SetActive(true);
         }
-        else
-        {
-            Scene(scene);
-        }
+        scenes.ForEach(name => Scene(name));
         TextReader input = script == null ? Console.In : new StreamReader(script);
         string line;
         while (!EngineHost.QuitRequested && (line = input.ReadLine()) != null)
@@ -72,6 +75,7 @@ public static class Program
     {
         GameObject boot = GameObject.Instantiate(Resources.Load<GameObject>("Scenes/" + name));
         boot.name = name;
+        s_Scene.Add(boot);
         return boot;
     }
 
@@ -86,6 +90,7 @@ public static class Program
             case "sleep": System.Threading.Thread.Sleep(int.Parse(c[1])); break;
             case "click": Click(Find(c[1])); break;
             case "tap": Tap(new Vector2(float.Parse(c[1]), float.Parse(c[2]))); break;
+            case "menu": Menu(Find(c[1]), c[2]); break;
             case "type": Type(Find(c[1]), c.Length > 2 ? c[2] : ""); break;
             case "drag": Drag(Find(c[1]), c[2]); break;
             case "key": EngineHost.PressKey(Enum.Parse<KeyCode>(c[1])); break;
@@ -94,7 +99,7 @@ public static class Program
             case "native": EngineHost.UnitySendMessage(DeviceEventHandle.Instance.name, c[1], c.Length > 2 ? c[2] : ""); EngineHost.Frame(); break;
             case "pause": EngineHost.Pause(true); EngineHost.Frame(); break;
             case "resume": EngineHost.Pause(false); EngineHost.Frame(); break;
-            case "dump": Dump(EngineHost.Find("UIRoot").transform, 0); break;
+            case "dump": Dump(); break;
             case "quit": EngineHost.Quit(); break;
             default: throw new ArgumentException("unknown command " + c[0]);
         }
@@ -157,6 +162,22 @@ public static class Program
         EngineHost.Pointer(position, TouchPhase.Ended);
     }
 
+    /// <summary>Runs the [ContextMenu(ITEM)] methods of the object's behaviours, as the editor's context menu does.</summary>
+    private static void Menu(GameObject go, string item)
+    {
+        foreach (MonoBehaviour mb in go.GetComponents<MonoBehaviour>())
+        {
+            foreach (MethodInfo m in mb.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
+            {
+                if (m.GetCustomAttribute<ContextMenu>()?.menuItem == item)
+                {
+                    m.Invoke(mb, null);
+                }
+            }
+        }
+        EngineHost.Frame();
+    }
+
     private static void Type(GameObject go, string text)
     {
         InputField field = go.GetComponents<InputField>().First();
@@ -187,6 +208,15 @@ public static class Program
         EngineHost.Pointer(e.position, TouchPhase.Ended);
     }
 
+    /// <summary>The UI root, then the objects of the test scene.</summary>
+    private static void Dump()
+    {
+        foreach (GameObject root in s_Scene.Prepend(EngineHost.Find("UIRoot")).Where(go => go != null))
+        {
+            Dump(root.transform, 0);
+        }
+    }
+
     /// <summary>One line per active object under the UI root, indented by depth, with its text and its picture's name.</summary>
     private static void Dump(Transform t, int depth)
     {
@@ -199,6 +229,8 @@ public static class Program
         foreach (Image image in t.GetComponents<Image>()) if (image.sprite != null) line.Append(" <").Append(image.sprite.name).Append('>');
         foreach (InputField field in t.GetComponents<InputField>()) line.Append(" [").Append(field.text).Append(']');
         foreach (Toggle toggle in t.GetComponents<Toggle>()) line.Append(toggle.isOn ? " (on)" : " (off)");
+        foreach (RawImage image in t.GetComponents<RawImage>()) if (image.texture != null) line.Append(" <").Append(image.texture.width).Append('x').Append(image.texture.height).Append('>');
+        if (t.localPosition != Vector3.zero) line.Append(" @").Append(t.localPosition);
         foreach (Image image in t.GetComponents<Image>()) if (image.sprite != null) line.Append(" <").Append(image.sprite.name).Append('>');
         Console.WriteLine(line);
         foreach (Transform child in t)

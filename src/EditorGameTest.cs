@@ -95,6 +95,10 @@ public class EditorGameTest : MonoBehaviour
         yield return XmlManager.Instance.WaitParseXml(OnXmlParseProgress);
         yield return UIManager.Instance.Init();
         yield return ConfigManager.Instance.Init();
+        ResourcesHotUpdateManager.Instance.SetHotUpdateLoadPath(ResourcesManager.ERESOURCES_LOAD_HOT_PATH.PersistentDataPath);
+        yield return ResourcesHotUpdateManager.Instance.InitLocalHotupdateResouseCode(null, false);
+        AssetBundleManager.Instance.HotUpdatePath = ResourcesHotUpdateManager.Instance.HotUpdatePath;
+        ResourcesManager.Instance.UseHotUpdateResources = true;
         UIManager.Instance.LoadUI(EUITYPE.LoadingSimple);
         ProxyPlayer.Instance.TestLogin();
     }

@@ -210,9 +210,9 @@ public partial class GameController : MonoBehaviour
             UIManager.Instance.CloseUI(EUITYPE.MainMenu);
             UIManager.Instance.CloseUI(EUITYPE.ExerciseChoose);
             UIManager.Instance.CloseUI(EUITYPE.LoadingSimple);
-            // A frame for the new game's Start (its Lua script) before Begin; a lesson waits above.
-            yield return null;
         }
+        // A frame for the new game's Start (its Lua script) before Begin.
+        yield return null;
 
         // Only reached once every load has succeeded, so _curGame is set at this point.
         StartGame(false);
