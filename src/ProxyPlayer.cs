@@ -843,5 +843,6 @@ public class ProxyPlayer : ProxyBase {
         _userInfo.LastLoginType = "weixin";
         _lastLoginInfo = new LastLoginInfo();
         _lastLoginInfo.LoginType = 1;
+        ProxyGame.Instance.SetPlayerArchive(_userInfo.Id);
     }
 }

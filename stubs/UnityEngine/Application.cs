@@ -26,6 +26,11 @@ namespace UnityEngine
             logMessageReceived?.Invoke(condition, stackTrace, type);
         }
 
+        internal static void ClearLogHandlers()
+        {
+            logMessageReceived = null;
+        }
+
         internal static string s_PersistentDataPath = Path.GetFullPath("data");
 
         public static string persistentDataPath

@@ -16,9 +16,10 @@ namespace UnityEngine
             get { return Engine.s_Roots; }
         }
 
-        /// <summary>Starts afresh: an empty scene, time at zero, PlayerPrefs read from the given folder.</summary>
+        /// <summary>Starts afresh: no log listeners, an empty scene, time at zero, PlayerPrefs from the given folder.</summary>
         public static void Reset(string persistentDataPath)
         {
+            Application.ClearLogHandlers();
             Engine.Reset();
             AndroidDevice.Reset();
             PlayerPrefs.Unload();

@@ -1,5 +1,5 @@
-// Stand-in for the Unity engine (UnityEngine.Networking): UnityWebRequest over HttpClient (file:// URIs read
-// the disk). A request sent during a frame has its answer in by the start of the next frame — the engine
+// Stand-in for the Unity engine (UnityEngine.Networking): UnityWebRequest over HttpClient (file:// URIs and
+// plain file paths read the disk). A request sent during a frame has its answer in by the start of the next frame — the engine
 // waits for it there — so runs repeat whatever the network's speed.
 using System;
 using System.Collections.Generic;
@@ -113,9 +113,9 @@ namespace UnityEngine.Networking
 
         private async Task Send()
         {
-            if (url.StartsWith("file://", StringComparison.OrdinalIgnoreCase))
+            if (url.StartsWith("file://", StringComparison.OrdinalIgnoreCase) || Path.IsPathRooted(url))
             {
-                string path = new Uri(url).LocalPath;
+                string path = Path.IsPathRooted(url) ? url : new Uri(url).LocalPath;
                 if (!File.Exists(path))
                 {
                     throw new FileNotFoundException("Cannot connect to destination host: " + path);
