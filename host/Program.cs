@@ -1,10 +1,13 @@
-// The example host: does the engine's part for the game. It makes the first scene's boot object (Client, or
-// another MonoBehaviour with --scene), runs frames, and takes commands from a script file or standard input:
-// frames N | wait SECONDS | sleep MS | click PATH | type PATH TEXT | drag PATH DX DY | key NAME | back | native METHOD ARG |
-// device SETTING [VALUE] | account NAME | pause | resume | dump | quit.
+// The example host: does the engine's part for the game. It makes the first scene's boot object (Client, or the
+// objects of a developers' test scene with --scene NAME, repeatable), runs frames, and takes commands from a
+// script file or standard input:
+// frames N | wait SECONDS | sleep MS | click PATH | tap X Y | menu PATH ITEM | type PATH TEXT | drag PATH DX DY |
+// key NAME | back | native METHOD ARG | device SETTING [VALUE] | account NAME | pause | resume | dump | quit.
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Text;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -13,9 +16,12 @@ using UnityFramework;
 
 public static class Program
 {
+    private static readonly List<GameObject> s_Scene = new List<GameObject>();
+
     public static int Main(string[] args)
     {
-        string data = "data", script = null, scene = null;
+        string data = "data", script = null;
+        var scenes = new List<string>();
         Client.ClientMode mode = Client.ClientMode.Release;
         for (int i = 0; i < args.Length; i++)
         {
@@ -23,24 +29,21 @@ public static class Program
             {
                 case "--data": data = args[++i]; break;
                 case "--mode": mode = Enum.Parse<Client.ClientMode>(args[++i]); break;
-                case "--scene": scene = args[++i]; break;
+                case "--scene": scenes.Add(args[++i]); break;
                 default: script = args[i]; break;
             }
         }
         EngineHost.Reset(data);
-        var boot = new GameObject(scene ?? "Client");
-        boot.SetActive(false);
-        if (scene == null)
+        if (scenes.Count == 0)
         {
+            var boot = new GameObject("Client");
+            boot.SetActive(false);
             Client client = boot.AddComponent<Client>();
             client.mode = mode;
             client.serverEnv = Client.ServerEnv.External;
+            boot.SetActive(true);
         }
-        else
-        {
-            boot.AddComponent(typeof(Client).Assembly.GetTypes().First(t => t.Name == scene));
-        }
-        boot.SetActive(true);
+        scenes.ForEach(name => Scene(name));
         TextReader input = script == null ? Console.In : new StreamReader(script);
         string line;
         while (!EngineHost.QuitRequested && (line = input.ReadLine()) != null)
@@ -64,6 +67,18 @@ public static class Program
         return 0;
     }
 
+    /// <summary>
+    /// Makes a test scene's object: the view Resources/Scenes/NAME.prefab, or a placeholder carrying the
+    /// MonoBehaviour class NAME.
+    /// </summary>
+    public static GameObject Scene(string name)
+    {
+        GameObject boot = GameObject.Instantiate(Resources.Load<GameObject>("Scenes/" + name));
+        boot.name = name;
+        s_Scene.Add(boot);
+        return boot;
+    }
+
     /// <summary>Runs one command, as a player (or the device) would act.</summary>
     public static void Run(string line)
     {
@@ -74,6 +89,8 @@ public static class Program
             case "wait": EngineHost.Wait(float.Parse(c[1])); break;
             case "sleep": System.Threading.Thread.Sleep(int.Parse(c[1])); break;
             case "click": Click(Find(c[1])); break;
+            case "tap": Tap(new Vector2(float.Parse(c[1]), float.Parse(c[2]))); break;
+            case "menu": Menu(Find(c[1]), c[2]); break;
             case "type": Type(Find(c[1]), c.Length > 2 ? c[2] : ""); break;
             case "drag": Drag(Find(c[1]), c[2]); break;
             case "key": EngineHost.PressKey(Enum.Parse<KeyCode>(c[1])); break;
@@ -83,7 +100,7 @@ public static class Program
             case "account": AndroidDevice.Account = c.Length > 1 ? c[1] : ""; break;
             case "pause": EngineHost.Pause(true); EngineHost.Frame(); break;
             case "resume": EngineHost.Pause(false); EngineHost.Frame(); break;
-            case "dump": Dump(EngineHost.Find("UIRoot").transform, 0); break;
+            case "dump": Dump(); break;
             case "quit": EngineHost.Quit(); break;
             default: throw new ArgumentException("unknown command " + c[0]);
         }
@@ -139,6 +156,29 @@ public static class Program
         EngineHost.Frame();
     }
 
+    /// <summary>Presses and releases the pointer at a screen point (what reaches the immediate-mode GUI).</summary>
+    private static void Tap(Vector2 position)
+    {
+        EngineHost.Pointer(position, TouchPhase.Began);
+        EngineHost.Pointer(position, TouchPhase.Ended);
+    }
+
+    /// <summary>Runs the [ContextMenu(ITEM)] methods of the object's behaviours, as the editor's context menu does.</summary>
+    private static void Menu(GameObject go, string item)
+    {
+        foreach (MonoBehaviour mb in go.GetComponents<MonoBehaviour>())
+        {
+            foreach (MethodInfo m in mb.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
+            {
+                if (m.GetCustomAttribute<ContextMenu>()?.menuItem == item)
+                {
+                    m.Invoke(mb, null);
+                }
+            }
+        }
+        EngineHost.Frame();
+    }
+
     private static void Type(GameObject go, string text)
     {
         InputField field = go.GetComponents<InputField>().First();
@@ -169,6 +209,15 @@ public static class Program
         EngineHost.Pointer(e.position, TouchPhase.Ended);
     }
 
+    /// <summary>The UI root, then the objects of the test scene.</summary>
+    private static void Dump()
+    {
+        foreach (GameObject root in s_Scene.Prepend(EngineHost.Find("UIRoot")).Where(go => go != null))
+        {
+            Dump(root.transform, 0);
+        }
+    }
+
     /// <summary>One line per active object under the UI root, indented by depth, with its text and its picture's name.</summary>
     private static void Dump(Transform t, int depth)
     {
@@ -181,7 +230,8 @@ public static class Program
         foreach (Image image in t.GetComponents<Image>()) if (image.sprite != null) line.Append(" <").Append(image.sprite.name).Append('>');
         foreach (InputField field in t.GetComponents<InputField>()) line.Append(" [").Append(field.text).Append(']');
         foreach (Toggle toggle in t.GetComponents<Toggle>()) line.Append(toggle.isOn ? " (on)" : " (off)");
-        foreach (Image image in t.GetComponents<Image>()) if (image.sprite != null) line.Append(" <").Append(image.sprite.name).Append('>');
+        foreach (RawImage image in t.GetComponents<RawImage>()) if (image.texture != null) line.Append(" <").Append(image.texture.width).Append('x').Append(image.texture.height).Append('>');
+        if (t.localPosition != Vector3.zero) line.Append(" @").Append(t.localPosition);
         Console.WriteLine(line);
         foreach (Transform child in t)
         {
