@@ -5,10 +5,10 @@ namespace UnityFramework
 {
     /// <summary>
     /// Base of the game's screens, made, opened and closed by UIManager: OnCreate when it is made (loaded);
-    /// GetIntentHandle, OnVisible and OnResume each time it is opened; OnPause and OnResume when another screen
-    /// covers and uncovers it; OnStop, then its disappear animation, then OnDestroy when closed. Input is let
-    /// through (_handelAble) from the moment it is opened (screens act on their first page in GetIntentHandle);
-    /// a screen locks it itself while it loads its content.
+    /// OnVisible, GetIntentHandle (which may read what OnVisible built) and OnResume each time it is opened;
+    /// OnPause and OnResume when another screen covers and uncovers it; OnStop, then its disappear animation, then
+    /// OnDestroy when closed. Input is let through (_handelAble) from the moment it is opened (a screen may act on
+    /// its first page in GetIntentHandle); a screen locks it itself while it loads its content.
     /// </summary>
     public class UIBase : MonoBehaviour
     {
@@ -62,8 +62,8 @@ namespace UnityFramework
         internal void Open(UIIntent intent)
         {
             _handelAble = true;
-            GetIntentHandle(intent);
             OnVisible();
+            GetIntentHandle(intent);
             OnResume();
             _apperaAnima = StartCoroutine(Appear());
         }

@@ -1,6 +1,6 @@
 // Stand-in for the Unity engine (UnityEngine): the scene and the player loop. Each frame advances time by a
-// fixed 1/30 s, then runs Start, FixedUpdate, Update, Invoke, coroutines, LateUpdate, end-of-frame coroutines
-// and the pending destroys. An exception in one callback is logged and the frame goes on.
+// fixed 1/30 s, then runs Start, FixedUpdate, Update, Invoke, coroutines, LateUpdate, OnGUI, end-of-frame
+// coroutines and the pending destroys. An exception in one callback is logged and the frame goes on.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -299,6 +299,7 @@ namespace UnityEngine
             RunInvokes();
             ResumeCoroutines(Phase.Update);
             Broadcast("LateUpdate", true);
+            Broadcast("OnGUI", true);
             s_Phase = Phase.EndOfFrame;
             ResumeCoroutines(Phase.EndOfFrame);
             while (s_DestroyQueue.Count > 0)
@@ -357,14 +358,13 @@ namespace UnityEngine
             s_Coroutines.RemoveAll(c => c.m_Done);
         }
 
-        /// <summary>Destroys the whole scene (and what its OnDestroy calls made meanwhile) and forgets all state,
-        /// for a fresh start.</summary>
+        /// <summary>Destroys the whole scene and forgets all state, for a fresh start.</summary>
         internal static void Reset()
         {
-            GameObject[] roots;
-            while ((roots = s_Roots.FindAll(go => !go.m_Destroyed).ToArray()).Length > 0)
+            // An OnDestroy may make a new object (a singleton reached while the scene goes); a few passes take those too.
+            for (int pass = 0; pass < 3 && s_Roots.Count > 0; pass++)
             {
-                foreach (GameObject go in roots)
+                foreach (GameObject go in s_Roots.ToArray())
                 {
                     DestroyNow(go);
                 }
