@@ -1,8 +1,9 @@
 // The example host: does the engine's part for the game. It makes the first scene's boot object (Client, or the
 // objects of a developers' test scene with --scene NAME, repeatable), runs frames, and takes commands from a
 // script file or standard input:
-// frames N | wait SECONDS | sleep MS | click PATH | tap X Y | menu PATH ITEM | type PATH TEXT | drag PATH DX DY |
-// key NAME | back | native METHOD ARG | device SETTING [VALUE] | account NAME | pause | resume | dump | quit.
+// frames N | wait SECONDS | sleep MS | click PATH | tap X Y | menu PATH ITEM | type PATH TEXT |
+// drag PATH DX DY [DX DY]... | key NAME | back | native METHOD ARG | device SETTING [VALUE] | account NAME | pause |
+// resume | dump | quit.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -188,33 +189,46 @@ public static class Program
         EngineHost.Frame();
     }
 
-    /// <summary>Drags from the object's position by (DX, DY) in five steps, as events and as the pointer (down before the press event, as in Unity).</summary>
+    /// <summary>Drags from the object's position by (DX, DY), then by each further (DX, DY), each leg in five steps,
+    /// as events and as the pointer (down before the press event, the release before the end of the drag, as in
+    /// Unity).</summary>
     private static void Drag(GameObject go, string delta)
     {
         string[] d = delta.Split(' ');
-        Vector2 start = go.transform.position, step = new Vector2(float.Parse(d[0]), float.Parse(d[1])) / 5;
+        Vector2 start = go.transform.position;
         var e = new PointerEventData { position = start, pressPosition = start };
         EngineHost.Pointer(start, TouchPhase.Began);
         foreach (IPointerDownHandler h in go.GetComponents<IPointerDownHandler>()) h.OnPointerDown(e);
         foreach (IBeginDragHandler h in go.GetComponents<IBeginDragHandler>()) h.OnBeginDrag(e);
-        for (int i = 1; i <= 5; i++)
+        for (int leg = 0; leg + 1 < d.Length; leg += 2)
         {
-            e.delta = step;
-            e.position = start + step * i;
-            foreach (IDragHandler h in go.GetComponents<IDragHandler>()) h.OnDrag(e);
-            EngineHost.Pointer(e.position, TouchPhase.Moved);
+            Vector2 from = e.position, step = new Vector2(float.Parse(d[leg]), float.Parse(d[leg + 1])) / 5;
+            for (int i = 1; i <= 5; i++)
+            {
+                e.delta = step;
+                e.position = from + step * i;
+                foreach (IDragHandler h in go.GetComponents<IDragHandler>()) h.OnDrag(e);
+                EngineHost.Pointer(e.position, TouchPhase.Moved);
+            }
         }
-        foreach (IEndDragHandler h in go.GetComponents<IEndDragHandler>()) h.OnEndDrag(e);
         foreach (IPointerUpHandler h in go.GetComponents<IPointerUpHandler>()) h.OnPointerUp(e);
+        foreach (IEndDragHandler h in go.GetComponents<IEndDragHandler>()) h.OnEndDrag(e);
         EngineHost.Pointer(e.position, TouchPhase.Ended);
     }
 
-    /// <summary>The UI root, then the objects of the test scene.</summary>
+    /// <summary>The UI root, then the game controller with the running mini-game, then the objects of the test scene,
+    /// then the sound effects playing.</summary>
     private static void Dump()
     {
-        foreach (GameObject root in s_Scene.Prepend(EngineHost.Find("UIRoot")).Where(go => go != null))
+        GameObject game = EngineHost.Find("[Game]/GameManager/GameController");
+        foreach (GameObject root in s_Scene.Prepend(game).Prepend(EngineHost.Find("UIRoot")).Where(go => go != null))
         {
             Dump(root.transform, 0);
+        }
+        AudioManager audio = EngineHost.Find("[Game]/AudioManager")?.GetComponent<AudioManager>();
+        if (audio != null && audio.PlayingSounds.Count > 0)
+        {
+            Console.WriteLine("sounds: " + string.Join(", ", audio.PlayingSounds.Select(clip => clip.name)));
         }
     }
 

@@ -51,6 +51,12 @@ namespace UnityFramework
             _sounds.Add(new Sound { Clip = clip, EndTime = Time.unscaledTime + clip.length, Finish = finish });
         }
 
+        /// <summary>The effects playing now, oldest first.</summary>
+        public List<AudioClip> PlayingSounds
+        {
+            get { return _sounds.ConvertAll(sound => sound.Clip); }
+        }
+
         public void StopSound()
         {
             _sounds.Clear();

@@ -8,10 +8,13 @@ namespace Spine
 {
     public class Animation
     {
-        internal Animation(float duration)
+        internal Animation(string name, float duration)
         {
+            Name = name;
             Duration = duration;
         }
+
+        public string Name { get; private set; }
 
         public float Duration { get; set; }
     }
@@ -26,7 +29,7 @@ namespace Spine
             Animation animation;
             if (!m_Animations.TryGetValue(animationName, out animation))
             {
-                animation = new Animation(1f);
+                animation = new Animation(animationName, 1f);
                 m_Animations[animationName] = animation;
             }
             return animation;
@@ -54,6 +57,16 @@ namespace Spine
         internal float m_Time;
         internal int m_Completions;
         internal int m_Frame;
+
+        public Animation Animation
+        {
+            get { return m_Animation; }
+        }
+
+        public bool Loop
+        {
+            get { return m_Loop; }
+        }
 
         public event AnimationState.TrackEntryDelegate Complete;
 
@@ -86,6 +99,13 @@ namespace Spine
             };
             m_Tracks[trackIndex] = entry;
             return entry;
+        }
+
+        /// <summary>The entry playing on the track, or null.</summary>
+        public TrackEntry GetCurrent(int trackIndex)
+        {
+            TrackEntry entry;
+            return m_Tracks.TryGetValue(trackIndex, out entry) ? entry : null;
         }
 
         public void ClearTracks()

@@ -1,6 +1,8 @@
 // Stand-in for the Unity engine (UnityEngine): the built-in components the code uses — Camera, Canvas,
-// CanvasGroup, Animator, SpriteRenderer, AudioSource, Collider2D — as plain state. Screen and world
-// coordinates are the same: nothing is rendered.
+// CanvasGroup, Animator, SpriteRenderer, AudioSource — as plain state, and Collider2D, whose overlaps raise the
+// trigger messages. Screen and world coordinates are the same: nothing is rendered.
+using System.Collections.Generic;
+
 namespace UnityEngine
 {
     public class Camera : Behaviour
@@ -77,8 +79,84 @@ namespace UnityEngine
         public float volume { get; set; } = 1f;
     }
 
+    /// <summary>
+    /// A 2D trigger collider whose shape is its object's RectTransform rectangle (in world space). Once a frame,
+    /// after FixedUpdate, every pair of enabled colliders on active objects that overlap gets OnTriggerEnter2D the
+    /// first frame, OnTriggerStay2D the frames after and OnTriggerExit2D when they no longer overlap (or one is
+    /// disabled), sent to the behaviours of both objects with the other collider.
+    /// </summary>
     public class Collider2D : Behaviour
     {
+        private static readonly List<Collider2D> s_All = new List<Collider2D>();
+        private static List<KeyValuePair<Collider2D, Collider2D>> s_Touching =
+            new List<KeyValuePair<Collider2D, Collider2D>>();
+
+        public Collider2D()
+        {
+            s_All.Add(this);
+        }
+
+        private bool Live
+        {
+            get { return m_Enabled && !m_Destroyed && m_GameObject != null && m_GameObject.activeInHierarchy; }
+        }
+
+        private Rect WorldRect()
+        {
+            RectTransform rt = (RectTransform)transform;
+            Vector3 p = rt.position, s = rt.lossyScale;
+            Rect r = rt.rect;
+            return new Rect(p.x + r.x * s.x, p.y + r.y * s.y, r.width * s.x, r.height * s.y);
+        }
+
+        internal static void Step()
+        {
+            s_All.RemoveAll(c => c.m_Destroyed || c.m_GameObject == null || c.m_GameObject.m_Destroyed);
+            List<Collider2D> live = s_All.FindAll(c => c.Live);
+            var now = new List<KeyValuePair<Collider2D, Collider2D>>();
+            for (int i = 0; i < live.Count; i++)
+            {
+                for (int j = i + 1; j < live.Count; j++)
+                {
+                    Rect a = live[i].WorldRect(), b = live[j].WorldRect();
+                    bool overlap = a.xMin < b.xMax && b.xMin < a.xMax && a.yMin < b.yMax && b.yMin < a.yMax;
+                    if (overlap && live[i].m_GameObject != live[j].m_GameObject)
+                    {
+                        now.Add(new KeyValuePair<Collider2D, Collider2D>(live[i], live[j]));
+                    }
+                }
+            }
+            foreach (KeyValuePair<Collider2D, Collider2D> pair in s_Touching)
+            {
+                if (!now.Contains(pair))
+                {
+                    Send(pair, "OnTriggerExit2D");
+                }
+            }
+            foreach (KeyValuePair<Collider2D, Collider2D> pair in now)
+            {
+                Send(pair, s_Touching.Contains(pair) ? "OnTriggerStay2D" : "OnTriggerEnter2D");
+            }
+            s_Touching = now;
+        }
+
+        private static void Send(KeyValuePair<Collider2D, Collider2D> pair, string message)
+        {
+            if (!pair.Key.m_GameObject.m_Destroyed)
+            {
+                pair.Key.m_GameObject.SendMessage(message, pair.Value);
+            }
+            if (!pair.Value.m_GameObject.m_Destroyed)
+            {
+                pair.Value.m_GameObject.SendMessage(message, pair.Key);
+            }
+        }
+
+        internal static void Reset()
+        {
+            s_All.Clear();
+            s_Touching.Clear();
+        }
     }
 
     public class ParticleSystem : Component

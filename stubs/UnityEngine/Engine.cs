@@ -1,6 +1,6 @@
 // Stand-in for the Unity engine (UnityEngine): the scene and the player loop. Each frame advances time by a
-// fixed 1/30 s, then runs Start, FixedUpdate, Update, Invoke, coroutines, LateUpdate, OnGUI, end-of-frame
-// coroutines and the pending destroys. An exception in one callback is logged and the frame goes on.
+// fixed 1/30 s, then runs Start, FixedUpdate, the 2D triggers, Update, Invoke, coroutines, LateUpdate, OnGUI,
+// end-of-frame coroutines and the pending destroys. An exception in one callback is logged and the frame goes on.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -293,6 +293,7 @@ namespace UnityEngine
             }
             s_Phase = Phase.FixedUpdate;
             Broadcast("FixedUpdate", true);
+            Collider2D.Step();
             ResumeCoroutines(Phase.FixedUpdate);
             s_Phase = Phase.Update;
             Broadcast("Update", true);
@@ -374,6 +375,7 @@ namespace UnityEngine
             s_Coroutines.Clear();
             s_Invokes.Clear();
             s_DestroyQueue.Clear();
+            Collider2D.Reset();
             Time.Reset();
         }
     }

@@ -4,9 +4,10 @@
 // C# objects reach Lua as NLua userdata: Lua reaches their methods, fields and properties by reflection
 // (obj:Method(args), obj.field). When a type (or a base type) has a class XLua.CSObjectWrap.<FullName without
 // dots>Wrap in a loaded assembly, its __Register runs the first time such an object reaches Lua (once per
-// LuaEnv), and the functions it registers come first: methods and OBJ_META_IDX entries for obj:Name(...),
-// getters for obj.Name, setters for obj.Name = v; other members still go through reflection. The wrapper's
-// creator is reachable as CS.<TypeName>(...) for wrapped types of the global namespace.
+// LuaEnv; an object a member or method gives back reaches Lua then), and the functions it registers come first:
+// methods and OBJ_META_IDX entries for obj:Name(...), getters for obj.Name, setters for obj.Name = v; other
+// members still go through reflection. The wrapper's creator is reachable as CS.<TypeName>(...) for wrapped types
+// of the global namespace.
 //
 // A Vector3 in Lua: a C# Vector3 reaches Lua as a userdata of the boxed struct (v.x, v.y, v.z readable); Lua
 // passes one either as such a userdata or as a table {x = .., y = .., z = ..} (z may be left out: 0).
@@ -27,7 +28,7 @@ namespace XLua
         // (false, message) (see Utils.RegisterFunc); tramp wraps each one in a Lua function that raises the
         // message with error(), so no C# frame is ever long-jumped over.
         private const string Bootstrap = @"
-local nlua_index, find_wrap = ...
+local nlua_index, find_wrap, method_meta = ...
 local wraps, hooked = {}, setmetatable({}, { __mode = 'k' })
 local function ret(ok, ...)
     if ok then return ... end
@@ -64,6 +65,13 @@ local function hook(obj)
     end
     return w
 end
+local function hook_all(...)
+    for i = 1, select('#', ...) do
+        local v = select(i, ...)
+        if type(v) == 'userdata' then hook(v) end
+    end
+    return ...
+end
 local function index(obj, key)
     local w = hook(obj)
     if w then
@@ -72,7 +80,11 @@ local function index(obj, key)
         local g = w.getters[key]
         if g ~= nil then return g(obj) end
     end
-    return nlua_index(obj, key)
+    local v = nlua_index(obj, key)
+    if getmetatable(v) == method_meta then
+        return function(...) return hook_all(v(...)) end
+    end
+    return hook_all(v)
 end
 CS = setmetatable({}, { __index = function(t, name)
     local w = load_wrap(name)
@@ -120,7 +132,10 @@ return index, hook, get, set, setmetatable, dostring, function() return {} end, 
             object nluaIndex = lua.Pop();
             Native.lua_pushcclosure(main, findWrapPointer, 0);
             object findWrapFunction = lua.Pop();
-            object[] r = lua.LoadString(Bootstrap, "xlua").Call(nluaIndex, findWrapFunction);
+            // The meta table of the callable userdata by which NLua gives a C# method to Lua.
+            lua.State.GetField(KeraLua.LuaRegistry.Index, "luaNet_function");
+            object methodMeta = lua.Pop();
+            object[] r = lua.LoadString(Bootstrap, "xlua").Call(nluaIndex, findWrapFunction, methodMeta);
             // NLua reads this registry entry when it makes the meta table of a C# type: from now on every C#
             // type's __index is the index function above.
             lua.Push(r[0]);
