@@ -16,26 +16,10 @@ public class AccountTests : GameTest
         get { return Server.FindUserByPauth(ProxyPlayer.Instance.CurrentUserInfo.PAuth); }
     }
 
-    /// <summary>Boots past the privacy dialog and the start ad and signs in at the login prompt.</summary>
-    private void BootAndSignIn()
-    {
-        Boot(2);
-        Do("click UIRoot/UIPrivacy/AgreeBtn", "wait 8", "click UIRoot/UILogin/loginBtn", "wait 3");
-    }
-
-    /// <summary>Closes the home pop-up ad where the boot showed one.</summary>
-    private void CloseAd()
-    {
-        if (Shown("UIRoot/UITipAd/CloseAdBtn"))
-        {
-            Do("click UIRoot/UITipAd/CloseAdBtn", "wait 1");
-        }
-    }
-
     /// <summary>Main menu → parent lock (the picture of the shape its question names) → the account page.</summary>
     private void OpenAccountPage()
     {
-        CloseAd();
+        CloseAdIfShown();
         Do("click UIRoot/UIMainMenu/_btnParentCenter", "wait 1");
         string shape = TextAt("UIRoot/UIParentLock/QuestionT");
         Do("click UIRoot/UIParentLock/bg/" + XmlManager.Instance.ShapeData.List.Find(s => s.Shape == shape).Id, "wait 2");
@@ -82,7 +66,7 @@ public class AccountTests : GameTest
     [Fact]
     public void TheProfileIsKeptAndReloadedFromTheServerAtTheNextStart()
     {
-        BootAndSignIn();
+        SignInAtBoot();
         string uid = ProxyPlayer.Instance.CurrentUserInfo.Id;
         Server.MarkUserPaid(uid);
 
@@ -97,7 +81,7 @@ public class AccountTests : GameTest
     [Fact]
     public void AccountPageLogsOutAndSignsInASecondPlayer()
     {
-        BootAndSignIn();
+        SignInAtBoot();
         string first = "ID:" + ProxyPlayer.Instance.CurrentUserInfo.Id;
         OpenAccountPage();
         Assert.Equal("已微信登录", TextAt(Page + "_loginPannel/_txtLoginType"));
@@ -120,7 +104,7 @@ public class AccountTests : GameTest
     [Fact]
     public void EditingTheProfileSendsNickSexAndBirthdayToTheServer()
     {
-        BootAndSignIn();
+        SignInAtBoot();
         OpenAccountPage();
         Do("click " + Page + "_loginPannel/_btnEdit", "type " + Edit + "_inputNick 小明😀", "click " + Edit + "_toggleGirl",
             "click " + Edit + "_btnSetBirthday", "frames 2", "drag " + Edit + "_datePannel/Year 0 -80", "frames 2",
@@ -138,8 +122,8 @@ public class AccountTests : GameTest
     [Fact]
     public void TaskBoardEditRefusesAnEmptyNicknameAndSavesNickAndSex()
     {
-        BootAndSignIn();
-        CloseAd();
+        SignInAtBoot();
+        CloseAdIfShown();
         Do("click UIRoot/UIMainMenu/_btnUserInfo", "wait 2",
             "click UIRoot/UITask/_editorInfoBtn", "click UIRoot/UITask/_editUser/_btnSave");
         Assert.Contains("[Android] MakeToast 昵称不能为空", AndroidDevice.Lines);
@@ -154,7 +138,7 @@ public class AccountTests : GameTest
     [Fact]
     public void AnIconChosenThroughTheHeadDressEntryIsSavedAndShown()
     {
-        BootAndSignIn();
+        SignInAtBoot();
         OpenAccountPage();
         Do("click " + Page + "_loginPannel/_btnEdit", "click " + Edit + "_btnHeadDress", "wait 1",
             "click UIRoot/UIHeadDress/DefaultHeadView/Mask/Container/2/_btn", "click UIRoot/UIHeadDress/_okBtn", "wait 1");
@@ -167,7 +151,7 @@ public class AccountTests : GameTest
     [Fact]
     public void BindingAndUnbindingAMobileNumberTakesTheCodeTheServerSent()
     {
-        BootAndSignIn();
+        SignInAtBoot();
         OpenAccountPage();
         Do("click " + Page + "_loginPannel/_btnBind", "wait 1");
         Do("type " + Bind + "_codeIpf " + AskCode("13800138000"), "click " + Bind + "_okBtn", "wait 1");
@@ -183,7 +167,7 @@ public class AccountTests : GameTest
     [Fact]
     public void BindingRefusesAMalformedNumberAnEmptyCodeAndAWrongCode()
     {
-        BootAndSignIn();
+        SignInAtBoot();
         OpenAccountPage();
         Do("click " + Page + "_loginPannel/_btnBind", "wait 1");
         Assert.Null(AskCode("1380013800"));
@@ -199,7 +183,7 @@ public class AccountTests : GameTest
     [Fact]
     public void ATokenTheServerNoLongerKnowsIsLoggedOutAfterTheNextStartWithTheLoginOffered()
     {
-        BootAndSignIn();
+        SignInAtBoot();
         Player.Pauth = "revoked";
 
         Restart();

@@ -31,14 +31,15 @@ function GMGotoTopic(i) if i >= 1 and i <= 5 then self:SwitchTopic(i, 5) end end
     /// <summary>Boots in the developer mode, signs in (or goes on as a guest) and opens the GM panel.</summary>
     private void OpenGm(bool guest = false)
     {
-        Boot(2, Client.ClientMode.Develop);
-        Do("click UIRoot/UIPrivacy/AgreeBtn", "wait 8");
-        Do(guest ? new[] { "click UIRoot/UILogin/touristsBtn", "click UIRoot/UITipWindow/Normal/BtnCancel" } : new[] { "click UIRoot/UILogin/loginBtn" });
-        Do("wait 3");
-        if (Shown("UIRoot/UITipAd/CloseAdBtn"))
+        if (guest)
         {
-            Do("click UIRoot/UITipAd/CloseAdBtn", "wait 1");
+            BootToMainMenu(Client.ClientMode.Develop);
         }
+        else
+        {
+            SignInAtBoot(Client.ClientMode.Develop);
+        }
+        CloseAdIfShown();
         Do("click UIRoot/UIMainMenu/_btnGm", "wait 1");
     }
 
@@ -47,9 +48,7 @@ function GMGotoTopic(i) if i >= 1 and i <= 5 then self:SwitchTopic(i, 5) end end
     {
         foreach (string bundle in new[] { "g101", "g102" })
         {
-            string dir = Path.Combine(DataDir, "Android", "games", bundle);
-            File.Delete(dir);
-            Directory.CreateDirectory(dir);
+            string dir = GameBundleFolder(bundle);
             File.WriteAllText(Path.Combine(dir, "ExerciseGame.prefab"), GamePrefab);
             File.WriteAllText(Path.Combine(dir, "ExerciseGame.lua.txt"), GameScript);
         }

@@ -46,15 +46,18 @@ end";
     /// <summary>Signs in (or goes on as a guest), supplies games 101 and 102 as bundle folders and opens the chooser.</summary>
     private void OpenChooser(bool guest = false)
     {
-        Boot(2);
-        Do("click UIRoot/UIPrivacy/AgreeBtn", "wait 8");
-        Do(guest ? new[] { "click UIRoot/UILogin/touristsBtn", "click UIRoot/UITipWindow/Normal/BtnCancel" } : new[] { "click UIRoot/UILogin/loginBtn" });
-        Do("wait 3", "click UIRoot/UITipAd/CloseAdBtn", "wait 1");
+        if (guest)
+        {
+            BootToMainMenu();
+        }
+        else
+        {
+            SignInAtBoot();
+        }
+        Do("click UIRoot/UITipAd/CloseAdBtn", "wait 1");
         foreach (string bundle in new[] { "g101", "g102" })
         {
-            string dir = Path.Combine(DataDir, "Android", "games", bundle);
-            File.Delete(dir);
-            Directory.CreateDirectory(dir);
+            string dir = GameBundleFolder(bundle);
             File.WriteAllText(Path.Combine(dir, "ExerciseGame.prefab"), GamePrefab);
             File.WriteAllText(Path.Combine(dir, "ExerciseGame.lua.txt"), GameScript);
         }

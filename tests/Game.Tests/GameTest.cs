@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 using System.Text.RegularExpressions;
@@ -46,10 +47,44 @@ public abstract class GameTest : EngineTest
     }
 
     /// <summary>Boots past the privacy dialog, the start ad and the guest prompt (as a guest) to the main menu.</summary>
-    protected void BootToMainMenu()
+    protected void BootToMainMenu(Client.ClientMode mode = Client.ClientMode.Release)
     {
-        Boot(2);
+        Boot(2, mode);
         Do("click UIRoot/UIPrivacy/AgreeBtn", "wait 8", "click UIRoot/UILogin/touristsBtn", "click UIRoot/UITipWindow/Normal/BtnCancel", "wait 3");
+    }
+
+    /// <summary>Boots past the privacy dialog and the start ad and signs in at the login prompt.</summary>
+    protected void SignInAtBoot(Client.ClientMode mode = Client.ClientMode.Release)
+    {
+        Boot(2, mode);
+        Do("click UIRoot/UIPrivacy/AgreeBtn", "wait 8", "click UIRoot/UILogin/loginBtn", "wait 3");
+    }
+
+    /// <summary>Closes the home pop-up ad where the boot showed one.</summary>
+    protected static void CloseAdIfShown()
+    {
+        if (Shown("UIRoot/UITipAd/CloseAdBtn"))
+        {
+            Do("click UIRoot/UITipAd/CloseAdBtn", "wait 1");
+        }
+    }
+
+    /// <summary>Puts an empty folder in place of the packaged blank bundle games/NAME, for a test to fill with content.</summary>
+    protected string GameBundleFolder(string bundle)
+    {
+        string dir = Path.Combine(DataDir, "Android", "games", bundle);
+        File.Delete(dir);
+        Directory.CreateDirectory(dir);
+        return dir;
+    }
+
+    /// <summary>Clicks the picture the parental lock's question names (its id per the shape table), or another one.</summary>
+    protected static void PickShape(bool right)
+    {
+        string question = TextAt("UIRoot/UIParentLock/QuestionT");
+        string id = XmlManager.Instance.ShapeData.List.First(s => s.Shape == question).Id.ToString();
+        Transform pictures = EngineHost.Find("UIRoot/UIParentLock/bg").transform;
+        Do("click UIRoot/UIParentLock/bg/" + (right ? id : pictures.Cast<Transform>().First(t => t.name != id).name), "wait 1");
     }
 
     /// <summary>The player quits the game; the next Boot starts it again on the same device (same persistent folder).</summary>

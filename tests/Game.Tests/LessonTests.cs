@@ -37,19 +37,10 @@ end";
         get { return Server.FindUserByPauth(ProxyPlayer.Instance.CurrentUserInfo.PAuth).Uid; }
     }
 
-    private void SignIn()
-    {
-        Boot(2);
-        Do("click UIRoot/UIPrivacy/AgreeBtn", "wait 8", "click UIRoot/UILogin/loginBtn", "wait 3");
-    }
-
     /// <summary>Replaces the packaged blank bundle of the game with a folder holding its script.</summary>
     private void SupplyGame(string bundle)
     {
-        string dir = Path.Combine(DataDir, "Android", "games", bundle);
-        File.Delete(dir);
-        Directory.CreateDirectory(dir);
-        File.WriteAllText(Path.Combine(dir, "LessonGame.lua.txt"), Script);
+        File.WriteAllText(Path.Combine(GameBundleFolder(bundle), "LessonGame.lua.txt"), Script);
     }
 
     /// <summary>Teach on the main menu; by default the chooser's first-visit guide was seen on an earlier day.</summary>
@@ -59,10 +50,7 @@ end";
         {
             PlayerPrefs.SetInt("FirstEnter_UITeachLevel", 1);
         }
-        if (Shown("UIRoot/UITipAd/CloseAdBtn"))
-        {
-            Do("click UIRoot/UITipAd/CloseAdBtn", "wait 1");
-        }
+        CloseAdIfShown();
         Do("click UIRoot/UIMainMenu/_guidePannel/_btnTeach", "wait 5");
     }
 
@@ -91,7 +79,7 @@ end";
     [Fact]
     public void AFreeLevelRunsItsScriptAndItsFirstPassPaysSavesReportsAndLevelsUp()
     {
-        SignIn();
+        SignInAtBoot();
         SupplyGame("g1");
         OpenChooser();
         Do("click " + Cell + "5/_btn", "wait 2");
@@ -171,7 +159,7 @@ end";
     [Fact]
     public void TheFirstVisitGuideLeadsToTheFreeVideoWhoseEndIsRecorded()
     {
-        SignIn();
+        SignInAtBoot();
         OpenChooser(false);
         Assert.True(Shown(Chooser + "_guideContent"));
         Do("click " + Chooser + "_btnGuide", "wait 1");
@@ -190,7 +178,7 @@ end";
     [InlineData("0", null)]
     public void APaidLevelAsksTheServerWhichOffersTheUpgradeOrLetsItPlay(string dueDate, string offer)
     {
-        SignIn();
+        SignInAtBoot();
         if (dueDate == "0")
         {
             Server.MarkUserPaid(Uid);
@@ -218,7 +206,7 @@ end";
     [Fact]
     public void ATrialUnlocksTheLessonsLetsThemPlayAndIsAnnouncedOnTheMainMenu()
     {
-        SignIn();
+        SignInAtBoot();
         Server.MarkUserTrial(Uid, DateTimeOffset.Now.AddDays(7).ToUnixTimeSeconds());
         ProxyPlayer.Instance.GetUserInfoFromServer();
         OpenChooser();
@@ -234,7 +222,7 @@ end";
     [Fact]
     public void ALessonsGameReturnsToThatLessonsWindow()
     {
-        SignIn();
+        SignInAtBoot();
         Server.MarkUserPaid(Uid);
         SupplyGame("g2");
         OpenChooser();
@@ -248,7 +236,7 @@ end";
     [Fact]
     public void ALevelWithNoGameRowIsNotStarted()
     {
-        SignIn();
+        SignInAtBoot();
         Server.MarkUserPaid(Uid);
         OpenChooser();
         Do("click " + Cell + "25/_btn", "wait 1", "click " + Level + "3/_btn", "wait 1");

@@ -16,8 +16,8 @@ public class MathWorldTests : GameTest
     {
         Server.State.StartExp = exp;
         Server.State.StartCoins = coins;
-        Boot(2);
-        Do("click UIRoot/UIPrivacy/AgreeBtn", "wait 8", "click UIRoot/UILogin/loginBtn", "wait 6", "click UIRoot/UIMainMenu/_btnMathWorld", "wait 4");
+        SignInAtBoot();
+        Do("wait 3", "click UIRoot/UIMainMenu/_btnMathWorld", "wait 4");
     }
 
     /// <summary>Unlocks city 1 and opens the DIY screen of land 2 through the map's guide.</summary>

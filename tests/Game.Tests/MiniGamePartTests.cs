@@ -26,18 +26,15 @@ public class MiniGamePartTests : GameTest
         BootToMainMenu();
         Supply(game, "g1");
         PlayerPrefs.SetInt("FirstEnter_UITeachLevel", 1);
-        if (Shown("UIRoot/UITipAd/CloseAdBtn"))
-        {
-            Do("click UIRoot/UITipAd/CloseAdBtn", "wait 1");
-        }
+        CloseAdIfShown();
         Do("click UIRoot/UIMainMenu/_guidePannel/_btnTeach", "wait 5", "click UIRoot/UITeachLevelChoose/_scroller/Mask/Container/5/_btn", "wait 2");
     }
 
     /// <summary>Signs in, supplies the exercise game and starts the free exercise.</summary>
     private void PlayExercise()
     {
-        Boot(2);
-        Do("click UIRoot/UIPrivacy/AgreeBtn", "wait 8", "click UIRoot/UILogin/loginBtn", "wait 3", "click UIRoot/UITipAd/CloseAdBtn", "wait 1");
+        SignInAtBoot();
+        Do("click UIRoot/UITipAd/CloseAdBtn", "wait 1");
         Supply("Score", "g101");
         Do("click UIRoot/UIMainMenu/_btnExercise", "wait 3", "click UIRoot/UIExerciseChoose/_scroller/Mask/Container/0/_btn", "wait 3");
         Do("click " + Tip + "BtnOK", "wait 1");
@@ -45,9 +42,7 @@ public class MiniGamePartTests : GameTest
 
     private void Supply(string game, string bundle)
     {
-        string dir = Path.Combine(DataDir, "Android", "games", bundle);
-        File.Delete(dir);
-        Directory.CreateDirectory(dir);
+        string dir = GameBundleFolder(bundle);
         foreach (string file in Directory.GetFiles(Path.Combine(AppContext.BaseDirectory, "MiniGames", game)))
         {
             File.Copy(file, Path.Combine(dir, Path.GetFileName(file)));

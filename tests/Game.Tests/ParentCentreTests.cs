@@ -17,28 +17,15 @@ public class ParentCentreTests : GameTest
     {
         if (signIn)
         {
-            Boot(2);
-            Do("click UIRoot/UIPrivacy/AgreeBtn", "wait 8", "click UIRoot/UILogin/loginBtn", "wait 3");
+            SignInAtBoot();
         }
         else
         {
             BootToMainMenu();
         }
-        if (Shown("UIRoot/UITipAd/CloseAdBtn"))
-        {
-            Do("click UIRoot/UITipAd/CloseAdBtn", "wait 1");
-        }
+        CloseAdIfShown();
         Do("click UIRoot/UIMainMenu/_btnParentCenter", "wait 1");
         PickShape(true);
-    }
-
-    /// <summary>Clicks the picture the lock's question names (its id per the shape table), or another one.</summary>
-    private static void PickShape(bool right)
-    {
-        string question = TextAt("UIRoot/UIParentLock/QuestionT");
-        string id = XmlManager.Instance.ShapeData.List.First(s => s.Shape == question).Id.ToString();
-        Transform pictures = EngineHost.Find("UIRoot/UIParentLock/bg").transform;
-        Do("click UIRoot/UIParentLock/bg/" + (right ? id : pictures.Cast<Transform>().First(t => t.name != id).name), "wait 1");
     }
 
     private static bool Said(string text)

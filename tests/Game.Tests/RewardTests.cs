@@ -148,8 +148,8 @@ public class RewardTests : GameTest
     /// <summary>Signs in at the boot's login prompt and closes the home pop-up: a logged-in player on the main menu.</summary>
     private void SignIn()
     {
-        Boot(2);
-        Do("click UIRoot/UIPrivacy/AgreeBtn", "wait 8", "click UIRoot/UILogin/loginBtn", "wait 3", "click UIRoot/UITipAd/CloseAdBtn");
+        SignInAtBoot();
+        Do("click UIRoot/UITipAd/CloseAdBtn");
     }
 
     /// <summary>

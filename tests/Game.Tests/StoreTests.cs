@@ -12,24 +12,15 @@ public class StoreTests : GameTest
     /// <summary>Boots past the privacy dialog and the start ad, signs in and closes the home pop-up ad.</summary>
     private void BootSignedIn()
     {
-        Boot(2);
-        Do("click UIRoot/UIPrivacy/AgreeBtn", "wait 8", "click UIRoot/UILogin/loginBtn", "wait 3", "click UIRoot/UITipAd/CloseAdBtn", "wait 1");
-    }
-
-    /// <summary>Picks the picture the parental lock asks for (the call its picture buttons make).</summary>
-    private static void PassParentLock()
-    {
-        string asked = TextAt("UIRoot/UIParentLock/QuestionT");
-        string id = XmlManager.Instance.ShapeData.List.First(s => s.Shape == asked).Id.ToString();
-        ((UIParentLock)UIManager.Instance.GetLoadedUI(EUITYPE.ParentLock)).OnClick(EngineHost.Find("UIRoot/UIParentLock/bg/" + id));
-        Do("wait 1");
+        SignInAtBoot();
+        Do("click UIRoot/UITipAd/CloseAdBtn", "wait 1");
     }
 
     /// <summary>Main menu Buy, the parental lock, then the store page's Buy message for a product.</summary>
     private static void OpenCheckout(int productId)
     {
         Do("click UIRoot/UIMainMenu/_btnBuy");
-        PassParentLock();
+        PickShape(true);
         Do("native PlatformCallback {\"msg_type\":\"onBuy\",\"buy_result\":\"Buy\",\"productid\":\"" + productId + "\"}", "wait 1");
     }
 
@@ -61,7 +52,7 @@ public class StoreTests : GameTest
         Assert.True(Shown("UIRoot/UIMainMenu/_couponObj"));
         Do("click UIRoot/UIMainMenu/_btnBuy");
         Assert.True(Shown("UIRoot/UIParentLock"));
-        PassParentLock();
+        PickShape(true);
         Assert.Contains(AndroidDevice.Lines, l => l.StartsWith("[Android] ShowWebView http://127.0.0.1:" + Server.Port + "/page/buy?app=game&v=1.0.0&pauth=") && l.EndsWith(" 2"));
 
         Do("native PlatformCallback {\"msg_type\":\"onBuy\",\"buy_result\":\"Buy\",\"productid\":\"2\"}", "wait 1");
@@ -163,7 +154,7 @@ public class StoreTests : GameTest
     {
         BootSignedIn();
         Do("click UIRoot/UIMainMenu/_btnBuy");
-        PassParentLock();
+        PickShape(true);
         Do("native PlatformCallback {\"msg_type\":\"onBuy\",\"buy_result\":\"Restore\"}", "wait 1");
         Assert.Contains("[Android] RestoreAppleOrder", AndroidDevice.Lines);
         Assert.Equal("未购买该课程，是否购买？", TextAt("UIRoot/UITipWindow/Normal/TxtContent"));
@@ -177,7 +168,7 @@ public class StoreTests : GameTest
     {
         BootSignedIn();
         Do("click UIRoot/UIMainMenu/_btnBuy");
-        PassParentLock();
+        PickShape(true);
         Do("native PlatformCallback {\"msg_type\":\"onBuy\",\"buy_result\":\"OverTime\"}", "wait 1");
         Assert.Equal("[Android] MakeToast 网络连接失败，请重试", AndroidDevice.Lines.Last());
         Assert.Null(EngineHost.Find("UIRoot/UIBuyPage"));
@@ -217,7 +208,7 @@ public class StoreTests : GameTest
     {
         BootSignedIn();
         Do("click UIRoot/UIMainMenu/_btnBuy");
-        PassParentLock();
+        PickShape(true);
         Do("pause", "resume", "wait 1");
         Assert.Null(EngineHost.Find("UIRoot/UIBuyPage"));
     }
@@ -257,7 +248,7 @@ public class StoreTests : GameTest
         Assert.Equal("Join now", TextAt("UIRoot/UIUpgradeDialog/_txtBtn"));
         Do("click UIRoot/UIUpgradeDialog/_btnConfirm", "wait 1");
         Assert.Null(EngineHost.Find("UIRoot/UIUpgradeDialog"));
-        PassParentLock();
+        PickShape(true);
         Assert.Contains(AndroidDevice.Lines, l => l.StartsWith("[Android] ShowWebView"));
         Assert.Equal(EPAYMENTENTERWAY.BuyExercise_Upgrade, PaymentManager.Instance.PaymentEnterWay.EnterBy);
     }
@@ -279,8 +270,7 @@ public class StoreTests : GameTest
     public void ATrialAccountSeesTheTrialNoticeOnce()
     {
         Server.GiveNewAccountsTrial(7);
-        Boot(2);
-        Do("click UIRoot/UIPrivacy/AgreeBtn", "wait 8", "click UIRoot/UILogin/loginBtn", "wait 3");
+        SignInAtBoot();
         string end = System.DateTime.Now.AddDays(7).ToString("yyyy.MM.dd");
         Assert.Equal("课程有效期至：" + end, TextAt("UIRoot/UIExperienceActivate/_txtDueDate"));
         Do("click UIRoot/UIExperienceActivate/_btnClose", "click UIRoot/UIMainMenu/_btnBuy", "click UIRoot/UIParentLock/_closeBtn", "wait 1");
