@@ -137,15 +137,6 @@ namespace GameServerStandIn
             }
         }
 
-        /// <summary>Accounts made from now on start with a trial of this many days (0: none).</summary>
-        public void GiveNewAccountsTrial(int days)
-        {
-            lock (_lock)
-            {
-                State.NewAccountTrialDays = days;
-            }
-        }
-
         /// <summary>Version offered by page/versionUpdate; null version = the client's own.</summary>
         public void SetApkVersion(string version, bool force)
         {

@@ -156,10 +156,6 @@ namespace GameServerStandIn
                         ValidTime = DateTime.Now.AddDays((int)t["valid_days"]).ToString("yyyy-MM-dd"),
                     });
                 }
-                if (State.NewAccountTrialDays > 0)
-                {
-                    u.TrialDue = DateTimeOffset.Now.ToUnixTimeSeconds() + State.NewAccountTrialDays * 86400L;
-                }
                 State.Users[u.Uid] = u;
                 Note("new account uid=" + u.Uid + " for " + account + ", pauth " + u.Pauth);
             }

@@ -14,7 +14,6 @@ namespace GameServerStandIn
         public int NextOrder = 1;
         public int NextCoupon = 1;
         public int SmsSent;
-        public int NewAccountTrialDays;   // trial a new account gets (test hook GiveNewAccountsTrial)
         public string ApkVersion;   // null: offer the version the client sends in App-Version
         public bool ApkForce;
         public int StartExp;        // EXP and coins a new account starts with (as a player who has learnt before)

@@ -269,8 +269,10 @@ public class StoreTests : GameTest
     [Fact]
     public void ATrialAccountSeesTheTrialNoticeOnce()
     {
-        Server.GiveNewAccountsTrial(7);
         SignInAtBoot();
+        Server.MarkUserTrial(ProxyPlayer.Instance.CurrentUserInfo.Id, System.DateTimeOffset.Now.AddDays(7).ToUnixTimeSeconds());
+        Restart();
+        Boot(8);
         string end = System.DateTime.Now.AddDays(7).ToString("yyyy.MM.dd");
         Assert.Equal("课程有效期至：" + end, TextAt("UIRoot/UIExperienceActivate/_txtDueDate"));
         Do("click UIRoot/UIExperienceActivate/_btnClose", "click UIRoot/UIMainMenu/_btnBuy", "click UIRoot/UIParentLock/_closeBtn", "wait 1");
