@@ -56,7 +56,7 @@ namespace UnityEngine
 
     public static class Resources
     {
-        private static readonly string[] s_TextExtensions = { ".txt", ".xml", ".json", ".bytes", ".lua.txt", ".csv" };
+        internal static readonly string[] s_TextExtensions = { ".txt", ".xml", ".json", ".bytes", ".lua.txt" };
 
         internal static string Root
         {
@@ -111,7 +111,7 @@ namespace UnityEngine
             string dir = Directory.Exists(m_Path) ? m_Path : null;
             if (type == typeof(TextAsset))
             {
-                return TextAsset.FromFirstFile(dir == null ? null : Path.Combine(dir, name), s_TextExtensions);
+                return TextAsset.FromFirstFile(dir == null ? null : Path.Combine(dir, name), Resources.s_TextExtensions);
             }
             return Asset.Blank(type, name, dir, Path.Combine(dir ?? Path.Combine(Resources.Root, "Prefabs"), name));
         }
@@ -125,7 +125,5 @@ namespace UnityEngine
         {
             m_Destroyed = true;
         }
-
-        private static readonly string[] s_TextExtensions = { ".txt", ".xml", ".json", ".bytes", ".lua.txt" };
     }
 }
