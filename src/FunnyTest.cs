@@ -148,8 +148,8 @@ public class FunnyTest : MonoBehaviour
     private void OnBtnLoading4Click()
     {
         var intent = new UIIntent(EUITYPE.LoadingGame);
-        intent.PutExtra("lessonName", "数数");
-        intent.PutExtra("lessonID", "2");
+        intent.PutExtra("name", "数数");
+        intent.PutExtra("id", "2");
         UIManager.Instance.OpenUI(intent);
     }
 

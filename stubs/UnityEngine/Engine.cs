@@ -359,8 +359,8 @@ namespace UnityEngine
             s_Coroutines.RemoveAll(c => c.m_Done);
         }
 
-        /// <summary>Destroys the whole scene and forgets all state, for a fresh start.</summary>
-        internal static void Reset()
+        /// <summary>Destroys every object of the scene (OnDisable, OnDestroy), as when the player quits.</summary>
+        internal static void DestroyScene()
         {
             // An OnDestroy may make a new object (a singleton reached while the scene goes); a few passes take those too.
             for (int pass = 0; pass < 3 && s_Roots.Count > 0; pass++)
@@ -370,6 +370,12 @@ namespace UnityEngine
                     DestroyNow(go);
                 }
             }
+        }
+
+        /// <summary>Destroys the whole scene and forgets all state, for a fresh start.</summary>
+        internal static void Reset()
+        {
+            DestroyScene();
             s_Roots.Clear();
             s_Behaviours.Clear();
             s_Coroutines.Clear();

@@ -96,6 +96,7 @@ namespace UnityEngine
                 return;
             }
             Engine.Broadcast("OnApplicationQuit", false);
+            Engine.DestroyScene();
             PlayerPrefs.Save();
             QuitRequested = true;
         }

@@ -204,7 +204,9 @@ function GMGotoTopic(i) if i >= 1 and i <= 5 then self:SwitchTopic(i, 5) end end
         Assert.Equal("一\n二", TextAt("UIRoot/UITipWindow/Normal/TxtContent"));
         Assert.True(Shown("UIRoot/UITipWindow/Normal/BtnCancel"));
 
-        Do("click UIRoot/UITipWindow/Normal/BtnCancel", "click FunnyTest/_btnLoading", "click FunnyTest/_btnUpdateRes", "wait 1");
+        Do("click UIRoot/UITipWindow/Normal/BtnCancel", "click FunnyTest/_btnLoadingGame", "wait 1");
+        Assert.Equal("数数", TextAt("UIRoot/UILoadingGame/_txt"));
+        Do("click FunnyTest/_btnLoading", "click FunnyTest/_btnUpdateRes", "wait 1");
         Assert.Equal("Lv:1", TextAt("UIRoot/UITeachGameOver/_expDisplayer/_txtLevel"));
         Assert.True(Shown("UIRoot/UIUpdateRes"));
         Do("key Escape", "wait 1");
@@ -243,17 +245,11 @@ function GMGotoTopic(i) if i >= 1 and i <= 5 then self:SwitchTopic(i, 5) end end
     }
 
     [Fact]
-    public void Test1LogsEachLifecycleCallInOrder()
+    public void Test1LogsEachLifecycleCallInOrderUpToQuit()
     {
-        var go = new GameObject("Test1");
-        go.AddComponent<Test1>();
-        EngineHost.Frames(2);
-        go.SetActive(false);
-        UnityEngine.Object.Destroy(go);
-        EngineHost.Frame();
-
+        Program.Scene("Test1");
+        Do("frames 2", "quit");
         Assert.Equal(new[] { "OnEnable", "Start", "OnDisable", "OnDestroy" }, Log);
-        Assert.True(go == null);
     }
 
     [Fact]
