@@ -252,9 +252,8 @@ public class BootServiceTests : GameTest
         Do("native PlatformCallback {\"msg_type\":\"download_app\"}", "native WebViewClosed", "wait 6");
         Assert.True(Shown(Apk + "_waitObj"));
         Assert.False(Shown("UIRoot/UIStartAd"));
-        Do("click " + Apk + "_cancelBtn");
-
         Assert.Equal("退出应用", TextAt(Apk + "_cancelBtnText"));
+        Do("click " + Apk + "_cancelBtn");
         Assert.True(EngineHost.QuitRequested);
     }
 
