@@ -108,7 +108,8 @@ public static class Program
     }
 
     /// <summary>Tells the device stand-in how to answer from now on: debugger, rooted, refuse-permissions,
-    /// network N (0 none, 1 mobile data, 2 WIFI; the change reaches the game at the next frame), install PACKAGE.</summary>
+    /// never-ask, grant (the refused permissions), network N (0 none, 1 mobile data, 2 WIFI; the change reaches the
+    /// game at the next frame), install PACKAGE.</summary>
     private static void Device(string setting, string value)
     {
         switch (setting)
@@ -116,6 +117,8 @@ public static class Program
             case "debugger": AndroidDevice.DebuggerConnected = true; break;
             case "rooted": AndroidDevice.Rooted = true; break;
             case "refuse-permissions": AndroidDevice.RefusePermissionsOnce = true; break;
+            case "never-ask": AndroidDevice.NeverAsk = true; break;
+            case "grant": AndroidDevice.GrantPermissions(); break;
             case "network": AndroidDevice.NetworkType = int.Parse(value); EngineHost.Frame(); break;
             case "install": AndroidDevice.InstalledPackages.Add(value); break;
             default: throw new ArgumentException("unknown device setting " + setting);

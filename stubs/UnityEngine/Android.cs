@@ -80,6 +80,8 @@ namespace UnityEngine
         /// <summary>Permissions count as not granted, and the next permission request is refused; after it
         /// each request is granted.</summary>
         public static bool RefusePermissionsOnce;
+        /// <summary>A refused permission won't be asked again: its requests are refused until GrantPermissions.</summary>
+        public static bool NeverAsk;
         /// <summary>The sign-in account; the same name gives the same code. Empty: the sign-in is cancelled.</summary>
         public static string Account = "player";
         public static readonly HashSet<string> InstalledPackages = new HashSet<string>();
@@ -106,6 +108,12 @@ namespace UnityEngine
             }
         }
 
+        /// <summary>The user grants the refused permissions in the system settings.</summary>
+        public static void GrantPermissions()
+        {
+            s_Refused.Clear();
+        }
+
         /// <summary>The user leaves the open web page.</summary>
         public static void CloseWebView()
         {
@@ -123,6 +131,7 @@ namespace UnityEngine
             DebuggerConnected = false;
             Rooted = false;
             RefusePermissionsOnce = false;
+            NeverAsk = false;
             Account = "player";
             InstalledPackages.Clear();
             Lines.Clear();
@@ -167,7 +176,7 @@ namespace UnityEngine
 
         private static void RequestPermissions(string method, string[] permissions)
         {
-            bool refuse = RefusePermissionsOnce;
+            bool refuse = RefusePermissionsOnce || NeverAsk && s_Refused.Overlaps(permissions);
             RefusePermissionsOnce = false;
             JsonArray list = new JsonArray();
             foreach (string p in permissions)
@@ -222,7 +231,7 @@ namespace UnityEngine
                 case "CheckPermission":
                     return !RefusePermissionsOnce && !s_Refused.Contains((string)args[0]);
                 case "isPermissionNeverAsked":
-                    return true;
+                    return !NeverAsk || !s_Refused.Contains((string)args[0]);
                 case "RequestPermission":
                     RequestPermissions(method, new[] { (string)args[0] });
                     return null;

@@ -202,6 +202,21 @@ public class BootServiceTests : GameTest
         Assert.True(Shown("UIRoot/UIStartAd"));
     }
 
+    [Fact]
+    public void ANeverAskedPermissionIsGrantedFromTheGuidePageAndTheStartGoesOn()
+    {
+        AndroidDevice.RefusePermissionsOnce = AndroidDevice.NeverAsk = true;
+        Boot(2);
+        Do("click UIRoot/UIPrivacy/AgreeBtn", "wait 1", "click UIRoot/UIPermitTip/open_btn", "wait 1", "click UIRoot/UIPermitFailTip/ok_btn", "wait 1",
+            "click UIRoot/UIPermitGuideTip/close_btn", "wait 1", "click UIRoot/UIPermitFailTip/ok_btn", "wait 1", "click UIRoot/UIPermitGuideTip/ok_btn");
+        Assert.Equal(2, Count("[Android] RequestPermission android.permission.READ_PHONE_STATE: refused"));
+        Assert.Equal(1, Count("[Android] goPermissionSetting"));
+        Do("pause", "device grant", "resume", "wait 1");
+
+        Assert.False(Shown("UIRoot/UIPermitGuideTip"));
+        Assert.True(Shown("UIRoot/UIStartAd"));
+    }
+
     [Theory]
     [InlineData("debugger", Client.ClientMode.Release, "您的设备开启了调试模式，暂无法使用app，请关闭“调试模式”后重启app", true)]
     [InlineData("rooted", Client.ClientMode.Release, "您的设备已开启root权限\n为了能正常使用，建议您\n关闭root权限", false)]
