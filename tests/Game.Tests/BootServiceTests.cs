@@ -211,6 +211,7 @@ public class BootServiceTests : GameTest
             "click UIRoot/UIPermitGuideTip/close_btn", "wait 1", "click UIRoot/UIPermitFailTip/ok_btn", "wait 1", "click UIRoot/UIPermitGuideTip/ok_btn");
         Assert.Equal(2, Count("[Android] RequestPermission android.permission.READ_PHONE_STATE: refused"));
         Assert.Equal(1, Count("[Android] goPermissionSetting"));
+        Assert.Equal("其他", TextAt("UIRoot/UIPermitGuideTip/GuidePanel/open_btn/tipMobil_txt"));
         Do("pause", "device grant", "resume", "wait 1");
 
         Assert.False(Shown("UIRoot/UIPermitGuideTip"));
