@@ -19,7 +19,7 @@ public class RewardTests : GameTest
 
         Do("click " + Rows + "1/_uiBtn", "wait 1");
         Assert.Equal("X10", TextAt("UIRoot/UITask/_coinAwardPanel/_coinAwardTxt"));
-        Do("wait 2", "click UIRoot/UITask/_getAllRewardBtn", "wait 3");
+        Do("wait 2", "click UIRoot/UITask/_taskContent/_getAllRewardBtn", "wait 3");
 
         Assert.True(Shown(Rows + "1/_btnAlreadyGet") && Shown(Rows + "2/_btnAlreadyGet"));
         Assert.Equal("35", TextAt("UIRoot/UITask/_coinDisplayer/_txtCount"));
@@ -42,7 +42,7 @@ public class RewardTests : GameTest
     {
         BootToMainMenu();
         Do("click UIRoot/UITipAd/CloseAdBtn", "click UIRoot/UIMainMenu/_btnUserInfo", "wait 2");
-        Assert.True(Shown("UIRoot/UITask/_noLoginContent/_toLoginBtn"));
+        Assert.True(Shown("UIRoot/UITask/_noLoginContent/_toLoginBtn") && !Shown("UIRoot/UITask/_taskContent/_getAllRewardBtn"));
         Do("click UIRoot/UITask/_headBtn");
         Assert.Equal("登录提示", TextAt("UIRoot/UITipWindow/Normal/TxtTitle"));
     }
