@@ -42,7 +42,8 @@ public class RewardTests : GameTest
     {
         BootToMainMenu();
         Do("click UIRoot/UITipAd/CloseAdBtn", "click UIRoot/UIMainMenu/_btnUserInfo", "wait 2");
-        Assert.True(Shown("UIRoot/UITask/_noLoginContent/_toLoginBtn") && !Shown("UIRoot/UITask/_taskContent/_getAllRewardBtn"));
+        Assert.True(Shown("UIRoot/UITask/_noLoginContent/_toLoginBtn"));
+        Assert.DoesNotContain(EngineHost.Find("UIRoot/UITask").GetComponentsInChildren<UIButton>(), b => b.name == "_getAllRewardBtn");
         Do("click UIRoot/UITask/_headBtn");
         Assert.Equal("登录提示", TextAt("UIRoot/UITipWindow/Normal/TxtTitle"));
     }
