@@ -50,6 +50,18 @@ public class MathWorldTests : GameTest
         Assert.Equal(6, Player.Dresses.Count);
         Assert.True(Shown("UIRoot/UIMathWorldCityMap/City1(Clone)/Lands/Land1"));
         Assert.Null(UIManager.Instance.GetLoadedUI(EUITYPE.MathWorldCityList));
+
+        const string animal = "UIRoot/UIMathWorldCityMap/City1(Clone)/Animals/Animal";
+        Transform walker = EngineHost.Find(animal).transform;
+        float walked = walker.localPosition.x;
+        Do("wait 1", "click " + animal, "wait 0.5");
+        Vector3 stopped = walker.localPosition;
+        Spine.AnimationState state = walker.GetComponent<Spine.Unity.SkeletonGraphic>().AnimationState;
+        Assert.True(stopped.x > walked && state.GetCurrent(0).Animation.Name.StartsWith("Idle"));
+        Do("wait 0.4");
+        Assert.Equal(stopped, walker.localPosition);
+        Do("wait 1");
+        Assert.True(walker.localPosition.x > stopped.x && state.GetCurrent(0).Animation.Name == "Move");
     }
 
     [Fact]
