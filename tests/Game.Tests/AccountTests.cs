@@ -75,7 +75,7 @@ public class AccountTests : GameTest
         Assert.Null(EngineHost.Find("UIRoot/UILogin"));
         OpenAccountPage();
         Assert.Equal("ID:" + uid, TextAt(Page + "_loginPannel/_txtUid"));
-        Assert.Equal("课程期限：永久有效", TextAt(Page + "_payInfoPannel/_txtDueDate"));
+        Assert.Equal("课程期限：永久有效", TextAt(Page + "_loginPannel/_payInfoPannel/_txtDueDate"));
     }
 
     [Fact]
@@ -85,13 +85,14 @@ public class AccountTests : GameTest
         string first = "ID:" + ProxyPlayer.Instance.CurrentUserInfo.Id;
         OpenAccountPage();
         Assert.Equal("已微信登录", TextAt(Page + "_loginPannel/_txtLoginType"));
-        Assert.Equal("", TextAt(Page + "_payInfoPannel/_txtDueDate"));
-        Do("click " + Page + "_payInfoPannel/_btnCoupon");
+        Assert.Equal("", TextAt(Page + "_loginPannel/_payInfoPannel/_txtDueDate"));
+        Do("click " + Page + "_loginPannel/_payInfoPannel/_btnCoupon");
         Assert.NotNull(UIManager.Instance.GetLoadedUI(EUITYPE.CouponListPage));
         UIManager.Instance.CloseUI(EUITYPE.CouponListPage);
 
         Do("click " + Page + "_loginPannel/_btnLogout", "click UIRoot/UITipWindow/Normal/BtnCancel", "wait 1");
         Assert.True(Shown(Page + "_unloginPannel/_btnLogin"));
+        Assert.False(Shown(Page + "_loginPannel/_payInfoPannel/_btnCoupon") || Shown(Page + "_loginPannel/_headDisplayer/_headImg"));
         Assert.Empty(ProxyCoupon.Instance.CouponList);
 
         AndroidDevice.Account = "alice";

@@ -172,6 +172,9 @@ public class ParentCentreTests : GameTest
         Do("click " + Centre + "DiscoveryPage/News/Container/NewsItem(Clone)/_btn");
         Assert.True(Said("ShowWebView http://127.0.0.1:" + Server.Port + "/page/banner1 Counting games 0"));
         Assert.True(Said("ShowWebView http://127.0.0.1:" + Server.Port + "/page/news1  3"));
+        Do("drag " + Centre + "DiscoveryPage/Banner -500 0", "wait 1");
+        Assert.Equal(-1000f, ((RectTransform)EngineHost.Find(Centre + "DiscoveryPage/Banner/Container").transform).anchoredPosition.x);
+        Assert.Equal("UI_Dot_Selected", EngineHost.Find(Centre + "DiscoveryPage/Banner/Dots/Dot(Clone)").GetComponent<Image>().sprite.name);
 
         EngineHost.Find(Centre + "DiscoveryPage/Banner/Container").transform.GetChild(1).Find("_btn").GetComponent<Button>().onClick.Invoke();
         Do("wait 1");
