@@ -499,7 +499,7 @@ namespace GameServerStandIn
                     ["coupon_value"] = c.Value,
                     ["valid_time"] = c.ValidTime,
                     ["is_use"] = c.Used ? "1" : "0",
-                    ["is_valid"] = !c.Used && string.CompareOrdinal(c.ValidTime, Today()) >= 0 ? 1 : 0,
+                    ["is_valid"] = c.Used ? 0 : string.CompareOrdinal(c.ValidTime, Today()) >= 0 ? 1 : 2,
                 });
             }
             return Ok(list);

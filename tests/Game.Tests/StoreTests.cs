@@ -141,6 +141,10 @@ public class StoreTests : GameTest
         UIManager.Instance.OpenUI(intent);
         Do("wait 1");
         Assert.Equal("我的优惠券", TextAt("UIRoot/UICouponListPage/_title"));
+        Server.State.Users.Values.Single().Coupons[1].ValidTime = "2000-01-01";
+        Do("click UIRoot/UICouponListPage/_refreshBtn", "wait 1");
+        Assert.False(Shown("UIRoot/UICouponListPage/_grid/_couponItemTmp(Clone)#1/_expireText") || Shown("UIRoot/UICouponListPage/_unUse/_unUseTge"));
+        Assert.True(Shown("UIRoot/UICouponListPage/_grid/_couponItemTmp(Clone)#2/_expireText"));
         Assert.Equal("可使用", TextAt("UIRoot/UICouponListPage/_grid/_couponItemTmp(Clone)/_stateText"));
         Do("click UIRoot/UICouponListPage/_grid/_couponItemTmp(Clone)/_useBtn", "wait 1");
         Assert.Null(EngineHost.Find("UIRoot/UICouponListPage"));
