@@ -200,12 +200,11 @@ public class MathWorldTests : GameTest
     [Fact]
     public void ALevelThreePlayerUnlocksTheSecondCityAndDecoratesItWithItsOwnDresses()
     {
-        string bundle = Path.Combine(DataDir, "Android", "mathworld", "city2");
-        Directory.CreateDirectory(Path.GetDirectoryName(bundle));
-        File.WriteAllText(bundle, "mathworld/city2\n");
         OpenCityList(30);
         Do("click " + List + "City1/_clickBtn", "wait 8", "click UIRoot/UIMathWorldCityMap/_returnBtn", "wait 4");
-        Do("click " + List + "City2/_clickBtn", "wait 8", "click UIRoot/UIMathWorldCityMap/City2(Clone)/Lands/Land1", "wait 5");
+        Do("click " + List + "City2/_clickBtn", "wait 8");
+        Assert.Equal("mathworld/city2\n", File.ReadAllText(Path.Combine(DataDir, "Android", "mathworld", "city2")));
+        Do("click UIRoot/UIMathWorldCityMap/City2(Clone)/Lands/Land1", "wait 5");
         Do("drag " + Diy + "Guide/Click -1100 -425", "wait 1", "click " + Diy + "Panel/OkBtn", "wait 2");
 
         Assert.Equal(new[] { "1", "2" }, Player.UnlockedCities);
