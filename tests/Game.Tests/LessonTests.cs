@@ -234,14 +234,14 @@ end";
     }
 
     [Fact]
-    public void ALevelWithNoGameRowIsNotStarted()
+    public void EveryLessonLevelHasAGameRowAndStarts()
     {
         SignInAtBoot();
         Server.MarkUserPaid(Uid);
         OpenChooser();
         Do("click " + Cell + "25/_btn", "wait 1", "click " + Level + "3/_btn", "wait 1");
-        Assert.Contains("[Android] MakeToast 正在努力开发中~", AndroidDevice.Lines);
-        Assert.False(Shown("UIRoot/UILoadingGame"));
+        Assert.DoesNotContain(Log, line => line.Contains("游戏数据不存在"));
+        Assert.True(Shown("UIRoot/UILoadingGame"));
     }
 
     [Fact]
