@@ -542,8 +542,12 @@ namespace GameServerStandIn
             if (first)
             {
                 AddCoins(u, (int)_cat["rewards"]["teach_first_pass_coin"]);
-                u.Exp += (int)_cat["rewards"]["teach_first_pass_exp"];
-                Note("exp " + u.Uid + " = " + u.Exp + " (level " + UserLevel(u) + ")");
+                // A video record (type 1) earns coins only, as the game's video screen reckons it.
+                if (type != 1)
+                {
+                    u.Exp += (int)_cat["rewards"]["teach_first_pass_exp"];
+                    Note("exp " + u.Uid + " = " + u.Exp + " (level " + UserLevel(u) + ")");
+                }
             }
             TaskEvent(u, "teach");
             return Ok(new JsonObject { ["coin_total"] = u.Coins, ["exp"] = u.Exp });

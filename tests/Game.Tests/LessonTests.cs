@@ -170,6 +170,13 @@ end";
         Assert.Equal("5", TextAt(GameOver + "_addObjHL/_addCoin/_txtAddCoin"));
         Do("wait 3");
         Assert.True(Shown(Cell + "4/_btn"));
+
+        Do("click " + Chooser + "_btnBack", "wait 2");
+        Assert.Equal(Server.State.Users[Uid].Exp + "/5", TextAt("UIRoot/UIMainMenu/_expDisplayer/_txtEXP"));
+        SupplyGame("g1");
+        Do("click UIRoot/UIMainMenu/_btnTeach", "wait 5", "click " + Cell + "5/_btn", "wait 4.5");
+        Assert.Equal(5, Server.State.Users[Uid].Exp);
+        Assert.DoesNotContain(Log, line => line.Contains("与服务端下发的不一致"));
     }
 
     [Theory]
