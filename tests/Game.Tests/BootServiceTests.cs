@@ -13,12 +13,15 @@ using Xunit;
 public class BootServiceTests : GameTest
 {
     private const string Tip = "UIRoot/UITipWindow/Normal/";
-    private readonly List<string> _served = new List<string>();
+    private readonly Dictionary<string, string> _served = new Dictionary<string, string>();
 
     public override void Dispose()
     {
         base.Dispose();
-        _served.ForEach(File.Delete);
+        foreach (KeyValuePair<string, string> served in _served)
+        {
+            File.WriteAllText(served.Key, served.Value);
+        }
     }
 
     private string Hot(string path)
@@ -62,17 +65,13 @@ public class BootServiceTests : GameTest
         Assert.DoesNotContain("g9", File.ReadAllText(Hot("ResourceHotUpdateInfo.txt")));
     }
 
-    /// <summary>Serves the bundle (where the server has none) and starts its download as the game's loaders do;
-    /// a failure (key 1020) stops it, as it stops them.</summary>
+    /// <summary>Serves the bundle with that content (the server's own file back after the test) and starts its
+    /// download as the game's loaders do; a failure (key 1020) stops it, as it stops them.</summary>
     private List<string> Download(string bundle, string served)
     {
         string file = Path.Combine(Server.ResDir, "android/1/Android/" + bundle + ".ab");
-        if (!File.Exists(file))
-        {
-            Directory.CreateDirectory(Path.GetDirectoryName(file));
-            File.WriteAllText(file, served);
-            _served.Add(file);
-        }
+        _served.TryAdd(file, File.ReadAllText(file));
+        File.WriteAllText(file, served);
         var failures = new List<string>();
         Coroutine download = CoroutineManager.Instance.StartCoroutine(ResourcesHotUpdateManager.Instance.IE_CheckAndDownloadRes(new[] { bundle }));
         Callback failed = null;
