@@ -11,7 +11,8 @@
 // of that name, called with the object at arg, or with no argument);
 // Color and vectors take number arrays; a [Serializable] class takes a JSON object. A placeholder object made for a
 // field of a component class T takes the prefab Resources/Prefabs/T.prefab where there is one, as a nested prefab.
-// An object may also give its "position" (local, [x, y]) and its RectTransform "size" ([w, h]).
+// An object may also give its "position" (local, [x, y]) and its RectTransform "size" ([w, h]), or stand as a
+// nested prefab: { "name": "_headDisplayer", "prefab": "HeadDisplayer" } is Resources/Prefabs/HeadDisplayer.prefab.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -68,6 +69,10 @@ namespace UnityEngine
         private static GameObject Build(JsonElement e, string name, GameObject parent, string bundleDir, List<KeyValuePair<Component, JsonElement>> components)
         {
             JsonElement value;
+            if (e.TryGetProperty("prefab", out value))
+            {
+                return Load(Path.Combine(Resources.Root, "Prefabs", value.GetString()), e.GetProperty("name").GetString(), bundleDir, parent);
+            }
             GameObject go = parent == null ? new GameObject(name, typeof(RectTransform), false) : Placeholder.MakeChild(parent, name ?? e.GetProperty("name").GetString());
             go.m_Placeholder = true;
             if (parent == null)
