@@ -27,6 +27,13 @@ public class MathWorldTests : GameTest
         Do("click " + List + "City1/_clickBtn", "wait 8", "click UIRoot/UIMathWorldCityMap/_guidePanel/_guideClickBtn", "wait 5");
     }
 
+    /// <summary>On land 2's DIY screen: builds the guide's house, then drags decoration 3 (12 coins) onto the land and saves.</summary>
+    private void SaveHouseAndDecoration3()
+    {
+        Do("drag " + Diy + "Guide/Click -1100 -425", "wait 1", "click " + Diy + "Panel/OkBtn", "wait 2", "click " + Diy + "Tags/DecorateTag", "wait 1");
+        Do("drag " + Diy + "DecorateList/Mask/Container/2 -1300 -450", "wait 1", "click " + Diy + "Panel/OkBtn", "wait 2");
+    }
+
     private User Player
     {
         get { return Server.State.Users["10001"]; }
@@ -120,8 +127,7 @@ public class MathWorldTests : GameTest
     public void ADecorationThePlayerLacksIsBoughtWithCoinsBeforeTheLandIsSaved()
     {
         OpenLand2(12);
-        Do("drag " + Diy + "Guide/Click -1100 -425", "wait 1", "click " + Diy + "Panel/OkBtn", "wait 2", "click " + Diy + "Tags/DecorateTag", "wait 1");
-        Do("drag " + Diy + "DecorateList/Mask/Container/2 -1300 -450", "wait 1", "click " + Diy + "Panel/OkBtn", "wait 2");
+        SaveHouseAndDecoration3();
 
         Assert.Equal(0, Player.Coins);
         Assert.Equal("3", Player.Cities["1"]["2"].Decorate["1"]);
@@ -133,8 +139,7 @@ public class MathWorldTests : GameTest
     public void TooFewCoinsSavesNothingAndLeadsToTheExercises()
     {
         OpenLand2(11);
-        Do("drag " + Diy + "Guide/Click -1100 -425", "wait 1", "click " + Diy + "Panel/OkBtn", "wait 2", "click " + Diy + "Tags/DecorateTag", "wait 1");
-        Do("drag " + Diy + "DecorateList/Mask/Container/2 -1300 -450", "wait 1", "click " + Diy + "Panel/OkBtn", "wait 2");
+        SaveHouseAndDecoration3();
 
         Assert.True(Shown(Diy + "CoinTip/Bg/GoExerciseGuide"));
         Assert.Null(Picture(Diy + "Panel/Deco1"));
@@ -151,8 +156,7 @@ public class MathWorldTests : GameTest
     {
         OpenLand2(12);
         Player.Coins = 3;
-        Do("drag " + Diy + "Guide/Click -1100 -425", "wait 1", "click " + Diy + "Panel/OkBtn", "wait 2", "click " + Diy + "Tags/DecorateTag", "wait 1");
-        Do("drag " + Diy + "DecorateList/Mask/Container/2 -1300 -450", "wait 1", "click " + Diy + "Panel/OkBtn", "wait 2");
+        SaveHouseAndDecoration3();
 
         Assert.Contains("[Android] MakeToast 金币不足", AndroidDevice.Lines);
         Assert.Empty(Player.Cities["1"]["2"].Decorate);
