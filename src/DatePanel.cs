@@ -75,6 +75,8 @@ public class DatePanel : MonoBehaviour
 
     private void EventListener()
     {
+        CancelBtn.onClick.RemoveListener(OnCancelClick);
+        OkBtn.onClick.RemoveListener(OnOkClick);
         CancelBtn.onClick.AddListener(OnCancelClick);
         OkBtn.onClick.AddListener(OnOkClick);
     }
@@ -254,9 +256,13 @@ public class DatePanel : MonoBehaviour
             {
                 if (!text.Equals(_year))
                 {
-                    Text textTemp = YearGrid.transform.GetChild(_yearList.IndexOf(_year)).GetComponent<Text>();
-                    textTemp.color = _outColor;
-                    textTemp.fontSize = _outSize;
+                    int oldYearIndex = _yearList.IndexOf(_year);
+                    if (oldYearIndex >= 0)
+                    {
+                        Text textTemp = YearGrid.transform.GetChild(oldYearIndex).GetComponent<Text>();
+                        textTemp.color = _outColor;
+                        textTemp.fontSize = _outSize;
+                    }
                     Text textTempn = YearGrid.transform.GetChild(_yearList.IndexOf(text)).GetComponent<Text>();
                     textTempn.color = _inColor;
                     textTempn.fontSize = _intSize;

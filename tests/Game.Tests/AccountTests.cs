@@ -121,6 +121,19 @@ public class AccountTests : GameTest
     }
 
     [Fact]
+    public void ABirthdayBeforeThePickersFirstYearIsChangedToAYearPicked()
+    {
+        SignInAtBoot();
+        ProxyPlayer.Instance.CurrentUserInfo.Birthday = "1998-5-6";
+        OpenAccountPage();
+        Do("click " + Page + "_loginPannel/_btnEdit", "type " + Edit + "_inputNick 小明",
+            "click " + Edit + "_btnSetBirthday", "frames 2", "drag " + Edit + "_datePannel/Year 0 -80", "frames 2",
+            "click " + Edit + "_datePannel/OkBtn", "click " + Edit + "_btnSave", "wait 1");
+
+        Assert.Equal("2001-5-6", Player.Birthday);
+    }
+
+    [Fact]
     public void TaskBoardEditRefusesAnEmptyNicknameAndSavesNickAndSex()
     {
         SignInAtBoot();
