@@ -198,7 +198,7 @@ public class ExerciseGame : GameBase
         }
 
         //显示窗口
-        string points = data.Points.Replace("\\n", "\n\t\t\t"); ;
+        string points = (data.Points ?? string.Empty).Replace("\\n", "\n\t\t\t"); ;
         points = "\t\t\t" + points;
 
         UIIntent intent = new UIIntent(EUITYPE.TipWindow);
