@@ -253,6 +253,7 @@ public class FocusManager : MonoBehaviour
     {
         if (_currentFocusItem != null)
         {
+            _currentFocusItem.OnLoseFocus();
             _currentFocusItem = null;
         }
         ShowOrHideTipObj(false);
