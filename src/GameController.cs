@@ -77,6 +77,12 @@ public partial class GameController : MonoBehaviour
         // 此时已经开始游戏,且请求游戏并未改变
         if (_isGameStarted && gameIntent.GameID.Equals(_curGameIntent.GameID))
         {
+            if (_curGame == null)
+            {
+                // Still loading: the running Prepare starts the game with this intent.
+                Init(gameIntent);
+                return;
+            }
             // Same game still running: reuse the loaded prefab and music, reset it, and skip the
             // download and load path.
             _curGame.Reset();
@@ -86,6 +92,10 @@ public partial class GameController : MonoBehaviour
         }
         else
         {
+            if (_isGameStarted && _curGame != null)
+            {
+                Quit();
+            }
             Init(gameIntent);
             StartCoroutine(Prepare());
         }
@@ -166,8 +176,8 @@ public partial class GameController : MonoBehaviour
         AssetItem gameAssetItem = new AssetItem(gameConfig.AssetBundleName, gameConfig.PrefabName).SetHotUpdate(true)
             .SetFinishCallBack(OnGameLoaded);
         ResourcesManager.Instance.Load(gameAssetItem);
-        // One count for each pending load. The matching callback only decrements on success, so a
-        // failed load leaves the wait loop below spinning.
+        // One count for each pending load. The matching callback decrements on success and on
+        // failure.
         _needLoadResCnt++;
 
         // 加载游戏背景音乐
@@ -199,6 +209,12 @@ public partial class GameController : MonoBehaviour
             yield return waitForEndOfFrame;
         }
 
+        if (_curGame == null)
+        {
+            OnHotUpdateResDownloadFail();
+            yield break;
+        }
+
         if (_curGameIntent.Type == EGAME_TYPE.Lesson)
         {
             yield return new WaitForSeconds(1);
@@ -214,7 +230,7 @@ public partial class GameController : MonoBehaviour
         // A frame for the new game's Start (its Lua script) before Begin.
         yield return null;
 
-        // Only reached once every load has succeeded, so _curGame is set at this point.
+        // Only reached once the game prefab has loaded, so _curGame is set at this point.
         StartGame(false);
     }
 
@@ -223,6 +239,7 @@ public partial class GameController : MonoBehaviour
         if (item == null)
         {
             Debug.LogError("关卡资源加载失败");
+            _needLoadResCnt--;
             return;
         }
         if (item.AssetStage == EASSETSTAGE.DONE)
@@ -240,6 +257,7 @@ public partial class GameController : MonoBehaviour
         else
         {
             Debug.LogError("关卡资源加载失败:" + item.AssetBundleName);
+            _needLoadResCnt--;
         }
     }
 
@@ -248,6 +266,7 @@ public partial class GameController : MonoBehaviour
         if (item == null)
         {
             Debug.LogError("背景音乐资源加载失败");
+            _needLoadResCnt--;
             return;
         }
         if (item.AssetStage == EASSETSTAGE.DONE)
@@ -262,13 +281,14 @@ public partial class GameController : MonoBehaviour
         else
         {
             Debug.LogError("背景音乐资源加载失败:" + item.AssetBundleName);
+            _needLoadResCnt--;
         }
     }
 
     private void OnHotUpdateResDownloadFail()
     {
         BroadcastManager.RemoveListener(1020, OnHotUpdateResDownloadFail);
-        // Ends Prepare before it reaches the load and wait steps, so no half-loaded game starts.
+        // Ends Prepare, so no half-loaded game starts.
         StopAllCoroutines();
         _isGameStarted = false;
 
@@ -284,7 +304,14 @@ public partial class GameController : MonoBehaviour
         }
         else if (_curGameIntent.Type == EGAME_TYPE.Exercise)
         {
-            UIManager.Instance.CloseUI(EUITYPE.LoadingSimple);
+            UIManager.Instance.OpenUI(EUITYPE.ExerciseChoose, (ui) =>
+            {
+                UIManager.Instance.CloseUI(EUITYPE.LoadingSimple);
+            });
+        }
+        else if (_curGameIntent.Type == EGAME_TYPE.Test)
+        {
+            BroadcastManager.Broadcast(GameEvent.GameQuit);
         }
     }
 

@@ -200,6 +200,18 @@ end";
     }
 
     [Fact]
+    public void ACancelledGameDownloadLeavesTheChooserUsable()
+    {
+        OpenChooser();
+        Directory.Delete(Path.Combine(DataDir, "Android", "games", "g101"), true);
+        Do("device network 1", "click " + Cell + "0/_btn", "wait 2", "click UIRoot/UITipWindow/Normal/BtnCancel", "wait 1");
+        Assert.False(GameController.Instance.IsGameStarted);
+
+        Do("device network 2", "click " + Cell + "1/_btn", "wait 2");
+        Assert.NotNull(UIManager.Instance.GetLoadedUI(EUITYPE.UpgradeDialog));
+    }
+
+    [Fact]
     public void AFinishOfflineOffersARetryThatSavesOnceBackOnline()
     {
         OpenChooser();
