@@ -265,9 +265,9 @@ public class GameJoyStick : MonoBehaviour
 
     private Vector3 GetTouchPos()
     {
-        // Only the first touch is used, projected onto the z = 0 plane through the camera fetched
-        // in Awake.
-        Vector2 touchPos = Input.touches[0].position;
+        // Only the first touch is used, or the mouse when there is no touch, projected onto the
+        // z = 0 plane through the camera fetched in Awake.
+        Vector2 touchPos = Input.touchCount > 0 ? Input.touches[0].position : (Vector2)Input.mousePosition;
         Vector3 screenPos = _camera.ScreenToWorldPoint(touchPos);
         screenPos.z = 0f;
         return screenPos;

@@ -250,9 +250,8 @@ public class WriteController : MonoBehaviour
         Vector3 touchPos = Vector3.zero;
         if (Input.GetMouseButton(0))
         {
-            // The mouse button check gates a touch read, so on a device with no active touch
-            // GetTouch(0) throws; this path relies on touch input mirroring mouse button 0.
-            touchPos = (Vector3)Input.GetTouch(0).position;
+            // The first touch is read, or the mouse when there is no touch.
+            touchPos = Input.touchCount > 0 ? (Vector3)Input.GetTouch(0).position : Input.mousePosition;
         }
 
         if (!_isWritting)
@@ -359,7 +358,7 @@ public class WriteController : MonoBehaviour
                 }
             }
             //没有触点==>进入错误重置状态时，需预先将一些状态重置好
-            if (Input.touchCount < 1)
+            if (_isWritting && Input.touchCount < 1 && !Input.GetMouseButton(0))
             {
                 _isWritting = false;
                 _lastSuccessPosIndex = 0;
