@@ -764,6 +764,7 @@ public class GameManager : ManagerBase,ISingleton
         else
         {
             Debug.LogError("Load GameRoot Fail");
+            _waitLoadCount--;
         }
 
     }
@@ -904,6 +905,7 @@ public class GameManager : ManagerBase,ISingleton
         else
         {
             Debug.LogError("Load TVFit Fail");
+            _isTVFitModuleLoadDone = true;
         }
 
     }
