@@ -161,8 +161,8 @@ public class GameTurnResponser : MonoBehaviour, IBeginDragHandler, IDragHandler,
         }
 
         Vector3 newV3 = _camera.ScreenToWorldPoint(eventData.position);
-        newV3.z = 0f;
         Vector3 targetVector = newV3 - transform.position;
+        targetVector.z = 0f;
         float angle = 0;
         // Follow mode points the object at the finger relative to ZeroAngleVector; otherwise the
         // finger's swept angle is added to the angle at drag start.
