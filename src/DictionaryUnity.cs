@@ -75,8 +75,8 @@ public class DictionaryUnity
         System.Object obj = GetSafeKeyValue(dic, key);
         if (obj != null)
         {
-            // A non-string value yields null, not "".
-            return obj as string;
+            // A non-string value yields "".
+            return obj as string ?? "";
         }
 
         return "";

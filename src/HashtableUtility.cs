@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 
 /// <summary>
 /// Hashtable数据处理工具类
@@ -35,9 +36,12 @@ public class HashtableUtility
     {
         if(table != null && key != null && table.ContainsKey(key) && table[key] != null)
         {
-            // Parses with the current culture, so "14.99" fails where comma is the decimal
-            // separator, giving 0.
-            float.TryParse(table[key].ToString(), out defaultValue);
+            // Parses with the invariant culture; unparsable text keeps defaultValue.
+            float parsedValue;
+            if(float.TryParse(Convert.ToString(table[key], CultureInfo.InvariantCulture), NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out parsedValue))
+            {
+                defaultValue = parsedValue;
+            }
         }
         return defaultValue;
     }
@@ -52,8 +56,8 @@ public class HashtableUtility
     {
         if(table != null && key != null && table.ContainsKey(key) && table[key] != null)
         {
-            // A non-string value, e.g. a number, gives null, not defaultValue.
-            defaultValue = table[key] as string;
+            // A non-string value, e.g. a number, gives defaultValue.
+            defaultValue = table[key] as string ?? defaultValue;
         }
         return defaultValue;
     }
