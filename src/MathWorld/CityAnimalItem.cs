@@ -215,6 +215,8 @@ namespace MathWorld
             // Each automatic idle waits a fresh random 10 to 16 seconds; ContinueMove restarts
             // this coroutine afterwards.
             yield return new WaitForSeconds(Random.Range(10f, 16f));
+            _handelAble = false;
+            _noClickRandomIdle = null;
             PauseMove();
             RandomIdle(ContinueMove);
         }
