@@ -70,9 +70,8 @@ public class DIYDressDrag : MonoBehaviour
         if (_isDrag)
         {
             Drag();
-            // With no touches the drag ends on that frame. With a mouse touchCount stays 0, so a
-            // mouse drag ends on the first Update.
-            if (Input.touchCount == 0)
+            // The drag ends on the frame when no touch remains and the mouse button is released.
+            if (Input.touchCount == 0 && !Input.GetMouseButton(0))
             {
                 //手指抬起后执行一次
                 DragUp(transform.position);

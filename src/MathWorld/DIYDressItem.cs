@@ -94,9 +94,8 @@ namespace MathWorld
             Vector2 currentPos2 = Vector2.zero;
             while (true)
             {
-                // With no touch the loop ends at once, so on mouse-only input a press never
-                // selects.
-                if (Input.touchCount == 0)
+                // The loop ends once no touch remains and the mouse button is released.
+                if (Input.touchCount == 0 && !Input.GetMouseButton(0))
                     yield break;
 
                 if (Input.touchCount > 0)
