@@ -276,8 +276,8 @@ public class PaymentManager : MonoBehaviour, ISingleton
             {
                 throw new PaymentException(EPAYMENT_RESULT.PaymentStateErr);
             }
-            // A reply for another channel's order is rejected, and this channel's listener is left
-            // in place.
+            // A reply while another channel's order is current is dropped, and this channel's
+            // listener is removed.
             if (_currentEvent.Channel == EPAYMENT_CHANNEL.Interface4)
             {
                 BroadcastManager.RemoveListener<string>((ushort)4000, RequestInterface4ServerMsg);
@@ -308,7 +308,8 @@ public class PaymentManager : MonoBehaviour, ISingleton
             }
             else
             {
-                throw new PaymentException(EPAYMENT_RESULT.ServerOrderErr);
+                BroadcastManager.RemoveListener<string>((ushort)4000, RequestInterface4ServerMsg);
+                return;
             }
         }
         catch (PaymentException e)
@@ -357,7 +358,8 @@ public class PaymentManager : MonoBehaviour, ISingleton
             }
             else
             {
-                throw new PaymentException(EPAYMENT_RESULT.ServerOrderErr);
+                BroadcastManager.RemoveListener<string>((ushort)4002, RequestInterface2ServerMsg);
+                return;
             }
         }
         catch (PaymentException e)
@@ -426,7 +428,8 @@ public class PaymentManager : MonoBehaviour, ISingleton
             }
             else
             {
-                throw new PaymentException(EPAYMENT_RESULT.ServerOrderErr);
+                BroadcastManager.RemoveListener<string>((ushort)4004, RequestInterface3ServerMsg);
+                return;
             }
         }
         catch (PaymentException e)
@@ -478,7 +481,8 @@ public class PaymentManager : MonoBehaviour, ISingleton
             }
             else
             {
-                throw new PaymentException(EPAYMENT_RESULT.ServerOrderErr);
+                BroadcastManager.RemoveListener<string>((ushort)4007, RequestHuaweiInterServerMsg);
+                return;
             }
         }
         catch (PaymentException e)
@@ -528,7 +532,8 @@ public class PaymentManager : MonoBehaviour, ISingleton
             }
             else
             {
-                throw new PaymentException(EPAYMENT_RESULT.ServerOrderErr);
+                BroadcastManager.RemoveListener<string>((ushort)4009, RequestDangbeiInterServerMsg);
+                return;
             }
         }
         catch (PaymentException e)
@@ -577,7 +582,8 @@ public class PaymentManager : MonoBehaviour, ISingleton
             }
             else
             {
-                throw new PaymentException(EPAYMENT_RESULT.ServerOrderErr);
+                BroadcastManager.RemoveListener<string>((ushort)4011, RequestHuanTVInterServerMsg);
+                return;
             }
         }
         catch (PaymentException e)
@@ -626,7 +632,8 @@ public class PaymentManager : MonoBehaviour, ISingleton
             }
             else
             {
-                throw new PaymentException(EPAYMENT_RESULT.ServerOrderErr);
+                BroadcastManager.RemoveListener<string>((ushort)4013, RequestHisenseInterServerMsg);
+                return;
             }
         }
         catch (PaymentException e)
@@ -684,7 +691,8 @@ public class PaymentManager : MonoBehaviour, ISingleton
             }
             else
             {
-                throw new PaymentException(EPAYMENT_RESULT.ServerOrderErr);
+                BroadcastManager.RemoveListener<string>((ushort)4005, RequestApplePayServerMsg);
+                return;
             }
         }
         catch (PaymentException e)
@@ -1166,12 +1174,12 @@ public class PaymentManager : MonoBehaviour, ISingleton
 
         try
         {
+            //对通知渠道的频道订阅事件进行取消
+            BroadcastManager.RemoveListener<string>((ushort)4006, RequestCheckPlatformPaymentServerResultMsg);
             if (_currentEvent == null)
             {
                 throw new PaymentException(EPAYMENT_RESULT.PaymentStateErr);
             }
-            //对通知渠道的频道订阅事件进行取消
-            BroadcastManager.RemoveListener<string>((ushort)4006, RequestCheckPlatformPaymentServerResultMsg);
             Debug.Log("Request Msg = " + msg);
             if (string.IsNullOrEmpty(msg))
             {
