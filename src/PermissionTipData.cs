@@ -65,6 +65,7 @@ public class PermissionTipData : PermissionData
     if (_permissionData == null)
     {
       Debug.Log("_permissionData为空，不处理");
+      isAskAndroidCallBack = true;
       return;
     }
     isget = _permissionData.isget;
