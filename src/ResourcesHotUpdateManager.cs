@@ -85,7 +85,7 @@ public class ResourcesHotUpdateManager
         switch (Client.Instance.serverEnv)
         {
             case Client.ServerEnv.Test_Internal:
-                _usingDownloadURL = DownloadURLHead_Test_External;
+                _usingDownloadURL = DownloadURLHead_Test_Internal;
                 break;
             case Client.ServerEnv.External:
                 _usingDownloadURL = DownloadURLHead_Test_External;
@@ -598,6 +598,10 @@ public class ResourcesHotUpdateManager
         int waitDownloadCnt = downloadList.Count;
         //是否已经显示了移动下载提醒
         bool isMobileNetTipShowed = false;
+        //是否已同意使用移动网络下载
+        bool isMobileNetAllowed = false;
+        //是否已取消下载
+        bool isDownloadCanceled = false;
         //等待时间
         float waitTime = 0f;
         WaitForEndOfFrame endOfFrameWait = new WaitForEndOfFrame();
@@ -680,11 +684,11 @@ public class ResourcesHotUpdateManager
                 {
                     // isMobileNetTipShowed keeps the mobile data prompt from being shown more than
                     // once per call.
-                    if (ProxyPlayer.Instance.OperationNetSwitch || isMobileNetTipShowed)
+                    if (ProxyPlayer.Instance.OperationNetSwitch || isMobileNetAllowed)
                     {
                         networkAbleToLoad = true;
                     }
-                    else
+                    else if (!isMobileNetTipShowed)
                     {
                         isMobileNetTipShowed = true;
                         UIIntent tipWindow2 = new UIIntent(EUITYPE.TipWindow);
@@ -694,12 +698,14 @@ public class ResourcesHotUpdateManager
                         Callback okCallback = delegate ()
                         {
                             UIManager.Instance.CloseUI(EUITYPE.TipWindow);
+                            isMobileNetAllowed = true;
                             networkAbleToLoad = true;
                         };
                         tipWindow2.PutExtra("btnOkCallback", okCallback);
                         tipWindow2.PutExtra("btnCancelName", "取消");
                         Callback btnCloseCallback = delegate ()
                         {
+                            isDownloadCanceled = true;
                             stopDownload(false);
                             UIManager.Instance.CloseUI(EUITYPE.TipWindow);
                         };
@@ -720,11 +726,17 @@ public class ResourcesHotUpdateManager
                     };
                     tipWindow.PutExtra("btnOkCallback", okCallback);
                     UIManager.Instance.OpenUI(tipWindow);
+                    yield break;
                 }
 
                 if (networkAbleToLoad)
                 {
                     break;
+                }
+
+                if (isDownloadCanceled)
+                {
+                    yield break;
                 }
 
                 // The network is checked again every frame until loading is allowed.
@@ -765,6 +777,7 @@ public class ResourcesHotUpdateManager
                         tipWindow1.PutExtra("btnOkCallback", ccb1);
                         UIManager.Instance.OpenUI(tipWindow1);
                         stopDownload(false);
+                        yield break;
                     }
                     yield return waitForSeconds;
                     waitTime += 0.5f;

@@ -73,7 +73,7 @@ public class BootServiceTests : GameTest
         _served.TryAdd(file, File.ReadAllText(file));
         File.WriteAllText(file, served);
         var failures = new List<string>();
-        Coroutine download = CoroutineManager.Instance.StartCoroutine(ResourcesHotUpdateManager.Instance.IE_CheckAndDownloadRes(new[] { bundle }));
+        Coroutine download = null;
         Callback failed = null;
         failed = () =>
         {
@@ -82,6 +82,7 @@ public class BootServiceTests : GameTest
             CoroutineManager.Instance.StopCoroutine(download);
         };
         BroadcastManager.AddListener(1020, failed);
+        download = CoroutineManager.Instance.StartCoroutine(ResourcesHotUpdateManager.Instance.IE_CheckAndDownloadRes(new[] { bundle }));
         return failures;
     }
 
@@ -116,6 +117,7 @@ public class BootServiceTests : GameTest
         List<string> failures = Download("games/g3", "games/g3\n");
         Do("wait 1");
         Assert.Equal("您正在使用运营商网络\n是否继续使用？", TextAt(Tip + "TxtContent"));
+        Assert.False(File.Exists(Hot("games/g3")));
         Do("click " + Tip + "BtnOK", "wait 2");
 
         Assert.True(File.Exists(Hot("games/g3")));
