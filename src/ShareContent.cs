@@ -168,6 +168,7 @@ public class CaptureScreenUtility
             }
             screenShot2.Apply();
             FileTool.WriteTextureFile(folderPath, pngName + ".png", screenShot2);
+            Object.Destroy(screenShot2);
         }
         else
         {
@@ -179,5 +180,6 @@ public class CaptureScreenUtility
         RenderTexture.active = null;
         rt.Release();
         Object.Destroy(rt); //销毁rendertexture剩下的操作就是读取文件的事了。
+        Object.Destroy(screenShot);
     }
 }
