@@ -26,7 +26,8 @@ public class TeachModuleInfo
         int cnt = 0;
         for (int i = 0; i < Lessons.Length; i++)
         {
-            cnt += Lessons[i].Levels.Length;
+            if (Lessons[i] != null)
+                cnt += Lessons[i].Levels.Length;
         }
         return cnt;
     }
@@ -39,7 +40,8 @@ public class TeachModuleInfo
         int cnt = 0;
         for (int i = 0; i < Lessons.Length; i++)
         {
-            cnt += Lessons[i].PassLevelCnt();
+            if (Lessons[i] != null)
+                cnt += Lessons[i].PassLevelCnt();
         }
         return cnt;
     }
