@@ -378,7 +378,7 @@ public class UIBindMobile : UIBase
         else
         {
             // Unbinding needs a confirmation window first; the lock stays on until the request's
-            // answer or timeout.
+            // answer or timeout, or until the confirmation is dismissed.
             OpenUnbindCheckWin();
         }
     }
@@ -431,6 +431,7 @@ public class UIBindMobile : UIBase
 
         Callback callback1 = delegate () {
             UIManager.Instance.CloseUI(EUITYPE.TipWindow);
+            _handelAble = true;
         };
         // The button labelled cancel is put in the OK slot and the confirm label in the cancel
         // slot, so "确定" triggers the unbind.

@@ -179,6 +179,21 @@ public class AccountTests : GameTest
     }
 
     [Fact]
+    public void DismissingTheUnbindConfirmationLeavesTheScreenUsable()
+    {
+        SignInAtBoot();
+        OpenAccountPage();
+        Do("click " + Page + "_loginPannel/_btnBind", "wait 1");
+        Do("type " + Bind + "_codeIpf " + AskCode("13800138000"), "click " + Bind + "_okBtn", "wait 1");
+
+        Do("click " + Page + "_loginPannel/_btnUnBind", "wait 1");
+        Do("type " + Bind + "_codeIpf " + AskCode("13800138000"), "click " + Bind + "_okBtn", "click UIRoot/UITipWindow/Normal/BtnOK", "wait 1");
+        Do("click " + Bind + "_closeBtn", "wait 1");
+        Assert.Null(EngineHost.Find("UIRoot/UIBindMobile"));
+        Assert.Equal("13800138000", Player.Mobile);
+    }
+
+    [Fact]
     public void BindingRefusesAMalformedNumberAnEmptyCodeAndAWrongCode()
     {
         SignInAtBoot();
