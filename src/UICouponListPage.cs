@@ -235,6 +235,7 @@ public class UICouponListPage : UIBase
             {
                 _curChooseItem = _couponItemList[0];
                 _curChooseId = _couponItemList[0].CouponInfo.Id;
+                _couponItemList[0].SetToggleShow(true, OnChooseTgeValueChanged);
             }
         }
         else
