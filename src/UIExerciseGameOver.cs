@@ -99,6 +99,7 @@ public class UIExerciseGameOver : UIBase
         if (intent.ExistExtra("id"))
         {
             _id = (string)intent.GetExtra("id");
+            _info = null;
         }
         if (intent.ExistExtra("addCoinCnt"))
         {

@@ -56,6 +56,7 @@ public class UIGamePause : UIBase {
         if (intent.ExistExtra("id"))
         {
             _id = (string)intent.GetExtra("id");
+            _info = null;
         }
         if (intent.ExistExtra("quitCallback"))
         {
