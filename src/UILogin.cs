@@ -19,9 +19,11 @@ public class UILogin : UIBase
 
     /// <summary>
     /// Called with the login outcome, from a successful login broadcast, from leaving the guest
-    /// prompt, and again when the screen stops, so a successful login can report twice.
+    /// prompt, or when the screen stops if no outcome has been reported yet.
     /// </summary>
     public Callback<bool> OnLoginFinish;
+
+    private bool isLoginReported = false;
 
     private bool isLoginSuccess =false;
     private bool isAlertShow = false;
@@ -59,10 +61,11 @@ public class UILogin : UIBase
         BroadcastManager.RemoveListener<bool>((ushort)3005, LoginCallback);
         GameRest.Instance.RunTimer = true;
 
-        if (OnLoginFinish != null)
+        if (OnLoginFinish != null && !isLoginReported)
         {
             OnLoginFinish(isLoginSuccess);
         }
+        isLoginReported = false;
     }
     public override void OnBackPressed()
     {
@@ -103,6 +106,7 @@ public class UILogin : UIBase
 
             if (OnLoginFinish!=null)
             {
+                isLoginReported = true;
                 OnLoginFinish(isLoginSuccess);
             }
         }
@@ -158,6 +162,7 @@ public class UILogin : UIBase
             UIManager.Instance.CloseUI(EUITYPE.TipWindow, null);
             if (OnLoginFinish != null)
             {
+                isLoginReported = true;
                 OnLoginFinish(isLoginSuccess);
             }
         };
