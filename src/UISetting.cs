@@ -104,9 +104,8 @@ public class UISetting : UIBase
                 || null == ProxyNetData.Instance.DiscoveryInfo.News))
             {
                 CmdNetStageWarring.ShowNoneNetWorkToast();
-                // Falls over if this happens before any page is shown, since _currentPageIndex is
-                // then -1.
-                _toggles[_currentPageIndex].Toggle.isOn = true;
+                // Before any page is shown _currentPageIndex is -1, so the first tab is used instead.
+                _toggles[-1 == _currentPageIndex ? 0 : _currentPageIndex].Toggle.isOn = true;
                 return;
             }
         }
