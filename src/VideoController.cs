@@ -39,9 +39,9 @@ public class VideoController : MonoBehaviour
             if (_videoPlayer.frameCount == 0 || _videoPlayer.frameRate == 0) {
                 return _duration;
             } else {
-                // Both parts are integer operations. frameRate is truncated and so is the
-                // quotient. For example, 750 frames at 29.97 fps gives 750 / 29 = 25 s.
-                _duration = _videoPlayer.frameCount / (ulong)_videoPlayer.frameRate;
+                // The division is done in floating point, so fractional frame rates and
+                // lengths are kept. For example, 750 frames at 29.97 fps gives about 25.03 s.
+                _duration = _videoPlayer.frameCount / _videoPlayer.frameRate;
             }
 
             return _duration;
@@ -126,9 +126,9 @@ public class VideoController : MonoBehaviour
     }
 
     public void Seek(float time) {
-        // The clamp uses the cached _duration, which only the Duration getter updates. Until that
-        // getter has been read, the range is 0 to 0.
-        time = Mathf.Clamp(time, 0, _duration);
+        // The clamp reads the Duration property, which refreshes the cached value once frame
+        // info exists.
+        time = Mathf.Clamp(time, 0, Duration);
         _videoPlayer.time = time;
     }
 
