@@ -291,7 +291,7 @@ public class WriteController : MonoBehaviour
                     Vector3[] list = new Vector3[count];
                     for (int i = 0; i < count; i++)
                     {
-                        list[i] = _pathInScreenList[_lastSuccessPosIndex] + dif * 5f * i;
+                        list[i] = _lastMousePos + dif * 5f * i;
                     }
                     for (int i = 0; i < list.Length; i++)
                     {
