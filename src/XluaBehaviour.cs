@@ -98,6 +98,7 @@ public class XluaBehaviour : MonoBehaviour
         luaOnDestroy = null;
         luaUpdate = null;
         luaStart = null;
+        luaTick = null;
         if (scriptEnv != null)
         {
             scriptEnv.Dispose();
@@ -105,6 +106,10 @@ public class XluaBehaviour : MonoBehaviour
 
         injections = null;
 
+        if (luaEnv != null)
+        {
+            luaEnv.Dispose();
+        }
         luaEnv = null;
     }
 }
