@@ -252,6 +252,7 @@ public class YScroller : MonoBehaviour
     /// </summary>
     public void Release()
     {
+        _container.DOKill();
         _isInited = false;
         _needRefresh = false;
         _needRefreshCellContent = false;
