@@ -18,5 +18,5 @@ public static class BroadcastEvent
     public const ushort LoginResult = 3005;
     public const ushort PLAYER_LOGIN_CALLBACK = 3005;
     public const ushort LevelResLoginHandle = 3005;
-    public const ushort S3015 = 3015;
+    public const ushort MathWorldUpdateLand = 3015;
 }

@@ -122,7 +122,7 @@ namespace MathWorld
             BroadcastManager.AddListener<bool>(BroadcastEvent.LevelResLoginHandle, OnLoginEvent);//监听登录事件
 
             //修改土地事件
-            BroadcastManager.AddListener<string, string>(BroadcastEvent.S3015, OnUpdateLandEvent);
+            BroadcastManager.AddListener<string, string>(BroadcastEvent.MathWorldUpdateLand, OnUpdateLandEvent);
 
             _returnBtn.SetClickCallback(OnReturnClick);//添加返回按钮的监听
         }
@@ -131,7 +131,7 @@ namespace MathWorld
         {
             BroadcastManager.RemoveListener<bool>(BroadcastEvent.LevelResLoginHandle, OnLoginEvent);
 
-            BroadcastManager.RemoveListener<string, string>(BroadcastEvent.S3015, OnUpdateLandEvent);
+            BroadcastManager.RemoveListener<string, string>(BroadcastEvent.MathWorldUpdateLand, OnUpdateLandEvent);
             _returnBtn.RemoveClickCallback(OnReturnClick);
         }
 
