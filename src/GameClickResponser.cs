@@ -45,16 +45,16 @@ public class GameClickResponser : MonoBehaviour
 
     private void OnEnable()
     {
-        // Each enable re-enables clicks and subscribes to broadcast 2000, so game-wide input locks
+        // Each enable re-enables clicks and subscribes to CORE_GAME_CLICKSTATE, so game-wide input locks
         // reach this button only while it is active.
         _handleAble = true;
         // `23 02 07` 游戏推出时销毁点击事件琮值本脚本的游戏物体，会导致点击事件仍然可以触发而报错，此处简单地在脚本关闭禁用时不响应点击事件，确保切换场景时不会处理该事件
-        BroadcastManager.AddListener<bool>(2000, SetHandleAble);
+        BroadcastManager.AddListener<bool>(ENotifyID.CORE_GAME_CLICKSTATE, SetHandleAble);
     }
 
     private void OnDisable()
     {
-        BroadcastManager.RemoveListener<bool>(2000, SetHandleAble);
+        BroadcastManager.RemoveListener<bool>(ENotifyID.CORE_GAME_CLICKSTATE, SetHandleAble);
     }
 
     private void OnDestroy()

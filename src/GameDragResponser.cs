@@ -89,12 +89,12 @@ public class GameDragResponser : MonoBehaviour, IBeginDragHandler, IDragHandler,
     private void OnEnable()
     {
         _handleAble = true;
-        BroadcastManager.AddListener<bool>(2000, SetHandleAble);
+        BroadcastManager.AddListener<bool>(ENotifyID.CORE_GAME_CLICKSTATE, SetHandleAble);
     }
 
     private void OnDisable()
     {
-        BroadcastManager.RemoveListener<bool>(2000, SetHandleAble);
+        BroadcastManager.RemoveListener<bool>(ENotifyID.CORE_GAME_CLICKSTATE, SetHandleAble);
     }
 
     /// <summary>

@@ -3,7 +3,7 @@ using UnityFramework;
 
 /// <summary>
 /// Forwards 2D trigger events to callbacks set from outside, but drops them while input is switched
-/// off by broadcast 2000 or the app is paused.
+/// off by CORE_GAME_CLICKSTATE or the app is paused.
 /// </summary>
 public class GameTriggerResponser : MonoBehaviour
 {
@@ -26,12 +26,12 @@ public class GameTriggerResponser : MonoBehaviour
         // Re-enabling always allows input again, even if the last broadcast turned it off while
         // this object was disabled.
         _handleAble = true;
-        BroadcastManager.AddListener<bool>(2000, SetHandleAble);
+        BroadcastManager.AddListener<bool>(ENotifyID.CORE_GAME_CLICKSTATE, SetHandleAble);
     }
 
     private void OnDisable()
     {
-        BroadcastManager.RemoveListener<bool>(2000, SetHandleAble);
+        BroadcastManager.RemoveListener<bool>(ENotifyID.CORE_GAME_CLICKSTATE, SetHandleAble);
     }
 
     private void OnApplicationPause(bool pause)

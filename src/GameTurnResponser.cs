@@ -83,12 +83,12 @@ public class GameTurnResponser : MonoBehaviour, IBeginDragHandler, IDragHandler,
 
     private void OnEnable()
     {
-        BroadcastManager.AddListener<bool>(2000, SetHandleAble);
+        BroadcastManager.AddListener<bool>(ENotifyID.CORE_GAME_CLICKSTATE, SetHandleAble);
     }
 
     private void OnDisable()
     {
-        BroadcastManager.RemoveListener<bool>(2000, SetHandleAble);
+        BroadcastManager.RemoveListener<bool>(ENotifyID.CORE_GAME_CLICKSTATE, SetHandleAble);
     }
 
     private void OnApplicationPause(bool pauseStatus)
