@@ -55,15 +55,15 @@ public partial class GameController : MonoBehaviour
         _instance = this;
         // Listeners are added here and removed in OnDestroy with the same handlers; if either side
         // changes, a destroyed controller would keep receiving broadcasts.
-        BroadcastManager.AddListener(2001, AskForQuit);
-        BroadcastManager.AddListener<int>(2005, GMGotoTopic);
+        BroadcastManager.AddListener(ENotifyID.BACK_INDEX_SCENE, AskForQuit);
+        BroadcastManager.AddListener<int>((ushort)EBroadcast.Gm_Gotopic, GMGotoTopic);
     }
 
     private void OnDestroy()
     {
         _instance = null;
-        BroadcastManager.RemoveListener(2001, AskForQuit);
-        BroadcastManager.RemoveListener<int>(2005, GMGotoTopic);
+        BroadcastManager.RemoveListener(ENotifyID.BACK_INDEX_SCENE, AskForQuit);
+        BroadcastManager.RemoveListener<int>((ushort)EBroadcast.Gm_Gotopic, GMGotoTopic);
     }
 
     /// <summary>
@@ -169,9 +169,9 @@ public partial class GameController : MonoBehaviour
         // The failure listener is only attached for the length of the download. If it fires, it
         // stops this coroutine, and the RemoveListener after the yield never runs, which is why
         // the handler removes itself.
-        BroadcastManager.AddListener(1020, OnHotUpdateResDownloadFail);
+        BroadcastManager.AddListener(ConstDefine.OnStopCopyAsync, OnHotUpdateResDownloadFail);
         yield return ResourcesHotUpdateManager.Instance.IE_CheckAndDownloadRes(new string[] { gameConfig.AssetBundleName });
-        BroadcastManager.RemoveListener(1020, OnHotUpdateResDownloadFail);
+        BroadcastManager.RemoveListener(ConstDefine.OnStopCopyAsync, OnHotUpdateResDownloadFail);
 
         AssetItem gameAssetItem = new AssetItem(gameConfig.AssetBundleName, gameConfig.PrefabName).SetHotUpdate(true)
             .SetFinishCallBack(OnGameLoaded);
@@ -287,7 +287,7 @@ public partial class GameController : MonoBehaviour
 
     private void OnHotUpdateResDownloadFail()
     {
-        BroadcastManager.RemoveListener(1020, OnHotUpdateResDownloadFail);
+        BroadcastManager.RemoveListener(ConstDefine.OnStopCopyAsync, OnHotUpdateResDownloadFail);
         // Ends Prepare, so no half-loaded game starts.
         StopAllCoroutines();
         _isGameStarted = false;

@@ -315,11 +315,11 @@ public class LessonGame : GameBase
         if (_curGameIntent.Type == EGAME_TYPE.Test)
         {
             GameController.Instance.Quit();
-            BroadcastManager.Broadcast(2002);
+            BroadcastManager.Broadcast(GameEvent.GameQuit);
         }
         else
         {
-            // Test runs leave through Broadcast 2002 to the test screen. Other runs reopen level
+            // Test runs leave through GameQuit to the test screen. Other runs reopen level
             // choose and hide the loader once it has loaded.
             UIManager.Instance.CloseUI(EUITYPE.GameCommon);
 

@@ -66,7 +66,7 @@ public class BootServiceTests : GameTest
     }
 
     /// <summary>Serves the bundle with that content (the server's own file back after the test) and starts its
-    /// download as the game's loaders do; a failure (key 1020) stops it, as it stops them.</summary>
+    /// download as the game's loaders do; a failure (OnStopCopyAsync) stops it, as it stops them.</summary>
     private List<string> Download(string bundle, string served)
     {
         string file = Path.Combine(Server.ResDir, "android/1/Android/" + bundle + ".ab");
@@ -78,10 +78,10 @@ public class BootServiceTests : GameTest
         failed = () =>
         {
             failures.Add(bundle);
-            BroadcastManager.RemoveListener(1020, failed);
+            BroadcastManager.RemoveListener(ConstDefine.OnStopCopyAsync, failed);
             CoroutineManager.Instance.StopCoroutine(download);
         };
-        BroadcastManager.AddListener(1020, failed);
+        BroadcastManager.AddListener(ConstDefine.OnStopCopyAsync, failed);
         download = CoroutineManager.Instance.StartCoroutine(ResourcesHotUpdateManager.Instance.IE_CheckAndDownloadRes(new[] { bundle }));
         return failures;
     }
