@@ -36,9 +36,9 @@ public class UILogin : UIBase
         touristsBtn.onClick.AddListener(OnTouristsClick);
         userAgreementBtn.onClick.AddListener(this.OnUserAgreementClick);
         PrivacyBtn.onClick.AddListener(this.OnPrivacyClick);
-        // Login results arrive as broadcast 3005; the listener is removed in OnStop, so results
+        // Login results arrive as broadcast LoginDone; the listener is removed in OnStop, so results
         // after the screen stops are ignored.
-        BroadcastManager.AddListener<bool>((ushort)3005, LoginCallback);
+        BroadcastManager.AddListener<bool>((ushort)EBroadcastEvents.LoginDone, LoginCallback);
     }
     public override void OnVisible()
     {
@@ -58,7 +58,7 @@ public class UILogin : UIBase
     public override void OnStop()
     {
         base.OnStop();
-        BroadcastManager.RemoveListener<bool>((ushort)3005, LoginCallback);
+        BroadcastManager.RemoveListener<bool>((ushort)EBroadcastEvents.LoginDone, LoginCallback);
         GameRest.Instance.RunTimer = true;
 
         if (OnLoginFinish != null && !isLoginReported)

@@ -120,8 +120,8 @@ public partial class UITask : UIBase
         _refreshTaskBtn.SetClickCallback(OnRefreshTaskClick);
         _getAllRewardBtn.SetClickCallback(OnGetAllRewardClick);
 
-        // Message 3005 carries the login result. It is removed again in OnDestroy.
-        BroadcastManager.AddListener<bool>((ushort)3005, OnLoginDone);
+        // LoginDone carries the login result. It is removed again in OnDestroy.
+        BroadcastManager.AddListener<bool>((ushort)EBroadcastEvents.LoginDone, OnLoginDone);
     }
 
     private void RemoveListener()
@@ -134,7 +134,7 @@ public partial class UITask : UIBase
         _refreshTaskBtn.RemoveClickCallback(OnRefreshTaskClick);
         _getAllRewardBtn.RemoveClickCallback(OnGetAllRewardClick);
 
-        BroadcastManager.RemoveListener<bool>((ushort)3005, OnLoginDone);
+        BroadcastManager.RemoveListener<bool>((ushort)EBroadcastEvents.LoginDone, OnLoginDone);
     }
 
     /// <summary>
