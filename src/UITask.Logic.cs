@@ -24,7 +24,7 @@ public partial class UITask : UIBase
 
             // The listener is added before the request is sent and removes itself in the callback,
             // so each request is answered once.
-            BroadcastManager.AddListener<NetResultData>((ushort)3018, OnGetTaskDone);
+            BroadcastManager.AddListener<NetResultData>(DataCommand.TaskInfoDone, OnGetTaskDone);
 
             UIManager.Instance.OpenUI(EUITYPE.LoadingSimple, delegate { ProxyTask.Instance.OnGetTaskFormServer(); });
 
@@ -32,7 +32,7 @@ public partial class UITask : UIBase
             {
                 UIManager.Instance.CloseUI(EUITYPE.LoadingSimple);
 
-                BroadcastManager.RemoveListener<NetResultData>((ushort)3018, OnGetTaskDone);
+                BroadcastManager.RemoveListener<NetResultData>(DataCommand.TaskInfoDone, OnGetTaskDone);
                 if (result.ErrorCode == EERRORCODE.RequestSuccess)
                 {
                     foreach (var taskItem in _taskItemDic)
@@ -342,7 +342,7 @@ public partial class UITask : UIBase
 
     private void GetHeadDressInfo()
     {
-        BroadcastManager.AddListener<NetResultData>((ushort)3021, OnGetHeadDressInfoDone);
+        BroadcastManager.AddListener<NetResultData>(DataCommand.HeadDressInfoDone, OnGetHeadDressInfoDone);
 
         UIManager.Instance.OpenUI(EUITYPE.LoadingSimple, delegate { ProxyTask.Instance.OnGetHeadDressFormServer(); });
 
@@ -350,7 +350,7 @@ public partial class UITask : UIBase
         {
             UIManager.Instance.CloseUI(EUITYPE.LoadingSimple);
 
-            BroadcastManager.RemoveListener<NetResultData>((ushort)3021, OnGetHeadDressInfoDone);
+            BroadcastManager.RemoveListener<NetResultData>(DataCommand.HeadDressInfoDone, OnGetHeadDressInfoDone);
             if (result.ErrorCode == EERRORCODE.RequestSuccess)
             {
                 GoToUI(EUITYPE.HeadDress);
@@ -369,7 +369,7 @@ public partial class UITask : UIBase
 
     private void GetTaskRewardInfo()
     {
-        BroadcastManager.AddListener<NetResultData>((ushort)3024, OnGetLevelRewardInfoDone);
+        BroadcastManager.AddListener<NetResultData>(DataCommand.LevelRewardInfoDone, OnGetLevelRewardInfoDone);
 
         UIManager.Instance.OpenUI(EUITYPE.LoadingSimple, delegate { ProxyTask.Instance.OnGetLevelRewardInfoFormServer(); });
 
@@ -377,7 +377,7 @@ public partial class UITask : UIBase
         {
             UIManager.Instance.CloseUI(EUITYPE.LoadingSimple);
 
-            BroadcastManager.RemoveListener<NetResultData>((ushort)3024, OnGetLevelRewardInfoDone);
+            BroadcastManager.RemoveListener<NetResultData>(DataCommand.LevelRewardInfoDone, OnGetLevelRewardInfoDone);
             if (result.ErrorCode == EERRORCODE.RequestSuccess)
             {
                 GoToUI(EUITYPE.LevelReward);
@@ -399,7 +399,7 @@ public partial class UITask : UIBase
     /// </summary>
     private void GetTaskReward(TaskItem taskItem)
     {
-        BroadcastManager.AddListener<NetResultData>((ushort)3019, OnGetTaskRewardDone);
+        BroadcastManager.AddListener<NetResultData>(DataCommand.GetTaskRewardDone, OnGetTaskRewardDone);
 
         UIManager.Instance.OpenUI(EUITYPE.LoadingSimple, delegate (UIBase ui) { ProxyTask.Instance.GetTaskRewardFromServer(taskItem.TaskMessage.Id); });
 
@@ -407,7 +407,7 @@ public partial class UITask : UIBase
         {
             UIManager.Instance.CloseUI(EUITYPE.LoadingSimple);
 
-            BroadcastManager.RemoveListener<NetResultData>((ushort)3019, OnGetTaskRewardDone);
+            BroadcastManager.RemoveListener<NetResultData>(DataCommand.GetTaskRewardDone, OnGetTaskRewardDone);
             if (result.ErrorCode == EERRORCODE.RequestSuccess)
             {
                 Hashtable data = result.ResultData;
@@ -444,7 +444,7 @@ public partial class UITask : UIBase
     /// </summary>
     private void GetAllReward()
     {
-        BroadcastManager.AddListener<NetResultData>((ushort)3020, GetAllTaskRewardDone);
+        BroadcastManager.AddListener<NetResultData>(DataCommand.GetAllTaskRewardDone, GetAllTaskRewardDone);
 
         UIManager.Instance.OpenUI(EUITYPE.LoadingSimple, delegate { ProxyTask.Instance.OnGetAllTaskRewardFromServer(); });
 
@@ -452,7 +452,7 @@ public partial class UITask : UIBase
         {
             UIManager.Instance.CloseUI(EUITYPE.LoadingSimple);
 
-            BroadcastManager.RemoveListener<NetResultData>((ushort)3020, GetAllTaskRewardDone);
+            BroadcastManager.RemoveListener<NetResultData>(DataCommand.GetAllTaskRewardDone, GetAllTaskRewardDone);
             if (result.ErrorCode == EERRORCODE.RequestSuccess)
             {
                 Hashtable data = result.ResultData;
