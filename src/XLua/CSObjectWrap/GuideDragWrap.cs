@@ -12,12 +12,12 @@ namespace XLua.CSObjectWrap {
 			// The counts 2, 1 and 1 must match the two methods, one getter and one setter
 			// registered below.
 			Utils.BeginObjectRegister (type, L, translator, 0, 2, 1, 1, -1);
-			// Slot -3 holds methods, -2 holds getters and -1 holds setters. That is why
+			// The method, getter and setter slots are separate. That is why
 			// HandleSprites is registered twice.
-			Utils.RegisterFunc (L, -3, "OpenGuide", new LuaCSFunction (_m_OpenGuide));
-			Utils.RegisterFunc (L, -3, "CloseGuide", new LuaCSFunction (_m_CloseGuide));
-			Utils.RegisterFunc (L, -2, "HandleSprites", new LuaCSFunction (_g_get_HandleSprites));
-			Utils.RegisterFunc (L, -1, "HandleSprites", new LuaCSFunction (_s_set_HandleSprites));
+			Utils.RegisterFunc (L, Utils.METHOD_IDX, "OpenGuide", new LuaCSFunction (_m_OpenGuide));
+			Utils.RegisterFunc (L, Utils.METHOD_IDX, "CloseGuide", new LuaCSFunction (_m_CloseGuide));
+			Utils.RegisterFunc (L, Utils.GETTER_IDX, "HandleSprites", new LuaCSFunction (_g_get_HandleSprites));
+			Utils.RegisterFunc (L, Utils.SETTER_IDX, "HandleSprites", new LuaCSFunction (_s_set_HandleSprites));
 			Utils.EndObjectRegister (type, L, translator, null, null, null, null, null);
 			Utils.BeginClassRegister (type, L, new LuaCSFunction (__CreateInstance), 1, 0, 0);
 			Utils.EndClassRegister (type, L, translator);

@@ -10,8 +10,8 @@ namespace XLua.CSObjectWrap {
 			Type type = typeof(NumberAudioPlayer);
 			// The count of 2 must match the Play and Stop registrations below.
 			Utils.BeginObjectRegister (type, L, translator, 0, 2, 0, 0, -1);
-			Utils.RegisterFunc (L, -3, "Play", new LuaCSFunction (_m_Play));
-			Utils.RegisterFunc (L, -3, "Stop", new LuaCSFunction (_m_Stop));
+			Utils.RegisterFunc (L, Utils.METHOD_IDX, "Play", new LuaCSFunction (_m_Play));
+			Utils.RegisterFunc (L, Utils.METHOD_IDX, "Stop", new LuaCSFunction (_m_Stop));
 			Utils.EndObjectRegister (type, L, translator, null, null, null, null, null);
 			Utils.BeginClassRegister (type, L, new LuaCSFunction (__CreateInstance), 1, 0, 0);
 			Utils.EndClassRegister (type, L, translator);

@@ -13,9 +13,9 @@ namespace XLua.CSObjectWrap {
 			// OptionAccess is registered once. Its two C# overloads are separated inside
 			// _m_OptionAccess by argument type.
 			Utils.BeginObjectRegister (type, L, translator, 0, 3, 0, 0, -1);
-			Utils.RegisterFunc (L, -3, "ResetPos", new LuaCSFunction (_m_ResetPos));
-			Utils.RegisterFunc (L, -3, "OptionAccess", new LuaCSFunction (_m_OptionAccess));
-			Utils.RegisterFunc (L, -3, "OptionQuit", new LuaCSFunction (_m_OptionQuit));
+			Utils.RegisterFunc (L, Utils.METHOD_IDX, "ResetPos", new LuaCSFunction (_m_ResetPos));
+			Utils.RegisterFunc (L, Utils.METHOD_IDX, "OptionAccess", new LuaCSFunction (_m_OptionAccess));
+			Utils.RegisterFunc (L, Utils.METHOD_IDX, "OptionQuit", new LuaCSFunction (_m_OptionQuit));
 			Utils.EndObjectRegister (type, L, translator, null, null, null, null, null);
 			Utils.BeginClassRegister (type, L, new LuaCSFunction (__CreateInstance), 1, 0, 0);
 			Utils.EndClassRegister (type, L, translator);

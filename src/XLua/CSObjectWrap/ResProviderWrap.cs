@@ -11,11 +11,11 @@ namespace XLua.CSObjectWrap {
 			Type type = typeof(ResProvider);
 			// The count of 5 must match the five methods registered below.
 			Utils.BeginObjectRegister (type, L, translator, 0, 5, 0, 0, -1);
-			Utils.RegisterFunc (L, -3, "GetSprite", new LuaCSFunction (_m_GetSprite));
-			Utils.RegisterFunc (L, -3, "GetAudioClip", new LuaCSFunction (_m_GetAudioClip));
-			Utils.RegisterFunc (L, -3, "SetSpriteResList", new LuaCSFunction (_m_SetSpriteResList));
-			Utils.RegisterFunc (L, -3, "SetAudioResList", new LuaCSFunction (_m_SetAudioResList));
-			Utils.RegisterFunc (L, -3, "GetAllSprite", new LuaCSFunction (_m_GetAllSprite));
+			Utils.RegisterFunc (L, Utils.METHOD_IDX, "GetSprite", new LuaCSFunction (_m_GetSprite));
+			Utils.RegisterFunc (L, Utils.METHOD_IDX, "GetAudioClip", new LuaCSFunction (_m_GetAudioClip));
+			Utils.RegisterFunc (L, Utils.METHOD_IDX, "SetSpriteResList", new LuaCSFunction (_m_SetSpriteResList));
+			Utils.RegisterFunc (L, Utils.METHOD_IDX, "SetAudioResList", new LuaCSFunction (_m_SetAudioResList));
+			Utils.RegisterFunc (L, Utils.METHOD_IDX, "GetAllSprite", new LuaCSFunction (_m_GetAllSprite));
 			Utils.EndObjectRegister (type, L, translator, null, null, null, null, null);
 			Utils.BeginClassRegister (type, L, new LuaCSFunction (__CreateInstance), 1, 0, 0);
 			Utils.EndClassRegister (type, L, translator);
