@@ -190,7 +190,6 @@ public class FunnyTest : MonoBehaviour
             // 遍历课程
             for (int k = 0; k < infos[i].Lessons.Length; k++)
             {
-                if (infos[i].Lessons[k] == null) continue;
                 var lessonId = infos[i].Lessons[k].Data.Id;
                 var lessonIdName = infos[i].Lessons[k].Data.Name;
                 // 遍历关卡例子
@@ -221,7 +220,6 @@ public class FunnyTest : MonoBehaviour
             // 遍历课程
             for (int k = 0; k < infos[i].Lessons.Length; k++)
             {
-                if (infos[i].Lessons[k] == null) continue;
                 // 遍历关卡例子
                 for (int j = 0; j < infos[i].Lessons[k].VideoLevels.Length; j++)
                 {

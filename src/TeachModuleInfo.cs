@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using UnityFramework;
 
 public class TeachModuleInfo
@@ -10,15 +11,16 @@ public class TeachModuleInfo
         Data = data;
         ID = data.Id;
 
-        // A lesson ID without config leaves a null entry at that position, so the index passed to
-        // LessonInfo stays its position in the module's list.
-        Lessons = new LessonInfo[data.Lessons.Length];
-        for (int i = 0; i < Lessons.Length; i++)
+        // A lesson ID without config is left out; the index passed to LessonInfo stays its
+        // position in the module's list.
+        List<LessonInfo> lessons = new List<LessonInfo>();
+        for (int i = 0; i < data.Lessons.Length; i++)
         {
             LessonData lessonData = XmlManager.Instance.LessonData.GetDataById(data.Lessons[i]);
             if (lessonData != null)
-                Lessons[i] = new LessonInfo(lessonData, ID, i);
+                lessons.Add(new LessonInfo(lessonData, ID, i));
         }
+        Lessons = lessons.ToArray();
     }
 
     public int GetTotalLevelCnt()
@@ -26,8 +28,7 @@ public class TeachModuleInfo
         int cnt = 0;
         for (int i = 0; i < Lessons.Length; i++)
         {
-            if (Lessons[i] != null)
-                cnt += Lessons[i].Levels.Length;
+            cnt += Lessons[i].Levels.Length;
         }
         return cnt;
     }
@@ -40,8 +41,7 @@ public class TeachModuleInfo
         int cnt = 0;
         for (int i = 0; i < Lessons.Length; i++)
         {
-            if (Lessons[i] != null)
-                cnt += Lessons[i].PassLevelCnt();
+            cnt += Lessons[i].PassLevelCnt();
         }
         return cnt;
     }

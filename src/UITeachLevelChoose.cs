@@ -219,7 +219,6 @@ public class UITeachLevelChoose : UIBase {
 
 		for(int i = 0; i < modules.Length; ++i){
 			for (int j = 0; j < modules [i].Lessons.Length; j++) {
-				if (modules [i].Lessons [j] == null) continue;
 				// 加入免费课
 				if (modules [i].Lessons [j].ContainFreeLevel) {
 					// 优先视频课的免费体验课
@@ -283,13 +282,6 @@ public class UITeachLevelChoose : UIBase {
 
 			int cnt = modules[i].Lessons.Length;
 			for (int j = 0; j < cnt; j++) {
-				// A lesson without config keeps its place as an empty cell, so the row padding below
-				// still fits.
-				if (modules [i].Lessons [j] == null) {
-					_scrolerDatas.Add (emptyItemData);
-					customCellSizeList.Add (normalCellSize);
-					continue;
-				}
 				UITeachScrollItemData itemData = new UITeachScrollItemData ();
 				itemData.Type = EUITEACHLEVELITEMTYPE.Normal;
 				itemData.LessonInfo = modules [i].Lessons [j];
