@@ -176,7 +176,7 @@ public partial class GameController : MonoBehaviour
         AssetItem gameAssetItem = new AssetItem(gameConfig.AssetBundleName, gameConfig.PrefabName).SetHotUpdate(true)
             .SetFinishCallBack(OnGameLoaded);
         ResourcesManager.Instance.Load(gameAssetItem);
-        // One count for each pending load. The matching callback decrements on success and on
+        // One count for each pending load. The matching callback lowers it once, on success or on
         // failure.
         _needLoadResCnt++;
 
@@ -236,10 +236,11 @@ public partial class GameController : MonoBehaviour
 
     private void OnGameLoaded(AssetItem item)
     {
+        // The load is over, whether it succeeded or not.
+        _needLoadResCnt--;
         if (item == null)
         {
             Debug.LogError("关卡资源加载失败");
-            _needLoadResCnt--;
             return;
         }
         if (item.AssetStage == EASSETSTAGE.DONE)
@@ -249,7 +250,6 @@ public partial class GameController : MonoBehaviour
             GameObject obj = Instantiate(item.AssetObjectDic[item.AssetNameList[0]] as GameObject, transform);
             GameObjectTool.ReplaceNameWithoutClone(obj);
             _curGame = obj.GetComponent<GameBase>();
-            _needLoadResCnt--;
             // The bundle is unloaded right after instantiation, since the instance no longer needs
             // the loaded prefab.
             ResourcesManager.Instance.UnLoad(item);
@@ -257,16 +257,16 @@ public partial class GameController : MonoBehaviour
         else
         {
             Debug.LogError("关卡资源加载失败:" + item.AssetBundleName);
-            _needLoadResCnt--;
         }
     }
 
     private void OnBgmLoaded(AssetItem item)
     {
+        // The load is over, whether it succeeded or not.
+        _needLoadResCnt--;
         if (item == null)
         {
             Debug.LogError("背景音乐资源加载失败");
-            _needLoadResCnt--;
             return;
         }
         if (item.AssetStage == EASSETSTAGE.DONE)
@@ -274,14 +274,12 @@ public partial class GameController : MonoBehaviour
             _bgm = item.AssetObjectDic[item.AssetNameList[0]] as AudioClip;
             // The unload is delayed 5 s rather than done at once, which leaves the clip time to
             // start before its bundle is released.
-            _needLoadResCnt--;
             // 延迟释放
             Delay.DelayInvoke(CoroutineManager.Instance, () => { ResourcesManager.Instance.UnLoad(item); }, 5f);
         }
         else
         {
             Debug.LogError("背景音乐资源加载失败:" + item.AssetBundleName);
-            _needLoadResCnt--;
         }
     }
 
