@@ -65,7 +65,6 @@ public class UILogin : UIBase
         {
             OnLoginFinish(isLoginSuccess);
         }
-        isLoginReported = false;
     }
     public override void OnBackPressed()
     {
