@@ -180,9 +180,6 @@ public class PermissionManager
     /// </summary>
     public void RequestPermissionCallback(string result)
     {
-        // Runs for every DeviceEvent message, so any message, permission result or not, empties
-        // the pending list first.
-        PermissionDatas = new List<PermissionData>();
         try
         {
             // A non-JSON message leaves hash null. The resulting exception is caught and logged
@@ -192,6 +189,8 @@ public class PermissionManager
                 (hash["msg_type"] as string) == "request_permission" &&
                 hash.ContainsKey("result_list"))
             {
+                // Only a permission result empties the pending list; other DeviceEvent messages leave it.
+                PermissionDatas = new List<PermissionData>();
                 //不能直接转数组类型，成功后，返回的是一个string类型的Json数组[{"":"","":true}]
                 //此时要进行二次解析
                 string jsonArray = hash["result_list"] as string;

@@ -192,6 +192,18 @@ public class BootServiceTests : GameTest
     }
 
     [Fact]
+    public void APermissionResultIsKeptWhenAnotherDeviceMessageFollowsItInTheSameFrame()
+    {
+        AndroidDevice.RefusePermissionsOnce = true;
+        Boot(2);
+        Do("click UIRoot/UIPrivacy/AgreeBtn", "wait 1", "click UIRoot/UIPermitTip/open_btn");
+        DeviceEventHandle.Instance.CallFunction("Share", "weixin", "{}");
+        Do("wait 1");
+
+        Assert.True(Shown("UIRoot/UIPermitFailTip"));
+    }
+
+    [Fact]
     public void ADeclinedPermissionIsAskedForAgainBeforeTheStartGoesOn()
     {
         AndroidDevice.RefusePermissionsOnce = true;
