@@ -204,7 +204,7 @@ public class FeedBackPage : MonoBehaviour
             mailClient.UseDefaultCredentials = false;
             // .NET applies Timeout (ms) to SendAsync as well, so 1 failed every send; the page's own wait is 30 s.
             mailClient.Timeout = 30000;
-            mailClient.Credentials = new System.Net.NetworkCredential("feedback-sender@mail.example", "<SMTP_PASSWORD>");
+            mailClient.Credentials = new System.Net.NetworkCredential(ConfigManager.Instance.MailUser, ConfigManager.Instance.MailPassword);
             MailMessage mail = new MailMessage(new MailAddress("feedback-sender@mail.example"), new MailAddress("feedback-inbox@mail.example"));
             mail.Body = body;//邮件内容
             mail.BodyEncoding = System.Text.Encoding.UTF8;//邮件的编码

@@ -93,6 +93,16 @@ namespace UnityFramework
             get { return Convert.ToBoolean(_settings["MailSsl"]); }
         }
 
+        public string MailUser
+        {
+            get { return _settings["MailUser"] as string; }
+        }
+
+        public string MailPassword
+        {
+            get { return _settings["MailPassword"] as string; }
+        }
+
         public IEnumerator Init()
         {
             yield break;
