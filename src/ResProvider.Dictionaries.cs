@@ -29,13 +29,13 @@ public class ResProvider {
 		foreach (SpriteRes item in aRes) {
 			// Add throws on a duplicate name, including one added by an earlier call. Items before
 			// the failing one stay in the dictionary.
-			spriteDic.Add (item.GetName(), item.GetResource());
+			spriteDic.Add (item.ResName, item.Res);
 		}
 	}
 
 	public void SetAudioResList(AudioClipRes[] aRes) {
 		foreach (AudioClipRes item in aRes) {
-			audioDic.Add (item.GetName(), item.GetResource());
+			audioDic.Add (item.ResName, item.Res);
 		}
 	}
 		
@@ -46,7 +46,7 @@ public class ResProvider {
 		SpriteRes[] result = new SpriteRes[spriteDic.Count];
 		int i = 0;
 		foreach (KeyValuePair<string, Sprite>  item in spriteDic) {
-			result[i] = new SpriteRes (item.Key, item.Value);
+			result[i] = new SpriteRes { ResName = item.Key, Res = item.Value };
 			i++;
 		}
 		return result;
